@@ -1,0 +1,4 @@
+using System;
+public class AudioSourceData
+{
+}

@@ -1,0 +1,6 @@
+using System;
+[Serializable]
+public class ModLoadData
+{
+    [Serializable] public class ModInfo { }
+}

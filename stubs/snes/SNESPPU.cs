@@ -1,0 +1,6 @@
+using System;
+using UnityEngine;
+public class SNESPPU : MonoBehaviour
+{
+    [Serializable] public class PPUParams { }
+}
