@@ -1,4 +1,30 @@
 using System;
 public class Crc32
 {
+    private static readonly uint[] table = CreateTable();
+
+    private static uint[] CreateTable()
+    {
+        uint[] t = new uint[256];
+        for (uint i = 0; i < 256; i++)
+        {
+            uint c = i;
+            for (int k = 0; k < 8; k++)
+            {
+                c = (c & 1) != 0 ? 0xEDB88320 ^ (c >> 1) : c >> 1;
+            }
+            t[i] = c;
+        }
+        return t;
+    }
+
+    public uint ComputeChecksum(byte[] bytes)
+    {
+        uint crc = 0xFFFFFFFF;
+        for (int i = 0; i < bytes.Length; i++)
+        {
+            crc = table[(crc ^ bytes[i]) & 0xFF] ^ (crc >> 8);
+        }
+        return crc ^ 0xFFFFFFFF;
+    }
 }

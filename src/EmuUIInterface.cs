@@ -1,10 +1,22 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 public abstract class EmuUIInterface : MonoBehaviour
 {
-    [Serializable] public class CheatCode { }
-    [Serializable] public class CheatCodeList { }
+    [Serializable]
+    public class CheatCode
+    {
+        public string description;
+        public List<string> cheatCodes;
+        public bool enabled;
+        public bool favorite;
+    }
+    [Serializable]
+    public class CheatCodeList
+    {
+        public List<CheatCode> codes;
+    }
     [Serializable] public abstract class MemoryState
     {
         public abstract void Initialize(EmuUIInterface uiInterface);
@@ -13,11 +25,89 @@ public abstract class EmuUIInterface : MonoBehaviour
         public abstract float GetTimerValue();
         public abstract Texture2D GetScreenshot();
     }
-    [Serializable] public class SaveData { }
-    [Serializable] public class GameSpecificData { }
-    public class TileData { }
+    [Serializable]
+    public class SaveData
+    {
+        public Dictionary<string, GameSpecificData> data;
+    }
+    [Serializable]
+    public class GameSpecificData
+    {
+        public int saveSlot;
+        public float playedSeconds;
+        public int timesLoaded;
+        public bool enhancementsDisabled;
+    }
+    public class TileData
+    {
+        public Vector3 centerPos;
+        public Vector3 scale;
+        public int tileRes;
+        public Color[] tiles;
+        public Color[] tilesPal;
+        public int[] tilesInt;
+        public int[] colIdx;
+        public uint crcValue;
+    }
     public enum EmuState { Normal, PerspectiveMod, SaveStateSelect }
     [Serializable] public class AdditionalSaveInfo { }
+
+    public MainMenuManager mainMenuManager;
+    public Texture[] normalMaps = new Texture[0];
+    public Texture[] textureMaps = new Texture[0];
+
+    public EmuState emuState { get; set; } = EmuState.Normal;
+    public SaveData saveData { get; set; }
+    public GameSpecificData gameSaveData { get; set; }
+    public List<CheatCode> cheatCodes { get; set; } = new List<CheatCode>();
+    public bool inEditMenu { get; set; }
+    public bool inPerspectiveEdit { get; set; }
+
+    public void AddCode(string description, string code)
+    {
+        foreach (CheatCode cheat in cheatCodes)
+        {
+            if (cheat.description == description)
+            {
+                if (!cheat.cheatCodes.Contains(code))
+                {
+                    cheat.cheatCodes.Add(code);
+                }
+                return;
+            }
+        }
+        CheatCode newCheat = new CheatCode();
+        newCheat.description = description;
+        newCheat.cheatCodes = new List<string>();
+        newCheat.cheatCodes.Add(code);
+        cheatCodes.Add(newCheat);
+    }
+
+    public void SaveCheatCodes()
+    {
+        if (RomLoader.Instance != null && RomLoader.Instance.romInfo != null)
+        {
+            string filename = GetSaveDataPathForSave(RomLoader.Instance.romInfo.filename) + "/" + Path.GetFileNameWithoutExtension(RomLoader.Instance.romInfo.filename) + ".zcht";
+            CheatCodeList list = new CheatCodeList();
+            list.codes = cheatCodes;
+            File.WriteAllText(filename, JsonUtility.ToJson(list));
+        }
+    }
+
+    public ModProjectData GetProjectData()
+    {
+        if (MainMenuManager.Instance.modProject == null)
+        {
+            MainMenuManager.Instance.modProject = new ModProjectData();
+        }
+        return MainMenuManager.Instance.modProject;
+    }
+
+    public void ClearProjectData()
+    {
+        MainMenuManager.Instance.modProject = null;
+    }
+
     public abstract AdditionalSaveInfo GetEmuSpecificSaveInfo();
     public abstract void SetSaveInfo(AdditionalSaveInfo saveInfo);
     public abstract int[] GetColorPalettes();

@@ -947,7 +947,7 @@ public class MainMenuManager : MonoBehaviour
             ignoreInputTime -= Time.deltaTime;
             return;
         }
-        if (uiInterface.emuState == EmuUIInterface.EmuState.Playing)
+        if (uiInterface.emuState == EmuUIInterface.EmuState.Normal)
         {
             {
                 if (ZInputSystem.Instance.EscapePressed() || ZInputSystem.Instance.ButtonPressedThisFrame(0, ZInputSystem.GameInput.Run))

@@ -1,4 +1,11 @@
 using UnityEngine;
+
 public class UITab : MonoBehaviour
 {
+    public GameObject highlight;
+
+    public void SetTabEnabled(bool enabled)
+    {
+        highlight.SetActive(enabled);
+    }
 }

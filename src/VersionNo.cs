@@ -1,4 +1,8 @@
-using System;
-public class VersionNo
+using System.Collections.Generic;
+using UnityEngine;
+
+public class VersionNo : MonoBehaviour
 {
+    public string Version = "1.0";
+    public List<string> SupportedEnhancedGames = new List<string>();
 }

@@ -601,12 +601,12 @@ public class ZSNESUIInterface : EmuUIInterface
             {
                 CheatCodeList list=JsonUtility.FromJson<CheatCodeList>(File.ReadAllText(filename));
                 cheatCodes=list.codes;
-                MainMenuManager.Instance.CheatCodeRefresh();
             }
             else if (File.Exists(filenameROMLoc))
             {
                 ImportCheatCodes(filenameROMLoc);
             }
+            MainMenuManager.Instance.CheatCodeRefresh();
         }
     }
 

@@ -1,0 +1,348 @@
+// The start's scene: builds the objects that the engine's scene would hold, with the references
+// that the scripts' public fields expect. Fields that are not set by hand get their own child
+// object (templates, texts, images), or the shared object of their type, or the nearest ancestor's.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+public static class SceneBuilder
+{
+    public class Scene
+    {
+        public GameObject root;
+        public MasterExecutor executor;
+        public ZSNESUIInterface ui;
+        public MainMenuManager menu;
+        public ZInputSystem input;
+        public RomLoader romLoader;
+        public GameStateUI hud;
+        public LoadGameOverlay loadOverlay, openOverlay;
+        public InputOverlay inputOverlay;
+        public OptionsOverlay optionsOverlay;
+        public CheatOverlay cheatOverlay;
+        public SaveStateSelectOverlay slotOverlay;
+        public BasicOverlay dialog;
+        public AudioReplaceOverlay audioOverlay;
+        public UIZPositionOverlay zOverlay;
+        public TexturePickerOverlay texturePicker;
+        public EnhancementOverlay enhancementOverlay;
+        public WidgetManager widgetManager;
+        public ModUIManager modUIManager;
+        public ModAudioManager modAudioManager;
+        public MaterialEditor materialEditor;
+        public TilePreviewCamera tilePreview;
+
+        string lastHud = "";
+        string lastScreen = "";
+
+        // Prints what a person would see change: the HUD text and the open dialogs.
+        public void ReportScreen(TextWriter output)
+        {
+            string hudText = hud.text != null ? hud.text.text : "";
+            if (hudText != lastHud)
+            {
+                lastHud = hudText;
+                output.WriteLine("[hud] " + hudText);
+            }
+            List<string> open = new List<string>();
+            if (menu.gameObject.activeSelf)
+            {
+                open.Add("menu");
+            }
+            foreach (GameObject overlay in menu.overlays)
+            {
+                open.Add(overlay.name);
+            }
+            string screen = string.Join(", ", open);
+            if (screen != lastScreen)
+            {
+                lastScreen = screen;
+                output.WriteLine("[screen] " + (screen.Length > 0 ? screen : "game"));
+            }
+        }
+    }
+
+    static readonly Dictionary<Type, Component> shared = new Dictionary<Type, Component>();
+
+    public static Scene Build(string persistentDataPath)
+    {
+        EngineRunner.Reset();
+        Directory.CreateDirectory(persistentDataPath);
+        EngineRunner.SetPaths(persistentDataPath, Environment.CurrentDirectory);
+        EngineRunner.ResourcesFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
+        shared.Clear();
+
+        Scene s = new Scene();
+        s.root = new GameObject("Scene");
+        s.root.SetActive(false);
+        Transform root = s.root.transform;
+
+        s.input = Shared<ZInputSystem>("InputSystem", root);
+        s.romLoader = Shared<RomLoader>("RomLoader", root);
+
+        GameObject emulator = Child("Emulator", root).gameObject;
+        s.executor = Shared<MasterExecutor>(emulator);
+        s.ui = Shared<ZSNESUIInterface>(emulator);
+        shared[typeof(EmuUIInterface)] = s.ui;
+        Shared<CPU65c816>(emulator);
+        Shared<CPUSPC700>(emulator);
+        Shared<DSPAudio>(emulator);
+        Shared<SNESPPU>(emulator);
+        Shared<MainMemoryMap>(emulator);
+        Shared<PPURenderer>(emulator);
+        emulator.AddComponent<AudioSource>();
+
+        Camera mainCamera = Shared<Camera>("MainCamera", root);
+        Shared<MainScreenBlit>(mainCamera.gameObject);
+        Camera secondCamera = Child("SecondCamera", root).gameObject.AddComponent<Camera>();
+        Transform previewRig = Child("PreviewRig", root);
+        Camera previewCamera = Child("PreviewCamera", previewRig).gameObject.AddComponent<Camera>();
+        s.tilePreview = Shared<TilePreviewCamera>(previewRig.gameObject);
+        s.tilePreview.cam = previewCamera;
+
+        Transform canvas = Child("Canvas", root);
+        canvas.gameObject.AddComponent<Canvas>();
+        canvas.gameObject.AddComponent<CanvasScaler>();
+        shared[typeof(Canvas)] = canvas.GetComponent<Canvas>();
+        ((RectTransform)canvas).sizeDelta = new Vector2(1920, 1080);
+
+        s.hud = Shared<GameStateUI>("HUD", canvas);
+        s.widgetManager = Shared<WidgetManager>("Widgets", canvas);
+        s.modUIManager = Shared<ModUIManager>("ModUI", canvas);
+        s.modAudioManager = Shared<ModAudioManager>("ModAudio", canvas);
+        s.modAudioManager.gameObject.AddComponent<AudioSource>();
+        s.materialEditor = Shared<MaterialEditor>("MaterialEditor", canvas);
+        Shared<VersionNo>("Version", canvas);
+
+        s.menu = Shared<MainMenuManager>("MainMenu", canvas);
+        s.menu.mainCamera = mainCamera;
+        s.menu.secondCamera = secondCamera;
+        s.menu.previewCamera = previewCamera;
+        s.executor.mainCamera = mainCamera;
+
+        s.dialog = Overlay<BasicOverlay>("Dialog", canvas);
+        s.menu.genericDialog = s.dialog;
+        s.loadOverlay = Overlay<LoadGameOverlay>("LoadGame", canvas);
+        s.menu.loadDialog = s.loadOverlay.gameObject;
+        s.openOverlay = Overlay<LoadGameOverlay>("OpenFile", canvas);
+        s.openOverlay.isGenericOpen = true;
+        s.menu.genericOpenOverlay = s.openOverlay;
+        s.inputOverlay = Overlay<InputOverlay>("Input", canvas, true);
+        s.menu.inputDialog = s.inputOverlay.gameObject;
+        s.optionsOverlay = Overlay<OptionsOverlay>("Options", canvas, true);
+        s.menu.optionsDialog = s.optionsOverlay.gameObject;
+        s.cheatOverlay = Overlay<CheatOverlay>("Cheats", canvas, true);
+        s.menu.cheatDialog = s.cheatOverlay.gameObject;
+        s.slotOverlay = Overlay<SaveStateSelectOverlay>("SaveSlots", canvas, true);
+        s.menu.slotSelectOverlay = s.slotOverlay.gameObject;
+        s.executor.slotSelectOverlay = s.slotOverlay.gameObject;
+        s.slotOverlay.enterFavoriteName = Overlay<BasicOverlay>("FavoriteName", s.slotOverlay.transform);
+        s.enhancementOverlay = Overlay<EnhancementOverlay>("Enhancements", canvas, true);
+        s.menu.enhancementDialog = s.enhancementOverlay.gameObject;
+        s.audioOverlay = Overlay<AudioReplaceOverlay>("AudioReplace", canvas, true);
+        s.zOverlay = Overlay<UIZPositionOverlay>("LayerDepths", canvas, true);
+        s.texturePicker = Overlay<TexturePickerOverlay>("TexturePicker", canvas, true);
+        s.menu.guiDialog = Overlay<BasicOverlay>("GuiOptions", canvas).gameObject;
+        s.menu.gameSpecificDialog = Overlay<BasicOverlay>("GameOptions", canvas).gameObject;
+        s.menu.aboutDialog = Overlay<BasicOverlay>("About", canvas).gameObject;
+        s.menu.welcomeDialog = Overlay<BasicOverlay>("Welcome", canvas).gameObject;
+        s.menu.supportUs = Overlay<BasicOverlay>("Support", canvas).gameObject;
+        s.menu.newVersion = Overlay<BasicOverlay>("NewVersion", canvas).gameObject;
+        s.menu.mobileControlsPhone = Child("MobileControls", canvas).gameObject;
+        s.menu.mobileControlsPhone.AddComponent<TouchManager>();
+        s.menu.mobileControls = s.menu.mobileControlsPhone;
+        s.menu.parentCanvas = canvas.GetComponent<Canvas>();
+
+        BuildMenu(s);
+        BuildOverlays(s);
+
+        List<Component> all = new List<Component>();
+        foreach (Component c in s.root.GetComponentsInChildren<Component>(true))
+        {
+            all.Add(c);
+        }
+        foreach (Component c in all)
+        {
+            Fill(c, 0);
+        }
+        foreach (TMP_InputField field in s.root.GetComponentsInChildren<TMP_InputField>(true))
+        {
+            if (field.GetComponent<InputBoxHelper>() == null)
+            {
+                field.gameObject.AddComponent<InputBoxHelper>();
+            }
+        }
+        foreach (RectTransform rect in s.root.GetComponentsInChildren<RectTransform>(true))
+        {
+            if (rect.sizeDelta == Vector2.zero)
+            {
+                rect.sizeDelta = new Vector2(100, 20);
+            }
+        }
+
+        s.root.SetActive(true);
+        return s;
+    }
+
+    // The main menu's bar: its entries, the menu each opens, their sub-menus and the cheat
+    // favourites. The last entry is the one MainMenuManager.Awake hides.
+    static void BuildMenu(Scene s)
+    {
+        Transform bar = Child("MenuBar", s.menu.transform);
+        s.menu.menuBar = (RectTransform)bar;
+        MainMenuMenuEntry.EntryAction[][] actions =
+        {
+            new[] { MainMenuMenuEntry.EntryAction.Continue, MainMenuMenuEntry.EntryAction.Load },
+            new[] { MainMenuMenuEntry.EntryAction.Load, MainMenuMenuEntry.EntryAction.Continue, MainMenuMenuEntry.EntryAction.Reset,
+                MainMenuMenuEntry.EntryAction.Cheat, MainMenuMenuEntry.EntryAction.None, MainMenuMenuEntry.EntryAction.Exit },
+            new[] { MainMenuMenuEntry.EntryAction.Input, MainMenuMenuEntry.EntryAction.Options, MainMenuMenuEntry.EntryAction.Window,
+                MainMenuMenuEntry.EntryAction.Enhancement, MainMenuMenuEntry.EntryAction.About },
+            new MainMenuMenuEntry.EntryAction[0],
+            new MainMenuMenuEntry.EntryAction[0],
+        };
+        string[] names = { "Quick", "Game", "Config", "Edit", "Dev" };
+        s.menu.entries = new MainMenuEntry[names.Length];
+        s.menu.menus = new MainMenuMenu[names.Length];
+        for (int i = 0; i < names.Length; ++i)
+        {
+            MainMenuEntry entry = Child(names[i], bar).gameObject.AddComponent<MainMenuEntry>();
+            MainMenuMenu menu = Menu(names[i] + "Menu", s.menu.transform, actions[i]);
+            entry.menu = menu;
+            s.menu.entries[i] = entry;
+            s.menu.menus[i] = menu;
+        }
+        s.menu.recentMenu = s.menu.menus[0];
+        s.menu.loadMenu = s.menu.menus[1];
+
+        MainMenuMenu cheatMenu = Menu("CheatFavourites", s.menu.transform, new MainMenuMenuEntry.EntryAction[10]);
+        s.menu.cheatCodeEntries = cheatMenu.entries;
+        s.menu.menus[1].entries[4].attachedSubMenu = cheatMenu;
+    }
+
+    static MainMenuMenu Menu(string name, Transform parent, MainMenuMenuEntry.EntryAction[] actions)
+    {
+        MainMenuMenu menu = Child(name, parent).gameObject.AddComponent<MainMenuMenu>();
+        menu.gameObject.SetActive(false);
+        menu.entries = new MainMenuMenuEntry[actions.Length];
+        for (int i = 0; i < actions.Length; ++i)
+        {
+            menu.entries[i] = Child(actions[i].ToString(), menu.transform).gameObject.AddComponent<MainMenuMenuEntry>();
+            menu.entries[i].action = actions[i];
+        }
+        return menu;
+    }
+
+    // The parts of the overlays that a template or array holds.
+    static void BuildOverlays(Scene s)
+    {
+        s.zOverlay.inputs = new TMP_InputField[5];
+        s.zOverlay.scales = new TMP_InputField[5];
+        s.zOverlay.toggles = new Toggle[5];
+        for (int i = 0; i < 5; ++i)
+        {
+            s.zOverlay.inputs[i] = Child("Z" + i, s.zOverlay.transform).gameObject.AddComponent<TMP_InputField>();
+            s.zOverlay.scales[i] = Child("Scale" + i, s.zOverlay.transform).gameObject.AddComponent<TMP_InputField>();
+            s.zOverlay.toggles[i] = Child("Neutral" + i, s.zOverlay.transform).gameObject.AddComponent<Toggle>();
+        }
+    }
+
+    static T Overlay<T>(string name, Transform parent, bool isShared = false) where T : Component
+    {
+        T overlay = Child(name, parent).gameObject.AddComponent<T>();
+        overlay.gameObject.SetActive(false);
+        if (isShared)
+        {
+            shared[typeof(T)] = overlay;
+        }
+        return overlay;
+    }
+
+    static T Shared<T>(string name, Transform parent) where T : Component
+    {
+        return Shared<T>(Child(name, parent).gameObject);
+    }
+
+    static T Shared<T>(GameObject go) where T : Component
+    {
+        T c = go.AddComponent<T>();
+        shared[typeof(T)] = c;
+        return c;
+    }
+
+    public static Transform Child(string name, Transform parent)
+    {
+        GameObject go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent, false);
+        return go.transform;
+    }
+
+    // Gives every unset public field of an engine or project type an object, as the scene would.
+    static void Fill(Component c, int depth)
+    {
+        foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            object value = f.GetValue(c);
+            if (value is UnityEngine.Object obj ? obj != null : value != null)
+            {
+                continue;
+            }
+            value = Make(f.FieldType, f.Name, c.transform, depth);
+            if (value != null)
+            {
+                f.SetValue(c, value);
+            }
+        }
+    }
+
+    static object Make(Type t, string name, Transform parent, int depth)
+    {
+        if (shared.TryGetValue(t, out Component sharedComponent))
+        {
+            return sharedComponent;
+        }
+        if (t == typeof(GameObject))
+        {
+            return Child(name, parent).gameObject;
+        }
+        if (t == typeof(Transform) || t == typeof(RectTransform))
+        {
+            return Child(name, parent);
+        }
+        if (t == typeof(Sprite))
+        {
+            return Sprite.Create(new Texture2D(1, 1), new Rect(0, 0, 1, 1), Vector2.zero);
+        }
+        if (t == typeof(AudioClip))
+        {
+            return AudioClip.Create(name, 1, 1, 48000, false);
+        }
+        if (t == typeof(Material))
+        {
+            return new Material(Shader.Find("Unlit/Texture"));
+        }
+        if (t == typeof(Texture) || t == typeof(Texture2D))
+        {
+            return new Texture2D(1, 1);
+        }
+        if (t.IsArray && typeof(Component).IsAssignableFrom(t.GetElementType()))
+        {
+            return Array.CreateInstance(t.GetElementType(), 0);
+        }
+        if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && depth < 8)
+        {
+            Component ancestor = parent.GetComponentInParent(t, true);
+            if (ancestor != null)
+            {
+                return ancestor;
+            }
+            Component c = Child(name, parent).gameObject.AddComponent(t);
+            Fill(c, depth + 1);
+            return c;
+        }
+        return null;
+    }
+}

@@ -1,0 +1,100 @@
+// Part of the stand-in for the Unity engine: UnityWebRequest over HttpClient.
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace UnityEngine.Networking
+{
+    public class UnityWebRequest : IDisposable
+    {
+        public enum Result
+        {
+            InProgress,
+            Success,
+            ConnectionError,
+            ProtocolError,
+            DataProcessingError
+        }
+
+        private static readonly HttpClient client = new HttpClient();
+        private Task task;
+
+        public string url { get; set; }
+        public DownloadHandler downloadHandler { get; set; }
+        public Result result { get; private set; }
+        public string error { get; private set; }
+        public long responseCode { get; private set; }
+
+        public bool isDone
+        {
+            get { return task != null && task.IsCompleted; }
+        }
+
+        public static UnityWebRequest Get(string uri)
+        {
+            return new UnityWebRequest { url = uri, downloadHandler = new DownloadHandler() };
+        }
+
+        public UnityWebRequestAsyncOperation SendWebRequest()
+        {
+            result = Result.InProgress;
+            task = Task.Run(Send);
+            return new UnityWebRequestAsyncOperation(this);
+        }
+
+        private async Task Send()
+        {
+            try
+            {
+                using (HttpResponseMessage response = await client.GetAsync(url))
+                {
+                    responseCode = (long)response.StatusCode;
+                    downloadHandler.data = await response.Content.ReadAsByteArrayAsync();
+                    if (response.IsSuccessStatusCode)
+                    {
+                        result = Result.Success;
+                    }
+                    else
+                    {
+                        error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
+                        result = Result.ProtocolError;
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                error = e.Message;
+                result = Result.ConnectionError;
+            }
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    public class UnityWebRequestAsyncOperation : AsyncOperation
+    {
+        internal UnityWebRequestAsyncOperation(UnityWebRequest request)
+        {
+            webRequest = request;
+        }
+
+        public UnityWebRequest webRequest { get; private set; }
+
+        public override bool isDone
+        {
+            get { return webRequest.isDone; }
+        }
+    }
+
+    public class DownloadHandler
+    {
+        public byte[] data { get; internal set; }
+
+        public string text
+        {
+            get { return data == null ? null : System.Text.Encoding.UTF8.GetString(data); }
+        }
+    }
+}
