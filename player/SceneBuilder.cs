@@ -123,6 +123,7 @@ public static class SceneBuilder
         s.menu.secondCamera = secondCamera;
         s.menu.previewCamera = previewCamera;
         s.executor.mainCamera = mainCamera;
+        s.executor.modLoadData = JsonUtility.FromJson<ModLoadData>(Resources.Load<TextAsset>("ModLoadData").text);
 
         s.dialog = Overlay<BasicOverlay>("Dialog", canvas);
         s.menu.genericDialog = s.dialog;
@@ -286,7 +287,7 @@ public static class SceneBuilder
         foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
         {
             object value = f.GetValue(c);
-            if (value is UnityEngine.Object obj ? obj != null : value != null)
+            if ((value is UnityEngine.Object obj ? obj != null : value != null) || f.Name == "attachedSubMenu")
             {
                 continue;
             }

@@ -378,13 +378,13 @@ public class AudioReplaceEntry : MonoBehaviour
         AudioClip clip = WavUtility.ToAudioClip(filename);
         if (clip != null)
         {
-            float[] samples = new float[clip.samples];
+            float[] samples = new float[clip.samples * clip.channels];
             clip.GetData(samples, 0);
             Debug.Log("GOT DATA: " + clip.samples + " " + clip.frequency + "Hz");
             // Both copies are sized to the frame count; dataSrc keeps the untouched samples that
             // UpdateLoopBlend blends from.
-            data.audioData = new short[clip.samples / clip.channels];
-            dataSrc.audioData = new int[clip.samples / clip.channels];
+            data.audioData = new short[clip.samples];
+            dataSrc.audioData = new int[clip.samples];
             for (int i=0; i<samples.Length; i += clip.channels)
             {
                 int val = (int)Mathf.Clamp(samples[i] * 32767.0f, -32768, 32767);

@@ -319,6 +319,14 @@ public class MasterExecutor : MonoBehaviour
         _currentHeldState.Initialize(uiInterface);
     }
 
+    private void Start()
+    {
+        if (!String.IsNullOrEmpty(mainMenuManager.gameToLoad))
+        {
+            mainMenuManager.LoadGame(mainMenuManager.gameToLoad);
+        }
+    }
+
     List<int> debugFind = new List<int>();
 
     bool[] found;
