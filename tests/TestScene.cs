@@ -29,6 +29,15 @@ public class TestScene : IDisposable
         }
     }
 
+    // Loads a ROM as the load overlay does, then runs the frame in which the executor loads it.
+    public string LoadRom(byte[] image, string fileName = "game.sfc")
+    {
+        string path = Roms.Write(folder, fileName, image);
+        scene.menu.LoadGame(path);
+        Frames(1);
+        return path;
+    }
+
     public void Dispose()
     {
         EngineRunner.Quit();
