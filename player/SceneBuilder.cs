@@ -249,6 +249,14 @@ public static class SceneBuilder
             s.zOverlay.scales[i] = Child("Scale" + i, s.zOverlay.transform).gameObject.AddComponent<TMP_InputField>();
             s.zOverlay.toggles[i] = Child("Neutral" + i, s.zOverlay.transform).gameObject.AddComponent<Toggle>();
         }
+        // The cheat list's row template is a list entry of the overlay's list.
+        s.cheatOverlay.scrollViewControls = Child("CheatList", s.cheatOverlay.transform).gameObject.AddComponent<ScrollViewControls>();
+        s.cheatOverlay.cheatEntry = Child("CheatEntry", s.cheatOverlay.scrollViewControls.transform).gameObject.AddComponent<CheatEntry>();
+        s.cheatOverlay.cheatEntry.gameObject.AddComponent<ScrollViewControlEntry>().controls = s.cheatOverlay.scrollViewControls;
+        // So is the audio overlay's replacement row template.
+        s.audioOverlay.scrollViewControls = Child("ReplaceList", s.audioOverlay.transform).gameObject.AddComponent<ScrollViewControls>();
+        s.audioOverlay.replaceEntry = Child("ReplaceEntry", s.audioOverlay.scrollViewControls.transform).gameObject.AddComponent<AudioReplaceEntry>();
+        s.audioOverlay.replaceEntry.gameObject.AddComponent<ScrollViewControlEntry>().controls = s.audioOverlay.scrollViewControls;
     }
 
     static T Overlay<T>(string name, Transform parent, bool isShared = false) where T : Component

@@ -45,8 +45,6 @@ public class CheatOverlay : MonoBehaviour
         {
             gameObject.SetActive(false);
         }
-        // Keyboard or pad toggles bypass the favourite limit that CheatEntry.ToggleFavorite
-        // enforces.
         if (ZInputSystem.Instance.AcceptPressedUI() == true)
         {
             // _curEntry must be a valid index here; with an empty list this indexing throws.
@@ -57,7 +55,8 @@ public class CheatOverlay : MonoBehaviour
         if (ZInputSystem.Instance.TopButtonPressedUI() == true)
         {
             var entry = cheatCodes[scrollViewControls._curEntry];
-            entry.favorite = !entry.favorite;
+            if (entry.favorite || CanAddMoreFavorites())
+                entry.favorite = !entry.favorite;
             UpdateCheatCodeIcons();
         }
     }

@@ -757,7 +757,7 @@ public class MasterExecutor : MonoBehaviour
                         String addr = parsedCheat.Substring(0, 6);
                         String val = parsedCheat.Substring(6, 2);
                         AddCheatCode(Convert.ToInt32(addr, 16), (byte)Convert.ToInt32(val, 16), true);
-                        if (addr.Substring(0, 2) == "7E")
+                        if (addr.Substring(0, 2) == "7E" && Convert.ToInt32(addr.Substring(2, 4), 16) < 0x2000)
                         {
                             for (int x = 0; x < 64; ++x)
                             {

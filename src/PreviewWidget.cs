@@ -1,24 +1,23 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.UI;
 
 /// <summary>
-/// The game preview image; while a colour picker is active, a press picks the palette colour
-/// under the pointer.
+/// The preview of the main screen render texture; while a colour picker is active, a click picks
+/// the palette colour under the pointer.
 /// </summary>
-public class PreviewWidget : MonoBehaviour, IPointerDownHandler
+public class PreviewWidget : MonoBehaviour, IPointerClickHandler
 {
     public delegate void CurPicker(int col, int index);
 
     public CurPicker curPicker;
 
-    public void OnPointerDown(PointerEventData eventData)
+    public void OnPointerClick(PointerEventData eventData)
     {
         if (curPicker == null)
             return;
 
         RectTransform rectTransform = GetComponent<RectTransform>();
-        RenderTexture ren = (RenderTexture)GetComponent<RawImage>().texture;
+        RenderTexture ren = MainMenuManager.Instance.GetMainScreenRenderTexture();
         Vector2 localPoint;
         RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, eventData.position, eventData.pressEventCamera, out localPoint);
         Rect rect = rectTransform.rect;

@@ -4,16 +4,16 @@ using UnityEngine.UI;
 using TMPro;
 
 /// <summary>
-/// One texture in the texture picker: hovering previews it, pressing picks it.
+/// One texture in the texture picker: hovering previews it, clicking picks it.
 /// </summary>
-public class TexturePickerWidget : MonoBehaviour, IPointerDownHandler, IPointerEnterHandler
+public class TexturePickerWidget : MonoBehaviour, IPointerClickHandler, IPointerEnterHandler
 {
     public TexturePickerOverlay overlay;
     public RawImage image;
     public TextMeshProUGUI text;
     public GameObject selected;
 
-    public void OnPointerDown(PointerEventData eventData)
+    public void OnPointerClick(PointerEventData eventData)
     {
         overlay.PickTexture(image.texture);
     }

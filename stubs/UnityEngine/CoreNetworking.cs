@@ -23,7 +23,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         public Result result { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
 
         public bool isDone
         {
@@ -48,7 +47,6 @@ namespace UnityEngine.Networking
             {
                 using (HttpResponseMessage response = await client.GetAsync(url))
                 {
-                    responseCode = (long)response.StatusCode;
                     downloadHandler.data = await response.Content.ReadAsByteArrayAsync();
                     if (response.IsSuccessStatusCode)
                     {
@@ -56,7 +54,7 @@ namespace UnityEngine.Networking
                     }
                     else
                     {
-                        error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
+                        error = "HTTP/1.1 " + (int)response.StatusCode + " " + response.ReasonPhrase;
                         result = Result.ProtocolError;
                     }
                 }

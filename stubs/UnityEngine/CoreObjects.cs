@@ -230,27 +230,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            return GetComponentInChildren<T>(false);
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            if (!includeInactive && !activeInHierarchy)
-                return default(T);
-            T found = GetComponent<T>();
-            if (found != null)
-                return found;
-            foreach (Transform child in _transform.children)
-            {
-                found = child.gameObject.GetComponentInChildren<T>(includeInactive);
-                if (found != null)
-                    return found;
-            }
-            return default(T);
-        }
-
         public T[] GetComponentsInChildren<T>()
         {
             return GetComponentsInChildren<T>(false);
@@ -311,16 +290,6 @@ namespace UnityEngine
             return _gameObject.GetComponents<T>();
         }
 
-        public T GetComponentInChildren<T>()
-        {
-            return _gameObject.GetComponentInChildren<T>(false);
-        }
-
-        public T GetComponentInChildren<T>(bool includeInactive)
-        {
-            return _gameObject.GetComponentInChildren<T>(includeInactive);
-        }
-
         public T[] GetComponentsInChildren<T>()
         {
             return _gameObject.GetComponentsInChildren<T>(false);
@@ -374,16 +343,6 @@ namespace UnityEngine
         {
             return EngineRunner.StartCoroutine(this, routine);
         }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            routine.done = true;
-        }
-
-        public void StopAllCoroutines()
-        {
-            EngineRunner.StopCoroutines(this);
-        }
     }
 
     public class YieldInstruction
@@ -407,7 +366,7 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal Transform _parent;
         internal readonly List<Transform> children = new List<Transform>();
@@ -417,7 +376,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return _parent; }
-            set { SetParent(value, true); }
         }
 
         public void SetParent(Transform p)
@@ -441,44 +399,6 @@ namespace UnityEngine
                 position = worldPos;
             }
             EngineRunner.UpdateHierarchy(gameObject);
-        }
-
-        public int childCount
-        {
-            get { return children.Count; }
-        }
-
-        public Transform GetChild(int index)
-        {
-            return children[index];
-        }
-
-        public int GetSiblingIndex()
-        {
-            return _parent == null ? 0 : _parent.children.IndexOf(this);
-        }
-
-        public void SetSiblingIndex(int index)
-        {
-            if (_parent == null)
-                return;
-            _parent.children.Remove(this);
-            _parent.children.Insert(Math.Min(Math.Max(index, 0), _parent.children.Count), this);
-        }
-
-        public void SetAsFirstSibling()
-        {
-            SetSiblingIndex(0);
-        }
-
-        public void SetAsLastSibling()
-        {
-            SetSiblingIndex(int.MaxValue);
-        }
-
-        public IEnumerator GetEnumerator()
-        {
-            return new List<Transform>(children).GetEnumerator();
         }
 
         internal virtual Vector3 Local
@@ -535,24 +455,6 @@ namespace UnityEngine
         internal Vector2 _pivot = new Vector2(0.5f, 0.5f);
         internal Vector2 _sizeDelta = new Vector2(100f, 100f);
         internal Vector2 _anchoredPosition;
-
-        public Vector2 anchorMin
-        {
-            get { return _anchorMin; }
-            set { _anchorMin = value; }
-        }
-
-        public Vector2 anchorMax
-        {
-            get { return _anchorMax; }
-            set { _anchorMax = value; }
-        }
-
-        public Vector2 pivot
-        {
-            get { return _pivot; }
-            set { _pivot = value; }
-        }
 
         public Vector2 sizeDelta
         {

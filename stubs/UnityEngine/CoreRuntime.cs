@@ -199,15 +199,6 @@ namespace UnityEngine
             return c;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (Coroutine c in coroutines)
-            {
-                if (c.owner == (object)owner)
-                    c.done = true;
-            }
-        }
-
         private static void Advance(Coroutine c)
         {
             try
@@ -889,12 +880,6 @@ namespace UnityEngine
     {
         public int width;
         public int height;
-        public int refreshRate;
-
-        public override string ToString()
-        {
-            return width + " x " + height + " @ " + refreshRate + "Hz";
-        }
     }
 
     public enum FullScreenMode
@@ -930,7 +915,7 @@ namespace UnityEngine
                 int[,] sizes = { { 1280, 720 }, { 1366, 768 }, { 1600, 900 }, { 1920, 1080 } };
                 Resolution[] list = new Resolution[sizes.GetLength(0)];
                 for (int i = 0; i < list.Length; i++)
-                    list[i] = new Resolution { width = sizes[i, 0], height = sizes[i, 1], refreshRate = 60 };
+                    list[i] = new Resolution { width = sizes[i, 0], height = sizes[i, 1] };
                 return list;
             }
         }
@@ -973,11 +958,6 @@ namespace UnityEngine
     {
         private readonly byte[] _bytes;
 
-        public TextAsset(string text)
-        {
-            _bytes = System.Text.Encoding.UTF8.GetBytes(text);
-        }
-
         internal TextAsset(byte[] bytes)
         {
             _bytes = bytes;
@@ -991,11 +971,6 @@ namespace UnityEngine
         public string text
         {
             get { return System.Text.Encoding.UTF8.GetString(_bytes); }
-        }
-
-        public override string ToString()
-        {
-            return text;
         }
     }
 
@@ -1074,8 +1049,6 @@ namespace UnityEngine
             TypeInfoResolver = new DefaultJsonTypeInfoResolver { Modifiers = { SerializedFieldsOnly } }
         };
 
-        private static readonly JsonSerializerOptions prettyOptions = new JsonSerializerOptions(options) { WriteIndented = true };
-
         private static void SerializedFieldsOnly(JsonTypeInfo info)
         {
             if (info.Kind != JsonTypeInfoKind.Object)
@@ -1099,14 +1072,9 @@ namespace UnityEngine
 
         public static string ToJson(object obj)
         {
-            return ToJson(obj, false);
-        }
-
-        public static string ToJson(object obj, bool prettyPrint)
-        {
             if (obj == null)
                 return "";
-            return JsonSerializer.Serialize(obj, obj.GetType(), prettyPrint ? prettyOptions : options);
+            return JsonSerializer.Serialize(obj, obj.GetType(), options);
         }
 
         public static T FromJson<T>(string json)
