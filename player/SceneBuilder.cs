@@ -35,6 +35,9 @@ public static class SceneBuilder
         public ModAudioManager modAudioManager;
         public MaterialEditor materialEditor;
         public TilePreviewCamera tilePreview;
+        public PreviewWidget preview;
+        public SceneConfig sceneConfig;
+        public TileEditor tileEditor;
 
         string lastHud = "";
         string lastScreen = "";
@@ -97,7 +100,8 @@ public static class SceneBuilder
         emulator.AddComponent<AudioSource>();
 
         Camera mainCamera = Shared<Camera>("MainCamera", root);
-        Shared<MainScreenBlit>(mainCamera.gameObject);
+        // The main screen's blit draws the game picture's texture through its material.
+        Shared<MainScreenBlit>(mainCamera.gameObject).sourceRenderTexture = new RenderTexture(256, 224, 0);
         Camera secondCamera = Child("SecondCamera", root).gameObject.AddComponent<Camera>();
         Transform previewRig = Child("PreviewRig", root);
         Camera previewCamera = Child("PreviewCamera", previewRig).gameObject.AddComponent<Camera>();
@@ -116,6 +120,9 @@ public static class SceneBuilder
         s.modAudioManager = Shared<ModAudioManager>("ModAudio", canvas);
         s.modAudioManager.gameObject.AddComponent<AudioSource>();
         s.materialEditor = Shared<MaterialEditor>("MaterialEditor", canvas);
+        s.preview = Shared<PreviewWidget>("Preview", s.materialEditor.transform);
+        s.sceneConfig = Overlay<SceneConfig>("SceneConfig", canvas);
+        s.tileEditor = Overlay<TileEditor>("TileEditor", canvas);
         Shared<VersionNo>("Version", canvas);
 
         s.menu = Shared<MainMenuManager>("MainMenu", canvas);
@@ -249,6 +256,46 @@ public static class SceneBuilder
             s.zOverlay.scales[i] = Child("Scale" + i, s.zOverlay.transform).gameObject.AddComponent<TMP_InputField>();
             s.zOverlay.toggles[i] = Child("Neutral" + i, s.zOverlay.transform).gameObject.AddComponent<Toggle>();
         }
+
+        // The input overlay: the global tab and two controller tabs, one row per input and slot
+        // (global inputs come before Up), and the hidden "press any key" prompt.
+        InputOverlay io = s.inputOverlay;
+        io.globalInputs = Child("GlobalInputs", io.transform).gameObject;
+        io.controllerInputs = Child("ControllerInputs", io.transform).gameObject;
+        io.tabs = new UITab[3];
+        for (int i = 0; i < io.tabs.Length; ++i)
+        {
+            io.tabs[i] = Child("Tab" + i, io.transform).gameObject.AddComponent<UITab>();
+        }
+        List<UIInputEntry> globalRows = new List<UIInputEntry>(), controllerRows = new List<UIInputEntry>();
+        foreach (ZInputSystem.GameInput gameInput in Enum.GetValues(typeof(ZInputSystem.GameInput)))
+        {
+            bool global = gameInput < ZInputSystem.GameInput.Up;
+            for (int slot = 0; slot < 2; ++slot)
+            {
+                UIInputEntry row = Child(gameInput + "." + slot, (global ? io.globalInputs : io.controllerInputs).transform).gameObject.AddComponent<UIInputEntry>();
+                row.gameInput = gameInput;
+                row.slot = slot;
+                (global ? globalRows : controllerRows).Add(row);
+            }
+        }
+        io.globalInputEntries = globalRows.ToArray();
+        io.controllerInputEntries = controllerRows.ToArray();
+        io.pressAnyPrompt = Child("PressAnyKey", io.transform).gameObject;
+        io.pressAnyPrompt.SetActive(false);
+
+        // The options overlay: one checkbox per option, the volume sliders, the resolution list
+        // whose row template sits in the list.
+        foreach (OptionsCheckbox.OptionType type in Enum.GetValues(typeof(OptionsCheckbox.OptionType)))
+        {
+            Child(type.ToString(), s.optionsOverlay.transform).gameObject.AddComponent<OptionsCheckbox>().optionType = type;
+        }
+        foreach (OptionsSlider.OptionType type in Enum.GetValues(typeof(OptionsSlider.OptionType)))
+        {
+            Child(type.ToString(), s.optionsOverlay.transform).gameObject.AddComponent<OptionsSlider>().optionType = type;
+        }
+        s.optionsOverlay.resControl = Child("Resolutions", s.optionsOverlay.transform).gameObject.AddComponent<ScrollViewControls>();
+        s.optionsOverlay.resControlEntry = Child("Resolution", s.optionsOverlay.resControl.transform).gameObject.AddComponent<ScrollViewControlEntry>();
         // The cheat list's row template is a list entry of the overlay's list.
         s.cheatOverlay.scrollViewControls = Child("CheatList", s.cheatOverlay.transform).gameObject.AddComponent<ScrollViewControls>();
         s.cheatOverlay.cheatEntry = Child("CheatEntry", s.cheatOverlay.scrollViewControls.transform).gameObject.AddComponent<CheatEntry>();
@@ -257,6 +304,34 @@ public static class SceneBuilder
         s.audioOverlay.scrollViewControls = Child("ReplaceList", s.audioOverlay.transform).gameObject.AddComponent<ScrollViewControls>();
         s.audioOverlay.replaceEntry = Child("ReplaceEntry", s.audioOverlay.scrollViewControls.transform).gameObject.AddComponent<AudioReplaceEntry>();
         s.audioOverlay.replaceEntry.gameObject.AddComponent<ScrollViewControlEntry>().controls = s.audioOverlay.scrollViewControls;
+
+        // The mod tools: two colour pickers that share the preview, the enhancement-mode switches,
+        // the tile editor's swatches; the templates they clone (a picker's swatch, a texture entry,
+        // a preview quad) are hidden.
+        s.materialEditor.colorPickers = new ColorPickerWidget[2];
+        for (int i = 0; i < 2; ++i)
+        {
+            ColorPickerWidget picker = Child("ColorPicker" + i, s.materialEditor.transform).gameObject.AddComponent<ColorPickerWidget>();
+            picker.colorWidget = Child("Color", picker.transform).gameObject.AddComponent<ColorWidget>();
+            picker.colorWidget.gameObject.SetActive(false);
+            s.materialEditor.colorPickers[i] = picker;
+        }
+        s.texturePicker.widget = Child("TextureEntry", s.texturePicker.transform).gameObject.AddComponent<TexturePickerWidget>();
+        s.texturePicker.widget.gameObject.SetActive(false);
+        s.tilePreview.tile = Child("Tile", s.tilePreview.transform).gameObject.AddComponent<PreviewCameraTile>();
+        s.tilePreview.tile.gameObject.SetActive(false);
+        ModData.EnhancementMode[] modes = (ModData.EnhancementMode[])Enum.GetValues(typeof(ModData.EnhancementMode));
+        s.sceneConfig.modeWidgets = new EnhancementModeWidget[modes.Length];
+        for (int i = 0; i < modes.Length; ++i)
+        {
+            s.sceneConfig.modeWidgets[i] = Child(modes[i].ToString(), s.sceneConfig.transform).gameObject.AddComponent<EnhancementModeWidget>();
+            s.sceneConfig.modeWidgets[i].mode = modes[i];
+        }
+        s.tileEditor.colorWidgets = new EditorColorWidget[4];
+        for (int i = 0; i < 4; ++i)
+        {
+            s.tileEditor.colorWidgets[i] = Child("Color" + i, s.tileEditor.transform).gameObject.AddComponent<EditorColorWidget>();
+        }
     }
 
     static T Overlay<T>(string name, Transform parent, bool isShared = false) where T : Component

@@ -64,6 +64,10 @@ public class AudioReplaceOverlay : MonoBehaviour
             replaceData.data.Add(a);
             a.InitDefault();
         }
+        while (dataSrc.audioReplaceData.Count < replaceData.data.Count)
+        {
+            dataSrc.audioReplaceData.Add(new AudioReplaceDataSrc());
+        }
         
         replaceEntry.gameObject.SetActive(false);
         RefreshList();

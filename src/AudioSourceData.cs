@@ -20,5 +20,5 @@ public class AudioSourceData
     public int highestPitch;
     public int numPlayed;
     public bool muted;
-    public List<AudioReplaceDataSrc> audioReplaceData;
+    public List<AudioReplaceDataSrc> audioReplaceData = new List<AudioReplaceDataSrc>();
 }

@@ -161,7 +161,7 @@ public class LoadGameOverlay : MonoBehaviour {
         }
 
         Color shortcutColor = new Color(0.85f, 0.85f, 1f);
-        string downloadsPath = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile) + @"\Downloads";
+        string downloadsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
         AddNewDirPath("[Downloads]", downloadsPath, ref idx, shortcutColor);
 
         string docPath = Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);

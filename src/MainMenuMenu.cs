@@ -5,6 +5,7 @@ public class MainMenuMenu : MonoBehaviour
     public MainMenuMenuEntry[] entries;
     int _curEntry;
     bool _entryEnabled = true;
+    bool _overlayWasOpen;
 
     void OnEnable()
     {
@@ -64,7 +65,10 @@ public class MainMenuMenu : MonoBehaviour
 
     void Update()
     {
-        if (MainMenuManager.Instance.IsInputDisabled() || !_entryEnabled || entries.Length == 0)
+        // A key that closed an overlay this frame is the overlay's: read none until a frame without one.
+        bool overlayWasOpen = _overlayWasOpen;
+        _overlayWasOpen = MainMenuManager.Instance.IsInputDisabled();
+        if (overlayWasOpen || _overlayWasOpen || !_entryEnabled || entries.Length == 0)
             return;
         // While the selected entry's sub-menu has the focus, the sub-menu navigates instead.
         MainMenuMenu subMenu = entries[_curEntry].attachedSubMenu;

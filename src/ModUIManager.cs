@@ -31,6 +31,12 @@ public class ModUIManager : MonoBehaviour
         dirty = true;
     }
 
+    // While sprite accumulation is on, each frame's sprites are added to it.
+    void Update()
+    {
+        mainMenuManager.uiInterface.LogSpriteAccIfOn();
+    }
+
     public void ShowLayer(int layerNo)
     {
         tilePreviewCamera.SetupTiles(layerNo);

@@ -45,7 +45,7 @@ namespace UnityEngine.Networking
         {
             try
             {
-                using (HttpResponseMessage response = await client.GetAsync(url))
+                using (HttpResponseMessage response = await client.GetAsync(Rebase(url)))
                 {
                     downloadHandler.data = await response.Content.ReadAsByteArrayAsync();
                     if (response.IsSuccessStatusCode)
@@ -64,6 +64,14 @@ namespace UnityEngine.Networking
                 error = e.Message;
                 result = Result.ConnectionError;
             }
+        }
+
+        // Stand-in setting: when the environment variable EMU_WEB_BASE names a base such as
+        // http://127.0.0.1:8080, it replaces every request's scheme, host and port (there is no network here).
+        private static string Rebase(string uri)
+        {
+            string webBase = Environment.GetEnvironmentVariable("EMU_WEB_BASE");
+            return string.IsNullOrEmpty(webBase) ? uri : webBase.TrimEnd('/') + new Uri(uri).PathAndQuery;
         }
 
         public void Dispose()

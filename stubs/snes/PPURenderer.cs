@@ -20,6 +20,8 @@ public class PPURenderer : MonoBehaviour
     public bool disableObj;
 
     private TileTextureGen _tileTextureGen;
+    // The generator it drives, for a look at its textures and materials.
+    public TileTextureGen tileTextureGen { get { return _tileTextureGen; } }
     private Crc32 _crc32 = new Crc32();
 
     private static readonly int[][] kBGBits =
