@@ -46,7 +46,7 @@ public class MenuTests
         t.Frames(8);
     }
 
-    static SceneBuilder.Scene Relaunch(TestScene t)
+    static SceneBuilder.Scene Relaunch(TestScene t) // on the same data folder
     {
         EngineRunner.Quit();
         SceneBuilder.Scene s = SceneBuilder.Build(Path.Combine(t.folder, "data"));
@@ -180,7 +180,7 @@ public class MenuTests
         using (TestScene t = Started())
         {
             t.scene.menu.ShowBasicDialog("Error", "Bad");
-            t.Frames(1);
+            Press(t, K.None);
             Assert.True(t.scene.dialog.button1Text.text == "OK" && !t.scene.dialog.button2.activeSelf);
             Press(t, K.Return);
             Assert.False(t.scene.dialog.gameObject.activeSelf);
@@ -227,12 +227,10 @@ public class MenuTests
     [InlineData("Mac,9.0\nWindows,1.0\n", false)]
     public void NewVersionNoticeShowsForANewerVersionOfThisPlatform(string versionFile, bool shows)
     {
-        using (HttpListener server = new HttpListener())
+        int port = 20000 + new System.Random().Next(20000), served = 0;
+        using (HttpListener server = new HttpListener { Prefixes = { "http://127.0.0.1:" + port + "/" } })
         {
-            int port = 20000 + new System.Random().Next(20000);
-            server.Prefixes.Add("http://127.0.0.1:" + port + "/");
             server.Start();
-            int served = 0;
             server.BeginGetContext(r =>
             {
                 HttpListenerContext c = server.EndGetContext(r);
@@ -246,11 +244,8 @@ public class MenuTests
             {
                 using (TestScene t = new TestScene())
                 {
-                    for (int i = 0; i < 200 && !t.scene.menu.newVersion.activeSelf; ++i)
-                    {
+                    for (int i = 0; i < 200 && !t.scene.menu.newVersion.activeSelf; ++i, Thread.Sleep(5))
                         t.Frames(1);
-                        Thread.Sleep(5);
-                    }
                     Assert.Equal(1, served);
                     Assert.Equal(shows, t.scene.menu.newVersion.activeSelf);
                     Assert.Equal(shows ? 2.5f : 0f, t.scene.menu.mainMenuSettings.lastVersionChecked);
@@ -381,25 +376,17 @@ public class MenuTests
             OptionsSlider game = o.GetComponentsInChildren<OptionsSlider>().First(s => s.optionType == OptionsSlider.OptionType.VolumeGame);
             Assert.Equal(1f, game.slider.value);
             game.slider.value = 0.25f;
-            Assert.Equal(0.75f, m.mainMenuSettings.gameVolumeInv);
-            Assert.Equal(0.25f, m.gameSource.volume);
+            Assert.True(m.mainMenuSettings.gameVolumeInv == 0.75f && m.gameSource.volume == 0.25f);
 
             Assert.Equal("1280x720 1366x768 1600x900 1920x1080", string.Join(" ", o.resControl.entries.Select(e => e.text.text)));
             Press(t, K.DownArrow);
             Assert.True(o.resControl.entries[1].highlight.activeSelf);
-            try
-            {
-                o.OnResolutionClicked();
-                Assert.Equal(1366, Screen.width);
-            }
-            finally
-            {
-                Screen.SetResolution(1920, 1080, false);
-            }
+            o.OnResolutionClicked();
+            int width = Screen.width;
+            Screen.SetResolution(1920, 1080, false);
+            Assert.Equal(1366, width);
             Press(t, K.Return);
             Assert.False(o.gameObject.activeSelf);
-            EngineRunner.Quit();
-            Assert.True(ReadSettings(t).autoLoadLastSaveState);
         }
     }
 

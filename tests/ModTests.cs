@@ -1,0 +1,328 @@
+#pragma warning disable SYSLIB0011
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
+using Unity.Mathematics;
+using UnityEngine;
+using Xunit;
+using static ModData;
+
+public class ModTests
+{
+    const string Title = "MOD TEST GAME";
+    // Two BRR blocks (range 12, filter 0): samples 1..7,0 (x4096) then silence, ending the sample.
+    static readonly byte[] Sample = { 0xC0, 0x12, 0x34, 0x56, 0x70, 0, 0, 0, 0, 0xC1, 0, 0, 0, 0, 0, 0, 0, 0 };
+
+    static uint Crc(byte[] b) => new Crc32().ComputeChecksum(b);
+    static readonly uint ZeroPalette = Crc(new byte[32]);
+
+    // A mod with a global scene (overclock 1.5), a scene whose palettes are not on screen and one
+    // detected by its second palette list (the all-zero palettes after power-on) with wide borders.
+    static ModData MakeMod()
+    {
+        ModData mod = new ModData();
+        mod.sceneData.Add(new SceneData { sceneName = "Global", globalMaterialScene = true, sceneInfo = new SceneInfo { overclockRatio = 1.5f } });
+        mod.sceneData.Add(new SceneData { sceneName = "Other", palDetectCRCValues = new List<List<uint>> { new List<uint> { ZeroPalette, 0x1234 } } });
+        mod.sceneData.Add(new SceneData { sceneName = "Boss", palDetectCRCValues = new List<List<uint>> { new List<uint> { 0x1234 }, new List<uint> { ZeroPalette } },
+            wideScreenLengths = new List<int> { 0, 10 }, wideScreenFadeOut = 0.25f });
+        mod.tileUVModData.Add(7, new TileUVModData { width = 1, height = 1, pixels = new float[] { 0.5f, 0, 0, 1 } });
+        mod.tile3DModData.Add(9, new Tile3DModData { vertices = new float[] { 0, 0, 0, 1, 0, 0, 0, 1, 0 }, normals = new float[9], uv = new float[6], triangles = new[] { 0, 1, 2 } });
+        return mod;
+    }
+
+    // A scene whose Resources hold the mod file and whose mod list names it by the title's CRC.
+    static TestScene WithMod(ModData mod)
+    {
+        TestScene t = new TestScene();
+        string res = Directory.CreateDirectory(Path.Combine(t.folder, "res")).FullName;
+        using (FileStream f = File.Create(Path.Combine(res, "TestMod.bytes")))
+        {
+            new BinaryFormatter().Serialize(f, mod);
+        }
+        EngineRunner.ResourcesFolder = res;
+        uint crc = Crc(System.Text.Encoding.UTF8.GetBytes(Title.PadRight(21)));
+        t.scene.executor.modLoadData.modInfo.Add(new ModLoadData.ModInfo { titleCRC = new List<uint> { 1, crc }, resourceName = "TestMod" });
+        return t;
+    }
+
+    // Keys a voice on as the sound program does: sample directory, sample in sound RAM, voice registers.
+    static DSPAudio.VoiceState KeyOn(TestScene t, int voice, int pitch, byte adsr = 0x8F)
+    {
+        DSPAudio dsp = t.scene.executor.DSPAudioCore;
+        byte[] ram = t.scene.executor.CPUCoreSPC700.GetSPC700Memory();
+        new byte[] { 0x00, 0x10, 0x00, 0x10 }.CopyTo(ram, 0x200);
+        Sample.CopyTo(ram, 0x1000);
+        dsp.WriteRegister(0x5D, 0x02);
+        int[] regs = { pitch & 0xFF, pitch >> 8, 0, adsr }; // pitch, sample number 0, ADSR1
+        for (int i = 0; i < 4; i++)
+        {
+            dsp.WriteRegister(voice * 16 + 2 + i, (byte)regs[i]);
+        }
+        dsp.WriteRegister(0x4C, (byte)(1 << voice));
+        DSPAudio.SaveStateData s = new DSPAudio.SaveStateData();
+        s.Init();
+        dsp.SaveData(s);
+        return s.voices[voice];
+    }
+
+    static (uint2, AudioSourceData) Captured() => MainMenuManager.Instance.modProject.audioSources.Select(p => (p.Key, p.Value)).Single();
+
+    static List<AudioReplace> Replacements() => MainMenuManager.Instance.modData.audioReplaceData[Captured().Item1].data;
+
+    static List<AudioReplaceEntry> Entries(TestScene t) => t.scene.audioOverlay.scrollViewControls.entries.Select(e => e.GetComponent<AudioReplaceEntry>()).ToList();
+
+    // Loads a game without a mod, captures the sample once and opens the overlay on it.
+    static TestScene OverlayOnCapturedSample()
+    {
+        TestScene t = new TestScene();
+        t.LoadRom(Roms.Image(title: Title));
+        t.scene.modAudioManager.ToggleAudioCapture();
+        KeyOn(t, 0, 0x1000);
+        t.scene.modAudioManager.OpenAudioReplace(Captured().Item1);
+        return t;
+    }
+
+    [Fact]
+    public void ModForTheTitleCrcIsStarredLoadedDetectedAndRestoredFromAState()
+    {
+        using (TestScene t = WithMod(MakeMod()))
+        {
+            t.Frames(1);
+            string rom = Roms.Write(Directory.CreateDirectory(Path.Combine(t.folder, "roms")).FullName, "game.sfc", Roms.Image(title: Title));
+            Roms.Write(Path.GetDirectoryName(rom), "other.sfc", Roms.Image(title: "PLAIN GAME"));
+            t.scene.menu.mainMenuSettings.loadPath = Path.GetDirectoryName(rom);
+            t.scene.loadOverlay.gameObject.SetActive(true);
+            t.Frames(1);
+            LoadGameEntry[] listed = t.scene.loadOverlay.GetComponentsInChildren<LoadGameEntry>().Where(e => e.gameObject.activeSelf && e.GetFilenameWithPath().EndsWith(".sfc")).ToArray();
+            Assert.Equal(2, listed.Length);
+            Assert.All(listed, e => Assert.Equal(e.GetFilename() == "game", e.starred.sprite == e.starOn));
+
+            t.scene.menu.LoadGame(rom);
+            t.Frames(1);
+            ModData mod = t.scene.executor.modData;
+            Assert.Equal(0.5f, mod.tileUVModData[7].uvModTexture.GetPixels()[0].r, 2);
+            Assert.Equal(new Vector3(1, 0, 0), mod.tile3DModData[9].meshData.vertices[1]);
+            Assert.Equal("Boss", t.scene.ui.GetCurSceneData().sceneName);
+            Assert.Equal(1.5f, t.scene.executor.clockSpeedRatio);
+
+            // A save state renders the main camera (its blit fades the borders) and keeps the scene's name.
+            t.scene.ui.SaveState();
+            Assert.Equal(0.75f, t.scene.menu.mainCamera.GetComponent<MainScreenBlit>().blitMaterial.GetFloat("_WideScreenFade"), 3);
+            t.scene.ui.SetCurrentScene("Other");
+            t.scene.ui.LoadState();
+            Assert.Same(mod.sceneData[2], t.scene.ui.GetCurSceneData());
+        }
+    }
+
+    [Fact]
+    public void GameSettingsSwitchOffOverclockAndBorderFade()
+    {
+        using (TestScene t = WithMod(MakeMod()))
+        {
+            t.LoadRom(Roms.Image(title: Title));
+            t.scene.menu.GetGameSettings().disEnhanceOC = t.scene.menu.GetGameSettings().disEnhanceBorder = true;
+            t.Frames(1);
+            Assert.Equal(1.0f, t.scene.executor.clockSpeedRatio);
+            t.scene.menu.mainCamera.Render();
+            Assert.Equal(1f, t.scene.menu.mainCamera.GetComponent<MainScreenBlit>().blitMaterial.GetFloat("_WideScreenFade"));
+        }
+    }
+
+    [Fact]
+    public void CaptureRecordsEachSampleOnceWithItsValuesAndAMutedSourceMutesTheVoice()
+    {
+        using (TestScene t = new TestScene())
+        {
+            t.LoadRom(Roms.Image(title: Title));
+            KeyOn(t, 0, 0x1000);
+            Assert.Null(MainMenuManager.Instance.modProject);
+            t.scene.modAudioManager.ToggleAudioCapture();
+            KeyOn(t, 0, 0x1000);
+            KeyOn(t, 1, 0x0800, 0x9A);
+            KeyOn(t, 2, 0x1000);
+            AudioSourceData src = Captured().Item2;
+            Assert.Equal(Sample, src.brrData);
+            Assert.Equal(new[] { 0x1000, 0x0800 }, src.pitchesPlayed);
+            Assert.Equal((3, 0x0800, 0x1000), (src.numPlayed, src.lowestPitch, src.highestPitch));
+            Assert.Equal(new[] { 0x8F, 0x9A }, src.adsr1);
+            Assert.Equal((0xFFC0, 0xEF), (Assert.Single(src.spcPCValues), Assert.Single(src.spcSPValues)));
+            src.muted = true;
+            Assert.Equal(DSPAudio.VoiceModState.Mute, KeyOn(t, 3, 0x1000).mod_state);
+            t.scene.modAudioManager.ToggleAudioCapture();
+            KeyOn(t, 0, 0x1000);
+            Assert.Equal(4, src.numPlayed);
+            t.LoadRom(Roms.Image(title: Title));
+            Assert.Null(MainMenuManager.Instance.modProject);
+        }
+    }
+
+    [Theory]
+    [InlineData("none", true)]
+    [InlineData("adsr", false)]
+    [InlineData("pc", false)]
+    [InlineData("sp", false)]
+    [InlineData("pitch", false)]
+    [InlineData("scene", false)]
+    [InlineData("sceneNoCurrent", true)]
+    [InlineData("disabled", false)]
+    public void AReplacementAppliesOnlyWhenItsRangeAndFiltersMatch(string mismatch, bool applied)
+    {
+        using (TestScene t = OverlayOnCapturedSample())
+        {
+            AudioReplace r = Replacements()[0];
+            r.audioData = new short[] { 1, 2, 3 };
+            r.sampleRate = 16000;
+            r.pitchAdj = 12;
+            r.adsrFilters.Add(mismatch == "adsr" ? 0x11 : 0x8F);
+            r.spcPCFilters.Add(mismatch == "pc" ? 0x1234 : 0xFFC0);
+            r.spcSPFilters.Add(mismatch == "sp" ? 0x10 : 0xEF);
+            r.minPitchDet = mismatch == "pitch" ? 0x1001 : 0x1000;
+            r.sceneFilters.Add("Boss");
+            if (mismatch != "sceneNoCurrent")
+            {
+                MainMenuManager.Instance.modData.sceneData.Add(new SceneData { sceneName = mismatch == "scene" ? "Other" : "Boss" });
+                t.scene.ui.SetCurrentScene(mismatch == "scene" ? "Other" : "Boss");
+            }
+            t.scene.menu.GetGameSettings().disEnhanceAudio = mismatch == "disabled";
+            DSPAudio.VoiceState v = KeyOn(t, 0, 0x1000);
+            Assert.Equal(applied ? DSPAudio.VoiceModState.Modify : DSPAudio.VoiceModState.None, v.mod_state);
+            if (applied)
+            {
+                Assert.Same(r.audioData, v.mod_wave_data);
+                Assert.Equal(1.0f, v.mod_wave_pitch, 3);
+            }
+        }
+    }
+
+    [Fact]
+    public void OverlayListsAddsDeletesAndWritesEditedFieldsBack()
+    {
+        using (TestScene t = OverlayOnCapturedSample())
+        {
+            AudioReplaceOverlay overlay = t.scene.audioOverlay;
+            List<AudioReplace> data = Replacements();
+            Assert.Equal("PC: FFC0 ", overlay.pcText.text);
+            overlay.NewEntry();
+            Assert.Equal(2, Entries(t).Count);
+            AudioReplaceEntry e = Entries(t)[1];
+            e.minPitch.text = "16";
+            e.pitchAdj.text = "-2.5";
+            e.adsrFilters.text = "a 8f";
+            e.pcFilters.text = "0x1F";
+            e.sceneFilters.text = " Boss  Town ";
+            e.UpdateText();
+            Assert.Equal((16, -2.5f), (data[1].minPitchDet, data[1].pitchAdj));
+            Assert.Equal(new[] { 0x0A, 0x8F }, data[1].adsrFilters);
+            Assert.Equal(new[] { "Boss", "Town" }, data[1].sceneFilters);
+            Assert.Equal(("0A 8F", "001F"), (e.adsrFilters.text, e.pcFilters.text));
+
+            // Reopening lists the saved entries; deleting the selected one drops it from both lists.
+            t.scene.modAudioManager.OpenAudioReplace(Captured().Item1);
+            Assert.Equal("16", Entries(t)[1].minPitch.text);
+            overlay.scrollViewControls.OnSelected(0);
+            overlay.DelEntry();
+            Assert.Equal(16, Assert.Single(data).minPitchDet);
+            Assert.Single(Captured().Item2.audioReplaceData);
+            Assert.Single(Entries(t));
+        }
+    }
+
+    [Fact]
+    public void OverlayOnAFreshCaptureListsTheLoadedModsReplacements()
+    {
+        uint2 hash;
+        using (TestScene first = OverlayOnCapturedSample())
+        {
+            hash = Captured().Item1;
+        }
+        ModData mod = MakeMod();
+        mod.audioReplaceData.Add(hash, new AudioReplaceData { data = new List<AudioReplace> { new AudioReplace(), new AudioReplace() } });
+        mod.audioReplaceData[hash].data.ForEach(r => r.InitDefault());
+        using (TestScene t = WithMod(mod))
+        {
+            t.LoadRom(Roms.Image(title: Title));
+            t.scene.modAudioManager.ToggleAudioCapture();
+            KeyOn(t, 0, 0x1000);
+            t.scene.modAudioManager.OpenAudioReplace(hash);
+            Assert.Equal(2, Entries(t).Count);
+            Assert.Equal(2, Captured().Item2.audioReplaceData.Count);
+        }
+    }
+
+    [Fact]
+    public void AStereoWavIsImportedThroughTheOpenOverlayLoopedBlendedAndReplacesTheSample()
+    {
+        using (TestScene t = OverlayOnCapturedSample())
+        {
+            string dir = Directory.CreateDirectory(Path.Combine(t.folder, "wav")).FullName;
+            AudioClip clip = AudioClip.Create("kick", 8, 2, 22050, false);
+            clip.SetData(Enumerable.Range(0, 16).Select(i => i % 2 == 1 ? -1f : i / 16f).ToArray(), 0);
+            File.WriteAllBytes(Path.Combine(dir, "kick.wav"), WavUtility.FromAudioClip(clip));
+            t.scene.menu.mainMenuSettings.loadPath = dir;
+            AudioReplaceEntry e = Entries(t)[0];
+            e.ImportAudio();
+            t.Frames(1, KeyCode.Return);
+            AudioReplace r = Replacements()[0];
+            short[] raw = r.audioData.ToArray();
+            Assert.Equal(8, raw.Length);
+            Assert.All(raw.Select((s, i) => s - i * 4096), d => Assert.InRange(d, -3, 0));
+            Assert.Equal((22050, -1), (r.sampleRate, r.loopPoint));
+            Assert.Equal("[8] kick", e.audioName.text);
+
+            e.loopToggle.isOn = true;
+            e.EnvToggleSet();
+            e.loopOfs.text = "4";
+            e.loopBlend.text = "2";
+            e.UpdateText();
+            Assert.Equal(raw.Take(7).Append((short)((raw[7] + raw[3]) / 2)), r.audioData);
+            e.loopBlend.text = "5";
+            e.UpdateText();
+            Assert.Equal(raw, r.audioData);
+
+            DSPAudio.VoiceState v = KeyOn(t, 0, 0x1000);
+            Assert.Equal((DSPAudio.VoiceModState.Modify, 4), (v.mod_state, v.mod_loop_point));
+            Assert.Same(r.audioData, v.mod_wave_data);
+        }
+    }
+
+    [Fact]
+    public void TheDecodedSampleIsDrawnPlayedAndExportedAndAReplacementPlayed()
+    {
+        using (TestScene t = OverlayOnCapturedSample())
+        {
+            AudioReplaceOverlay overlay = t.scene.audioOverlay;
+            Color[] wave = ((Texture2D)overlay.waveImage.texture).GetPixels();
+            Assert.Equal((Color.white, Color.black), (wave[0 + 18 * 512], wave[0]));
+            Assert.Equal(Color.white, wave[6 + 127 * 512]);
+
+            overlay.PlayAudio();
+            float[] buffer = new float[8];
+            MethodInfo callback = typeof(ModAudioManager).GetMethod("OnAudioFilterRead", BindingFlags.Instance | BindingFlags.NonPublic);
+            callback.Invoke(t.scene.modAudioManager, new object[] { buffer, 2 });
+            Assert.Equal(new[] { 0.0625f, 0.0625f, 0.0625f, 0.0625f, 0.125f, 0.125f }, buffer.Take(6));
+            t.Frames(1);
+            callback.Invoke(t.scene.modAudioManager, new object[] { buffer = new float[8], 2 });
+            Assert.All(buffer, s => Assert.Equal(0f, s));
+
+            AudioReplace r = Replacements()[0];
+            r.audioData = new short[] { 100, 200, 300 };
+            r.pitchAdj = 12;
+            Entries(t)[0].PlayAudio();
+            AudioSource source = t.scene.modAudioManager.GetComponent<AudioSource>();
+            Assert.True(source.isPlaying);
+            Assert.Equal((3, 32000), (source.clip.samples, source.clip.frequency));
+            Assert.Equal(2f, source.pitch, 3);
+            Entries(t)[0].PlayAudio();
+            Assert.False(source.isPlaying);
+
+            t.scene.menu.mainMenuSettings.loadPath = t.folder;
+            overlay.Export();
+            AudioClip exported = WavUtility.ToAudioClip(Path.Combine(t.folder, Captured().Item2.audioName + ".wav"));
+            exported.GetData(buffer, 0);
+            Assert.Equal((32, 1, 32000), (exported.samples, exported.channels, exported.frequency));
+            Assert.Equal(28672 / 32767f, buffer[6], 3);
+        }
+    }
+}
