@@ -40,7 +40,7 @@ public static class SceneBuilder
         public TileEditor tileEditor;
 
         string lastHud = "";
-        string lastScreen = "";
+        string lastScreen;
 
         // Prints what a person would see change: the HUD text and the open dialogs.
         public void ReportScreen(TextWriter output)
@@ -115,7 +115,6 @@ public static class SceneBuilder
         ((RectTransform)canvas).sizeDelta = new Vector2(1920, 1080);
 
         s.hud = Shared<GameStateUI>("HUD", canvas);
-        s.widgetManager = Shared<WidgetManager>("Widgets", canvas);
         s.modUIManager = Shared<ModUIManager>("ModUI", canvas);
         s.modAudioManager = Shared<ModAudioManager>("ModAudio", canvas);
         s.modAudioManager.gameObject.AddComponent<AudioSource>();
@@ -126,6 +125,8 @@ public static class SceneBuilder
         Shared<VersionNo>("Version", canvas);
 
         s.menu = Shared<MainMenuManager>("MainMenu", canvas);
+        // The HUD widgets (rewind, history timeline) show with the menu and refresh when it opens.
+        s.widgetManager = Shared<WidgetManager>("Widgets", s.menu.transform);
         s.menu.mainCamera = mainCamera;
         s.menu.secondCamera = secondCamera;
         s.menu.previewCamera = previewCamera;
@@ -167,6 +168,7 @@ public static class SceneBuilder
 
         BuildMenu(s);
         BuildOverlays(s);
+        BuildSlotGrids(s);
 
         List<Component> all = new List<Component>();
         foreach (Component c in s.root.GetComponentsInChildren<Component>(true))
@@ -332,6 +334,24 @@ public static class SceneBuilder
         {
             s.tileEditor.colorWidgets[i] = Child("Color" + i, s.tileEditor.transform).gameObject.AddComponent<EditorColorWidget>();
         }
+    }
+
+    // The slot overlay's cell templates are entries of their grids.
+    static void BuildSlotGrids(Scene s)
+    {
+        s.slotOverlay.saveSlotControls = Child("SlotGrid", s.slotOverlay.transform).gameObject.AddComponent<GridScrollViewControls>();
+        s.slotOverlay.favoritesControls = Child("FavoriteGrid", s.slotOverlay.transform).gameObject.AddComponent<GridScrollViewControls>();
+        s.slotOverlay.widget = SlotCell("SlotCell", s.slotOverlay.saveSlotControls);
+        s.slotOverlay.widgetLocked = SlotCell("FavoriteCell", s.slotOverlay.favoritesControls);
+    }
+
+    static SaveStateSlotWidget SlotCell(string name, GridScrollViewControls grid)
+    {
+        SaveStateSlotWidget cell = Child(name, grid.transform).gameObject.AddComponent<SaveStateSlotWidget>();
+        cell.scrollEntry = cell.gameObject.AddComponent<GridScrollViewControlEntry>();
+        cell.scrollEntry.controls = grid;
+        cell.scrollEntry.rect = (RectTransform)cell.transform;
+        return cell;
     }
 
     static T Overlay<T>(string name, Transform parent, bool isShared = false) where T : Component

@@ -484,7 +484,7 @@ public class MasterExecutor : MonoBehaviour
             rewPtr += mainMenuSettingsLocal.numRewindFrames;
         }
         _curRewindPtr = rewPtr;
-        _numRewinds -= rewFrame;
+        _numRewinds -= rewFrame + 1;
 
         _rewindStates[rewPtr].LoadState(uiInterface);
         uiInterface.LoadNewGame();

@@ -87,7 +87,7 @@ public class SaveStateSelectOverlay : MonoBehaviour
         // Slot" entry; with no saves only slot 0 appears.
         do
         {
-            // If reading a slot throws, idx does not advance and the loop stays on that slot.
+            // A slot that cannot be read is skipped.
             try
             {
                 (string, System.DateTime, Texture2D) saveData = uiInterface.GetSaveSlotData(idx.ToString());
@@ -108,7 +108,7 @@ public class SaveStateSelectOverlay : MonoBehaviour
             }
             catch
             {
-                
+                idx++;
             }
         } while (foundSaveStates);
         idx = 0;
