@@ -170,12 +170,7 @@ public static class SceneBuilder
         BuildOverlays(s);
         BuildSlotGrids(s);
 
-        List<Component> all = new List<Component>();
         foreach (Component c in s.root.GetComponentsInChildren<Component>(true))
-        {
-            all.Add(c);
-        }
-        foreach (Component c in all)
         {
             Fill(c, 0);
         }

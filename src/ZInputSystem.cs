@@ -32,7 +32,6 @@ public class ZInputSystem : MonoBehaviour
     public TouchManager _touchManager;
 
     bool _inputBoxSelected;
-    Dictionary<int, Vector2> _rumble = new Dictionary<int, Vector2>();
 
     void Awake()
     {
@@ -289,10 +288,9 @@ public class ZInputSystem : MonoBehaviour
         return false;
     }
 
-    // No rumble device is present; the last requested strengths are kept per controller.
+    // No rumble device is present.
     public void SetRumble(int controllerNo, float lowFrequency, float highFrequency)
     {
-        _rumble[controllerNo] = new Vector2(lowFrequency, highFrequency);
     }
 
     public void OnInputBoxSelected()

@@ -52,44 +52,14 @@ namespace UnityEngine
             return name + " (" + GetType().FullName + ")";
         }
 
-        public static Object Instantiate(Object original)
-        {
-            return EngineRunner.Clone(original, null, true);
-        }
-
-        public static Object Instantiate(Object original, Transform parent)
-        {
-            return EngineRunner.Clone(original, parent, false);
-        }
-
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-        {
-            return EngineRunner.Clone(original, parent, instantiateInWorldSpace);
-        }
-
-        public static T Instantiate<T>(T original) where T : Object
-        {
-            return (T)EngineRunner.Clone(original, null, true);
-        }
-
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
-            return (T)EngineRunner.Clone(original, parent, false);
-        }
-
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object
-        {
-            return (T)EngineRunner.Clone(original, parent, worldPositionStays);
+            return (T)EngineRunner.Clone(original, parent);
         }
 
         public static void Destroy(Object obj)
         {
             EngineRunner.QueueDestroy(obj);
-        }
-
-        internal Object ShallowCopy()
-        {
-            return (Object)MemberwiseClone();
         }
     }
 
@@ -98,14 +68,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         internal bool _activeSelf = true;
         private Transform _transform;
-
-        public GameObject() : this("New Game Object")
-        {
-        }
-
-        public GameObject(string name) : this(name, new Type[0])
-        {
-        }
 
         public GameObject(string name, params Type[] components)
         {
@@ -230,11 +192,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public T[] GetComponentsInChildren<T>()
-        {
-            return GetComponentsInChildren<T>(false);
-        }
-
         public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             List<T> list = new List<T>();
@@ -278,16 +235,6 @@ namespace UnityEngine
         public T GetComponent<T>()
         {
             return _gameObject.GetComponent<T>();
-        }
-
-        public Component GetComponent(Type type)
-        {
-            return _gameObject.GetComponent(type);
-        }
-
-        public T[] GetComponents<T>()
-        {
-            return _gameObject.GetComponents<T>();
         }
 
         public T[] GetComponentsInChildren<T>()
@@ -376,11 +323,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return _parent; }
-        }
-
-        public void SetParent(Transform p)
-        {
-            SetParent(p, true);
         }
 
         public void SetParent(Transform p, bool worldPositionStays)

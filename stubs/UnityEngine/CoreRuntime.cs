@@ -14,7 +14,6 @@ namespace UnityEngine
     {
         public static bool QuitRequested { get; internal set; }
         public static string ResourcesFolder { get; set; }
-        public static Vector3 MousePosition { get; set; }
 
         private static readonly List<GameObject> objects = new List<GameObject>();
         private static readonly List<Object> pendingDestroys = new List<Object>();
@@ -99,7 +98,6 @@ namespace UnityEngine
             Time.time = 0f;
             Input.NextFrame(new KeyCode[0]);
             Input.NextFrame(new KeyCode[0]);
-            MousePosition = Vector3.zero;
         }
 
         internal static void Register(GameObject go)
@@ -323,17 +321,11 @@ namespace UnityEngine
             c.destroyed = true;
         }
 
-        internal static Object Clone(Object original, Transform parent, bool worldPositionStays)
+        // Copies the object's hierarchy; a clone without a parent keeps the original's place and size in the world.
+        internal static Object Clone(Object original, Transform parent)
         {
             Dictionary<object, object> map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
-            GameObject source = original is Component comp ? comp.gameObject : original as GameObject;
-            if (source == null)
-            {
-                Object copy = original.ShallowCopy();
-                CopyFields(original, copy, map);
-                copy.name = original.name + "(Clone)";
-                return copy;
-            }
+            GameObject source = original is Component comp ? comp.gameObject : (GameObject)original;
             GameObject clone;
             cloning++;
             try
@@ -351,12 +343,10 @@ namespace UnityEngine
                     t._parent = parent;
                     parent.children.Add(t);
                 }
-                if (parent == null || worldPositionStays)
+                else
                 {
                     t.position = source.transform.position;
                     t._localScale = source.transform.lossyScale;
-                    if (parent != null)
-                        t._localScale = new Vector3(t._localScale.x / parent.lossyScale.x, t._localScale.y / parent.lossyScale.y, t._localScale.z / parent.lossyScale.z);
                 }
             }
             finally
@@ -533,14 +523,10 @@ namespace UnityEngine
             return held.Contains(key) && !previous.Contains(key);
         }
 
-        public static bool GetKeyUp(KeyCode key)
-        {
-            return !held.Contains(key) && previous.Contains(key);
-        }
-
+        // There is no mouse.
         public static Vector3 mousePosition
         {
-            get { return EngineRunner.MousePosition; }
+            get { return Vector3.zero; }
         }
     }
 
@@ -886,7 +872,6 @@ namespace UnityEngine
     {
         ExclusiveFullScreen = 0,
         FullScreenWindow = 1,
-        MaximizedWindow = 2,
         Windowed = 3
     }
 
@@ -930,8 +915,7 @@ namespace UnityEngine
 
     public enum CursorMode
     {
-        Auto = 0,
-        ForceSoftware = 1
+        Auto = 0
     }
 
     public static class Cursor

@@ -38,23 +38,10 @@ namespace UnityEngine.EventSystems
         void OnPointerClick(PointerEventData eventData);
     }
 
-    public interface ISelectHandler : IEventSystemHandler
-    {
-        void OnSelect(BaseEventData eventData);
-    }
-
-    public interface IDeselectHandler : IEventSystemHandler
-    {
-        void OnDeselect(BaseEventData eventData);
-    }
-
     public class BaseEventData
     {
-        public EventSystem eventSystem { get; private set; }
-
         public BaseEventData(EventSystem eventSystem)
         {
-            this.eventSystem = eventSystem;
         }
     }
 
@@ -62,9 +49,7 @@ namespace UnityEngine.EventSystems
     {
         public enum InputButton
         {
-            Left = 0,
-            Right = 1,
-            Middle = 2
+            Left = 0
         }
 
         public InputButton button { get; set; }
@@ -76,37 +61,10 @@ namespace UnityEngine.EventSystems
         }
     }
 
+    // The scene has no event system: current stays null.
     public class EventSystem : MonoBehaviour
     {
         public static EventSystem current { get; set; }
-
-        public GameObject currentSelectedGameObject { get; private set; }
-
-        void OnEnable()
-        {
-            current = this;
-        }
-
-        void OnDisable()
-        {
-            if (current == this)
-            {
-                current = null;
-            }
-        }
-
-        // The old selection gets OnDeselect, then the new one OnSelect.
-        public void SetSelectedGameObject(GameObject selected)
-        {
-            if (selected == currentSelectedGameObject)
-            {
-                return;
-            }
-            BaseEventData data = new BaseEventData(this);
-            ExecuteEvents.Execute(currentSelectedGameObject, data, ExecuteEvents.deselectHandler);
-            currentSelectedGameObject = selected;
-            ExecuteEvents.Execute(currentSelectedGameObject, data, ExecuteEvents.selectHandler);
-        }
     }
 
     public static class ExecuteEvents
@@ -114,13 +72,6 @@ namespace UnityEngine.EventSystems
         public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
 
         public static EventFunction<IPointerEnterHandler> pointerEnterHandler { get; } = (handler, eventData) => handler.OnPointerEnter((PointerEventData)eventData);
-        public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (handler, eventData) => handler.OnPointerExit((PointerEventData)eventData);
-        public static EventFunction<IPointerMoveHandler> pointerMoveHandler { get; } = (handler, eventData) => handler.OnPointerMove((PointerEventData)eventData);
-        public static EventFunction<IPointerDownHandler> pointerDownHandler { get; } = (handler, eventData) => handler.OnPointerDown((PointerEventData)eventData);
-        public static EventFunction<IPointerUpHandler> pointerUpHandler { get; } = (handler, eventData) => handler.OnPointerUp((PointerEventData)eventData);
-        public static EventFunction<IPointerClickHandler> pointerClickHandler { get; } = (handler, eventData) => handler.OnPointerClick((PointerEventData)eventData);
-        public static EventFunction<ISelectHandler> selectHandler { get; } = (handler, eventData) => handler.OnSelect(eventData);
-        public static EventFunction<IDeselectHandler> deselectHandler { get; } = (handler, eventData) => handler.OnDeselect(eventData);
 
         // Calls the handler on every active and enabled component of the object that implements T; an exception is
         // logged and the others still run. Returns whether any component handled it.

@@ -4,52 +4,9 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-
     public delegate void UnityAction<T0>(T0 arg0);
 
     // Runtime listeners are not copied when an object is cloned, as in the engine.
-    [Serializable]
-    public class UnityEvent
-    {
-        [NonSerialized]
-        List<UnityAction> listeners;
-
-        public void AddListener(UnityAction call)
-        {
-            if (listeners == null)
-            {
-                listeners = new List<UnityAction>();
-            }
-            listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction call)
-        {
-            if (listeners != null)
-            {
-                listeners.Remove(call);
-            }
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners = null;
-        }
-
-        public void Invoke()
-        {
-            if (listeners == null)
-            {
-                return;
-            }
-            foreach (UnityAction call in listeners.ToArray())
-            {
-                call();
-            }
-        }
-    }
-
     [Serializable]
     public class UnityEvent<T0>
     {
@@ -63,19 +20,6 @@ namespace UnityEngine.Events
                 listeners = new List<UnityAction<T0>>();
             }
             listeners.Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            if (listeners != null)
-            {
-                listeners.Remove(call);
-            }
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners = null;
         }
 
         public void Invoke(T0 arg0)

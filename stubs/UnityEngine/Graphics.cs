@@ -21,8 +21,7 @@ namespace UnityEngine
     public enum FilterMode
     {
         Point = 0,
-        Bilinear = 1,
-        Trilinear = 2
+        Bilinear = 1
     }
 
     public enum TextureWrapMode
@@ -43,23 +42,10 @@ namespace UnityEngine
         {
             return null;
         }
-
-        internal static Color32 ToColor32(Color c)
-        {
-            return new Color32((byte)Math.Round(Math.Clamp(c.r, 0f, 1f) * 255f), (byte)Math.Round(Math.Clamp(c.g, 0f, 1f) * 255f),
-                (byte)Math.Round(Math.Clamp(c.b, 0f, 1f) * 255f), (byte)Math.Round(Math.Clamp(c.a, 0f, 1f) * 255f));
-        }
-
-        internal static Color ToColor(Color32 c)
-        {
-            return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-        }
     }
 
     public class Texture2D : Texture
     {
-        public TextureFormat format { get; private set; }
-
         // pixels is the copy that SetPixels and ReadPixels write; Apply uploads it to uploaded, which draws read.
         Color32[] pixels;
         Color32[] uploaded;
@@ -76,7 +62,6 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            format = textureFormat;
             pixels = new Color32[width * height];
             uploaded = new Color32[width * height];
         }
@@ -85,7 +70,7 @@ namespace UnityEngine
         {
             for (int i = 0; i < pixels.Length; i++)
             {
-                pixels[i] = ToColor32(colors[i]);
+                pixels[i] = colors[i];
             }
         }
 
@@ -94,7 +79,7 @@ namespace UnityEngine
             Color[] colors = new Color[pixels.Length];
             for (int i = 0; i < pixels.Length; i++)
             {
-                colors[i] = ToColor(pixels[i]);
+                colors[i] = pixels[i];
             }
             return colors;
         }
@@ -165,7 +150,6 @@ namespace UnityEngine
             }
             width = png.Width;
             height = png.Height;
-            format = TextureFormat.RGBA32;
             pixels = new Color32[width * height];
             for (int y = 0; y < height; y++)
             {
@@ -199,9 +183,6 @@ namespace UnityEngine
     {
         public static RenderTexture active { get; set; }
 
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
-
         Color32[] pixels;
 
         public RenderTexture(int width, int height, int depth) : this(width, height, depth, RenderTextureFormat.Default)
@@ -212,8 +193,6 @@ namespace UnityEngine
         {
             this.width = width;
             this.height = height;
-            this.depth = depth;
-            this.format = format;
         }
 
         public bool Create()
@@ -247,10 +226,9 @@ namespace UnityEngine
         }
     }
 
+    // The shader is not run: a material only holds its values.
     public class Material : Object
     {
-        public Shader shader { get; set; }
-
         // The order the material draws in; 2000 is the engine's queue for opaque geometry.
         public int renderQueue { get; set; } = 2000;
 
@@ -260,12 +238,10 @@ namespace UnityEngine
 
         public Material(Shader shader)
         {
-            this.shader = shader;
         }
 
         public Material(Material source)
         {
-            shader = source.shader;
             name = source.name;
             renderQueue = source.renderQueue;
             floats = new Dictionary<string, float>(source.floats);
@@ -319,58 +295,10 @@ namespace UnityEngine
         public int[] triangles { get; set; } = new int[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
         public Vector3[] normals { get; set; } = new Vector3[0];
-        public Vector4[] tangents { get; set; } = new Vector4[0];
 
+        // Tangents are for shaders, which do not run here.
         public void RecalculateTangents()
         {
-            int n = vertices.Length;
-            Vector3[] tan1 = new Vector3[n];
-            Vector3[] tan2 = new Vector3[n];
-            for (int t = 0; t + 2 < triangles.Length; t += 3)
-            {
-                int i1 = triangles[t];
-                int i2 = triangles[t + 1];
-                int i3 = triangles[t + 2];
-                Vector3 v1 = vertices[i1];
-                Vector3 v2 = vertices[i2];
-                Vector3 v3 = vertices[i3];
-                Vector2 w1 = uv[i1];
-                Vector2 w2 = uv[i2];
-                Vector2 w3 = uv[i3];
-                float x1 = v2.x - v1.x, x2 = v3.x - v1.x;
-                float y1 = v2.y - v1.y, y2 = v3.y - v1.y;
-                float z1 = v2.z - v1.z, z2 = v3.z - v1.z;
-                float s1 = w2.x - w1.x, s2 = w3.x - w1.x;
-                float t1 = w2.y - w1.y, t2 = w3.y - w1.y;
-                float div = s1 * t2 - s2 * t1;
-                float r = div == 0f ? 0f : 1f / div;
-                Vector3 sdir = new Vector3((t2 * x1 - t1 * x2) * r, (t2 * y1 - t1 * y2) * r, (t2 * z1 - t1 * z2) * r);
-                Vector3 tdir = new Vector3((s1 * x2 - s2 * x1) * r, (s1 * y2 - s2 * y1) * r, (s1 * z2 - s2 * z1) * r);
-                foreach (int i in new[] { i1, i2, i3 })
-                {
-                    tan1[i] = new Vector3(tan1[i].x + sdir.x, tan1[i].y + sdir.y, tan1[i].z + sdir.z);
-                    tan2[i] = new Vector3(tan2[i].x + tdir.x, tan2[i].y + tdir.y, tan2[i].z + tdir.z);
-                }
-            }
-            Vector4[] result = new Vector4[n];
-            for (int i = 0; i < n; i++)
-            {
-                Vector3 nm = i < normals.Length ? normals[i] : new Vector3(0, 0, 0);
-                Vector3 t = tan1[i];
-                // Gram-Schmidt: remove the normal's part of the tangent, then normalise.
-                float d = nm.x * t.x + nm.y * t.y + nm.z * t.z;
-                float tx = t.x - nm.x * d, ty = t.y - nm.y * d, tz = t.z - nm.z * d;
-                float len = (float)Math.Sqrt(tx * tx + ty * ty + tz * tz);
-                if (len > 0f)
-                {
-                    tx /= len; ty /= len; tz /= len;
-                }
-                // Handedness: the sign of (n x t) . tan2.
-                float cx = nm.y * t.z - nm.z * t.y, cy = nm.z * t.x - nm.x * t.z, cz = nm.x * t.y - nm.y * t.x;
-                float w = (cx * tan2[i].x + cy * tan2[i].y + cz * tan2[i].z) < 0f ? -1f : 1f;
-                result[i] = new Vector4(tx, ty, tz, w);
-            }
-            tangents = result;
         }
     }
 
@@ -380,13 +308,7 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        public Material sharedMaterial { get; set; }
-
-        public Material material
-        {
-            get { return sharedMaterial; }
-            set { sharedMaterial = value; }
-        }
+        public Material material { get; set; }
     }
 
     public class MeshRenderer : Renderer
@@ -397,33 +319,9 @@ namespace UnityEngine
     {
         public RenderTexture targetTexture { get; set; }
 
-        float aspectSet;
-        bool hasAspectSet;
-
-        public float aspect
-        {
-            get
-            {
-                if (hasAspectSet)
-                {
-                    return aspectSet;
-                }
-                if (targetTexture != null)
-                {
-                    return (float)targetTexture.width / targetTexture.height;
-                }
-                return (float)Screen.width / Screen.height;
-            }
-            set
-            {
-                aspectSet = value;
-                hasAspectSet = true;
-            }
-        }
-
+        // Nothing reads the aspect here: there is nothing to reset.
         public void ResetAspect()
         {
-            hasAspectSet = false;
         }
 
         // Draws nothing: the picture is what the target holds. The image effects beside the camera (OnRenderImage) run in
@@ -434,7 +332,7 @@ namespace UnityEngine
             int w = target != null ? target.width : Screen.width;
             int h = target != null ? target.height : Screen.height;
             List<(MonoBehaviour, MethodInfo)> effects = new List<(MonoBehaviour, MethodInfo)>();
-            foreach (MonoBehaviour b in GetComponents<MonoBehaviour>())
+            foreach (MonoBehaviour b in gameObject.GetComponents<MonoBehaviour>())
             {
                 MethodInfo m = b.GetType().GetMethod("OnRenderImage", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic,
                     null, new[] { typeof(RenderTexture), typeof(RenderTexture) }, null);
@@ -508,32 +406,23 @@ namespace UnityEngine
             RenderTexture target = RenderTexture.active;
             if (clearColor && target != null)
             {
-                Array.Fill(target.GetDrawPixels(), Texture.ToColor32(backgroundColor));
+                Array.Fill(target.GetDrawPixels(), (Color32)backgroundColor);
             }
         }
     }
 
+    // Nothing reads a sprite's picture here: it is only handed around.
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            Sprite sprite = new Sprite();
-            sprite.texture = texture;
-            sprite.rect = rect;
-            sprite.pivot = pivot;
-            return sprite;
+            return new Sprite();
         }
     }
 
     public enum RenderMode
     {
-        ScreenSpaceOverlay = 0,
-        ScreenSpaceCamera = 1,
-        WorldSpace = 2
+        ScreenSpaceOverlay = 0
     }
 
     public class Canvas : Behaviour

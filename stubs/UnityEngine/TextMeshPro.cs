@@ -2,7 +2,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace TMPro
@@ -16,7 +15,8 @@ namespace TMPro
     {
     }
 
-    public class TMP_InputField : Selectable, ISelectHandler, IDeselectHandler
+    // Typing, selection and focus are not modelled: the events never run.
+    public class TMP_InputField : Selectable
     {
         [Serializable]
         public class SelectionEvent : UnityEvent<string>
@@ -28,61 +28,16 @@ namespace TMPro
         {
         }
 
-        [Serializable]
-        public class OnChangeEvent : UnityEvent<string>
-        {
-        }
-
         public SelectionEvent onSelect = new SelectionEvent();
         public SelectionEvent onDeselect = new SelectionEvent();
         public SubmitEvent onEndEdit = new SubmitEvent();
-        public OnChangeEvent onValueChanged = new OnChangeEvent();
 
         string m_Text = "";
 
-        // A new text runs the onValueChanged listeners.
         public string text
         {
             get { return m_Text; }
-            set
-            {
-                string newText = value ?? "";
-                if (m_Text == newText)
-                {
-                    return;
-                }
-                m_Text = newText;
-                onValueChanged.Invoke(m_Text);
-            }
-        }
-
-        public bool isFocused { get; private set; }
-
-        // Focuses the field, selecting it first if it is not the selection.
-        public void ActivateInputField()
-        {
-            if (EventSystem.current != null && EventSystem.current.currentSelectedGameObject != gameObject)
-            {
-                EventSystem.current.SetSelectedGameObject(gameObject);
-            }
-            isFocused = true;
-        }
-
-        public void OnSelect(BaseEventData eventData)
-        {
-            isFocused = true;
-            onSelect.Invoke(m_Text);
-        }
-
-        // Losing the selection ends the edit: onEndEdit, then onDeselect.
-        public void OnDeselect(BaseEventData eventData)
-        {
-            if (isFocused)
-            {
-                isFocused = false;
-                onEndEdit.Invoke(m_Text);
-            }
-            onDeselect.Invoke(m_Text);
+            set { m_Text = value ?? ""; }
         }
     }
 }

@@ -1,8 +1,6 @@
 // Part of the stand-in for the Unity engine: UnityEngine.UI controls; they hold their state and draw nothing.
 using System;
-using System.Collections.Generic;
 using UnityEngine.Events;
-using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI
 {
@@ -27,37 +25,13 @@ namespace UnityEngine.UI
 
     public class Selectable : MonoBehaviour
     {
-        // Makes this the event system's selection, which sends OnDeselect to the old one and OnSelect to this.
-        public void Select()
-        {
-            if (EventSystem.current == null)
-            {
-                return;
-            }
-            EventSystem.current.SetSelectedGameObject(gameObject);
-        }
     }
 
-    public class Button : Selectable, IPointerClickHandler
+    public class Button : Selectable
     {
-        [Serializable]
-        public class ButtonClickedEvent : UnityEvent
-        {
-        }
-
-        public ButtonClickedEvent onClick = new ButtonClickedEvent();
-
-        public void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-            {
-                return;
-            }
-            onClick.Invoke();
-        }
     }
 
-    public class Toggle : Selectable, IPointerClickHandler
+    public class Toggle : Selectable
     {
         [Serializable]
         public class ToggleEvent : UnityEvent<bool>
@@ -67,143 +41,25 @@ namespace UnityEngine.UI
         public ToggleEvent onValueChanged = new ToggleEvent();
 
         bool m_IsOn;
-        ToggleGroup m_Group;
 
-        public ToggleGroup group
-        {
-            get { return m_Group; }
-            set
-            {
-                if (m_Group != null)
-                {
-                    m_Group.UnregisterToggle(this);
-                }
-                m_Group = value;
-                if (m_Group != null)
-                {
-                    m_Group.RegisterToggle(this);
-                    if (m_IsOn)
-                    {
-                        m_Group.NotifyToggleOn(this);
-                    }
-                }
-            }
-        }
-
-        // A new value runs the listeners. In a group, turning one on turns the others off, and the last one on stays on
-        // unless the group allows all off.
+        // A new value runs the listeners.
         public bool isOn
         {
             get { return m_IsOn; }
-            set { Set(value, true); }
-        }
-
-        public void SetIsOnWithoutNotify(bool value)
-        {
-            Set(value, false);
-        }
-
-        void Set(bool value, bool sendCallback)
-        {
-            if (m_IsOn == value)
+            set
             {
-                return;
-            }
-            m_IsOn = value;
-            if (m_Group != null)
-            {
-                if (m_IsOn || (!m_Group.AnyTogglesOn() && !m_Group.allowSwitchOff))
+                if (m_IsOn == value)
                 {
-                    m_IsOn = true;
-                    m_Group.NotifyToggleOn(this, sendCallback);
+                    return;
                 }
-            }
-            if (sendCallback)
-            {
+                m_IsOn = value;
                 onValueChanged.Invoke(m_IsOn);
             }
-        }
-
-        void OnEnable()
-        {
-            if (m_Group != null)
-            {
-                m_Group.RegisterToggle(this);
-            }
-        }
-
-        void OnDisable()
-        {
-            if (m_Group != null)
-            {
-                m_Group.UnregisterToggle(this);
-            }
-        }
-
-        public void OnPointerClick(PointerEventData eventData)
-        {
-            if (eventData.button != PointerEventData.InputButton.Left)
-            {
-                return;
-            }
-            isOn = !isOn;
         }
     }
 
     public class ToggleGroup : MonoBehaviour
     {
-        public bool allowSwitchOff;
-
-        [NonSerialized]
-        List<Toggle> toggles;
-
-        internal void RegisterToggle(Toggle toggle)
-        {
-            if (toggles == null)
-            {
-                toggles = new List<Toggle>();
-            }
-            if (!toggles.Contains(toggle))
-            {
-                toggles.Add(toggle);
-            }
-        }
-
-        internal void UnregisterToggle(Toggle toggle)
-        {
-            if (toggles != null)
-            {
-                toggles.Remove(toggle);
-            }
-        }
-
-        internal void NotifyToggleOn(Toggle toggle, bool sendCallback = true)
-        {
-            if (toggles == null)
-            {
-                return;
-            }
-            foreach (Toggle other in toggles.ToArray())
-            {
-                if (other == toggle)
-                {
-                    continue;
-                }
-                if (sendCallback)
-                {
-                    other.isOn = false;
-                }
-                else
-                {
-                    other.SetIsOnWithoutNotify(false);
-                }
-            }
-        }
-
-        public bool AnyTogglesOn()
-        {
-            return toggles != null && toggles.Exists(t => t.isOn);
-        }
     }
 
     public class Slider : Selectable
@@ -215,18 +71,15 @@ namespace UnityEngine.UI
 
         public SliderEvent onValueChanged = new SliderEvent();
 
-        public float minValue = 0f;
-        public float maxValue = 1f;
-
         float m_Value;
 
-        // Kept between minValue and maxValue; a new value runs the listeners.
+        // Kept between 0 and 1; a new value runs the listeners.
         public float value
         {
             get { return m_Value; }
             set
             {
-                float newValue = Mathf.Clamp(value, minValue, maxValue);
+                float newValue = Mathf.Clamp01(value);
                 if (m_Value == newValue)
                 {
                     return;
