@@ -8,7 +8,7 @@ using Xunit;
 
 public class CheatTests
 {
-    const string Snes9x = "cheat\n  name: Lives\n  code: 7E0DBE=05\n  code: 7E0DBF=06\n\ncheat\n  name: Jump\n  code: D9D8-9E88\n";
+    const string TextFormatCheats = "cheat\n  name: Lives\n  code: 7E0DBE=05\n  code: 7E0DBF=06\n\ncheat\n  name: Jump\n  code: D9D8-9E88\n";
 
     static CheatOverlay Open(TestScene t)
     {
@@ -63,7 +63,7 @@ public class CheatTests
         using (TestScene t = new TestScene())
         {
             t.Frames(1);
-            File.WriteAllText(Path.Combine(t.folder, "game.cht"), Snes9x);
+            File.WriteAllText(Path.Combine(t.folder, "game.cht"), TextFormatCheats);
             t.LoadRom(Roms.Image());
             Assert.Equal(new[] { "Lives", "Jump" }, Cheats(t).Select(c => c.description));
             Assert.Equal(new[] { "7E0DBE05", "7E0DBF06" }, Cheats(t)[0].cheatCodes);
@@ -87,7 +87,7 @@ public class CheatTests
         using (TestScene t = new TestScene())
         {
             t.Frames(1);
-            File.WriteAllText(Path.Combine(t.folder, "game.cht"), Snes9x);
+            File.WriteAllText(Path.Combine(t.folder, "game.cht"), TextFormatCheats);
             t.LoadRom(Roms.Image());
             Open(t);
             t.Frames(1, KeyCode.Return);
@@ -104,7 +104,7 @@ public class CheatTests
         }
     }
 
-    static byte[] ZsnesFile()
+    static byte[] BinaryFormatCheats()
     {
         List<byte> data = new List<byte>();
         foreach ((byte[] head, string desc) in new[] { (new byte[] { 0, 0x05, 0xBE, 0x0D, 0x7E }, "Lives"), (new byte[] { 0, 0x06, 0xBF, 0x0D, 0x7E }, "Lives"), (new byte[] { 0, 0x01, 0xC0, 0x0D, 0x7E }, "Jump") })
@@ -122,8 +122,8 @@ public class CheatTests
         yield return new object[] { Encoding.ASCII.GetBytes("cheats = 2\n\ncheat0_desc = \"Lives\"\ncheat0_code = \"7E0DBE05+7E0DBF06\"\ncheat0_enable = false\n\ncheat1_desc = \"Jump\"\ncheat1_code = \"D9D8-9E88\"\ncheat1_enable = false\n"), "D9D8-9E88" };
         yield return new object[] { Encoding.ASCII.GetBytes("\"1\",\"7E0DBE05\",\"Lives\"\n\"1\",\"7E0DBF06\",\"Lives\"\n\"0\",\"D9D8-9E88\",\"Jump\"\n"), "D9D8-9E88" };
         yield return new object[] { Encoding.ASCII.GetBytes("<?xml version=\"1.0\"?>\n<cartridge>\n  <cheat>\n    <description><![CDATA[Lives]]></description>\n    <code>7E0DBE05</code>\n    <code>7E0DBF06</code>\n  </cheat>\n  <cheat>\n    <description>Jump</description>\n    <code>D9D8-9E88</code>\n  </cheat>\n</cartridge>\n"), "D9D8-9E88" };
-        yield return new object[] { Encoding.ASCII.GetBytes(Snes9x), "D9D8-9E88" };
-        yield return new object[] { ZsnesFile(), "7E0DC001" };
+        yield return new object[] { Encoding.ASCII.GetBytes(TextFormatCheats), "D9D8-9E88" };
+        yield return new object[] { BinaryFormatCheats(), "7E0DC001" };
     }
 
     [Theory]
@@ -208,7 +208,7 @@ public class CheatTests
         using (TestScene t = new TestScene())
         {
             t.Frames(1);
-            File.WriteAllText(Path.Combine(t.folder, "game.cht"), Snes9x);
+            File.WriteAllText(Path.Combine(t.folder, "game.cht"), TextFormatCheats);
             t.LoadRom(Roms.Image());
             CheatOverlay o = Open(t);
             t.Frames(1, KeyCode.DownArrow);
