@@ -306,7 +306,7 @@ public class MainMemoryMap : MemoryMap
                     for (int b = 0x70; b <= 0x7d; ++b)
                     {
                         int bankIndex = b << 4;
-                        for (int i = sramStartPage; i < 16; ++i)
+                        for (int i = 0; i < 16 - sramStartPage; ++i)
                         {
                             readBankReference[bankIndex + i] = null;
                             writeBankReference[bankIndex + i] = null;

@@ -751,7 +751,7 @@ public class MasterExecutor : MonoBehaviour
             {
                 foreach (string singleCheat in cheat.cheatCodes)
                 {
-                    string parsedCheat = uiInterface.ConvertCheatCode(singleCheat);
+                    string parsedCheat = uiInterface.ConvertCheatCode(singleCheat).Replace(":", "").ToUpper();
                     if (parsedCheat.Length == 8)
                     {
                         String addr = parsedCheat.Substring(0, 6);

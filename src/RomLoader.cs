@@ -174,6 +174,8 @@ public class RomLoader : MonoBehaviour
                 romType = ROMType.ROM_COPROCESSOR_RAM;
                 break;
             case 0x05:
+            case 0x09: // 9 adds a clock
+            case 0x0A:
                 romType = ROMType.ROM_COPROCESSOR_RAM_BATTERY;
                 break;
             case 0x06:

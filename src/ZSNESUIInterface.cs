@@ -793,7 +793,7 @@ public class ZSNESUIInterface : EmuUIInterface
             return "";
         int bmpOfs = romLoader.IsHiROM(data) ? 32768+0 : 0;
         int romSize = 1<<(data[bmpOfs+32727]);
-        int ramSize = 1<<(data[bmpOfs+32728]);
+        int ramSize = data[bmpOfs+32728]==0 ? 0 : 1<<(data[bmpOfs+32728]);
         int country = (data[bmpOfs+32729]);
         int developerID = (data[bmpOfs+32730]);
         int versionNo = (data[bmpOfs+32731]);

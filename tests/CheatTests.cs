@@ -320,6 +320,23 @@ public class CheatTests
     }
 
     [Fact]
+    public void LowerCaseAndColonCodesFromACsvChtApplyWithTheirMirrors()
+    {
+        using (TestScene t = new TestScene())
+        {
+            t.Frames(1);
+            File.WriteAllText(Path.Combine(t.folder, "game.cht"), "\"1\",\"7e0dc007\",\"Lives\"\n\"1\",\"7E0DC1:08\",\"Lives\"\n");
+            t.LoadRom(Roms.Image());
+            Assert.Equal(new[] { "7e0dc007", "7E0DC1:08" }, Cheats(t)[0].cheatCodes);
+            Cheats(t)[0].enabled = true;
+            t.scene.menu.CheatCodeRefresh();
+            Assert.Equal(0x07, Read(t, 0x000DC0));
+            Assert.Equal(0x08, Read(t, 0x7E0DC1));
+            Assert.Equal(0x08, Read(t, 0x800DC1));
+        }
+    }
+
+    [Fact]
     public void WorkRamCodesAboveTheLowMirrorDoNotOverrideRomInTheLowBanks()
     {
         using (TestScene t = new TestScene())

@@ -154,6 +154,40 @@ public class RomLoadTests
     }
 
     [Fact]
+    public void AsksForSuperFxWithBatteryAndForACustomChipWithAClock()
+    {
+        using (TestScene t = new TestScene())
+        {
+            t.Frames(1);
+            foreach ((byte chipset, string name) in new[] { ((byte)0x1A, "SuperFX"), ((byte)0xF9, "SPC7110") })
+            {
+                Roms.Write(t.folder, "chip.sfc", Roms.Image(chipset: chipset));
+                LoadGameOverlay o = Open(t, t.folder);
+                Assert.EndsWith("CoProc:" + name, o.gameInfo.text);
+                Row(o, "chip.sfc").OnClicked();
+                t.Frames(1);
+                Assert.StartsWith(name + " is currently not supported", t.scene.dialog.body.text);
+                t.scene.dialog.OnClose();
+                t.Frames(1);
+            }
+            Assert.False(RomLoader.Instance.Loaded());
+        }
+    }
+
+    [Fact]
+    public void OverlayInfoShowsNoRamForRamSizeZero()
+    {
+        using (TestScene t = new TestScene())
+        {
+            t.Frames(1);
+            Roms.Write(t.folder, "noram.sfc", Roms.Image(ramSizeCode: 0));
+            LoadGameOverlay o = Open(t, t.folder);
+            Row(o, "noram.sfc").OnPointerEnter(null);
+            Assert.StartsWith("ROM:128K RAM:0K\n", o.gameInfo.text);
+        }
+    }
+
+    [Fact]
     public void PlayerLoadsTheRomOnItsCommandLineWritesTracesAndSavesSram()
     {
         string dir = Path.Combine(Path.GetTempPath(), "emu-cmd-" + Guid.NewGuid().ToString("N"));
@@ -246,6 +280,24 @@ public class RomLoadTests
             Assert.Equal(0xBB, map.ReadMem(0x80217D)); // 2140-2143 mirrored up to 217F
             map.WriteMem(0x002142, 0x5A);
             Assert.Equal(0x5A, t.scene.executor.CPUCore65c816.GetSaveState().spcPortIn[2]);
+        }
+    }
+
+    [Fact]
+    public void LoRomOfFourMegabytesPutsSramBelow8000AndKeepsRomAbove()
+    {
+        using (TestScene t = new TestScene())
+        {
+            byte[] image = Roms.Image(size: 0x400000);
+            image[0x380000] = 0x70;
+            t.Frames(1);
+            t.LoadRom(image);
+            MainMemoryMap map = t.scene.executor.CoreMemoryMap;
+            map.WriteMem(0x700000, 0x5A);
+            map.WriteMem(0x700001, 0xA5);
+            Assert.Equal(0x5A, map.ReadMem(0x700000));
+            Assert.Equal(0xA5, map.ReadMem(0x700001));
+            Assert.Equal(0x70, map.ReadMem(0x708000));
         }
     }
 
