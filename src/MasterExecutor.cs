@@ -724,6 +724,7 @@ public class MasterExecutor : MonoBehaviour
             }
 
             uiInterface.CalculateCurSceneData();
+            RefreshModData();
 
             Cursor.visible = false;
             _executing = true;
@@ -1540,6 +1541,10 @@ public class MasterExecutor : MonoBehaviour
 
         CorePPU.NewFrame(ref _cur65816Cycle);
         CPUCore65c816.ClearNMILow();
+        ModData.SceneData prevSceneData = uiInterface.GetCurSceneData();
+        uiInterface.CalculateCurSceneData();
+        if (uiInterface.GetCurSceneData() != prevSceneData)
+            RefreshModData();
 
         for (int i = 0; i < numLines; ++i)
         {

@@ -1646,6 +1646,7 @@ public class ZSNESUIInterface : EmuUIInterface
         if (string.IsNullOrEmpty(scene) || masterExectutor.modData==null || masterExectutor.modData.sceneData==null)
         {
             curSceneData=null;
+            masterExectutor.RefreshModData();
             return;
         }
         foreach (var i in masterExectutor.modData.sceneData)
@@ -1656,6 +1657,7 @@ public class ZSNESUIInterface : EmuUIInterface
                 break;
             }
         }
+        masterExectutor.RefreshModData();
     }
     public override (string,DateTime,Texture2D) GetSaveSlotData(string slotPostfix)
     {

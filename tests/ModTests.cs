@@ -17,14 +17,15 @@ public class ModTests
 
     static uint Crc(byte[] b) => new Crc32().ComputeChecksum(b);
     static readonly uint ZeroPalette = Crc(new byte[32]);
+    static readonly uint WhitePalette = Crc(new byte[] { 0xFF, 0x7F }.Concat(new byte[30]).ToArray());
 
-    // A mod with a global scene (overclock 1.5), a scene whose palettes are not on screen and one
-    // detected by its second palette list (the all-zero palettes after power-on) with wide borders.
+    // A mod with a global scene (overclock 1.5), a scene detected once palette 0 starts with white,
+    // and one detected by its second palette list (the all-zero palettes after power-on) with wide borders.
     static ModData MakeMod()
     {
         ModData mod = new ModData();
         mod.sceneData.Add(new SceneData { sceneName = "Global", globalMaterialScene = true, sceneInfo = new SceneInfo { overclockRatio = 1.5f } });
-        mod.sceneData.Add(new SceneData { sceneName = "Other", palDetectCRCValues = new List<List<uint>> { new List<uint> { ZeroPalette, 0x1234 } } });
+        mod.sceneData.Add(new SceneData { sceneName = "Other", palDetectCRCValues = new List<List<uint>> { new List<uint> { ZeroPalette, WhitePalette } } });
         mod.sceneData.Add(new SceneData { sceneName = "Boss", palDetectCRCValues = new List<List<uint>> { new List<uint> { 0x1234 }, new List<uint> { ZeroPalette } },
             wideScreenLengths = new List<int> { 0, 10 }, wideScreenFadeOut = 0.25f });
         mod.tileUVModData.Add(7, new TileUVModData { width = 1, height = 1, pixels = new float[] { 0.5f, 0, 0, 1 } });
@@ -65,6 +66,26 @@ public class ModTests
         s.Init();
         dsp.SaveData(s);
         return s.voices[voice];
+    }
+
+    // The loaded mod with materials: the global scene's for BG1 tiles, each other scene's for BG2 tiles.
+    static TestScene WithMaterials()
+    {
+        ModData mod = MakeMod();
+        for (int i = 0; i < 3; i++)
+            mod.sceneData[i].materials = new List<MaterialData> { new MaterialData { filtBG1 = i == 0, filtBG2 = i > 0, normalMapScale = i + 1 } };
+        TestScene t = WithMod(mod);
+        t.LoadRom(Roms.Image(title: Title));
+        t.scene.executor.CoreMemoryMap.WriteMem(0x2118, 1);
+        return t;
+    }
+
+    // The normal map scales of the materials on BG1 and BG2 of tile 0, one dot written through the VRAM port.
+    static (float, float) TileScales(TestScene t)
+    {
+        TileTextureGen gen = t.scene.executor.snesRenderer.tileTextureGen;
+        var tex = gen.Get4bppTexture(0);
+        return (gen.GetTileMaterial(tex.Item1, 3, 0, tex.Item4).GetVector("_TextureValues").x, gen.GetTileMaterial(tex.Item1, 2, 1, tex.Item4).GetVector("_TextureValues").x);
     }
 
     static (uint2, AudioSourceData) Captured() => MainMenuManager.Instance.modProject.audioSources.Select(p => (p.Key, p.Value)).Single();
@@ -113,6 +134,54 @@ public class ModTests
             t.scene.ui.SetCurrentScene("Other");
             t.scene.ui.LoadState();
             Assert.Same(mod.sceneData[2], t.scene.ui.GetCurSceneData());
+        }
+    }
+
+    [Fact]
+    public void APaletteWrittenDuringPlaySwitchesTheSceneItsBordersAndAudioFiltersWithinAFrame()
+    {
+        using (TestScene t = WithMod(MakeMod()))
+        {
+            t.LoadRom(Roms.Image(title: Title));
+            t.scene.modAudioManager.ToggleAudioCapture();
+            KeyOn(t, 0, 0x1000);
+            AudioReplace r = new AudioReplace();
+            r.InitDefault();
+            r.sceneFilters.Add("Boss");
+            t.scene.executor.modData.audioReplaceData.Add(Captured().Item1, new AudioReplaceData { data = new List<AudioReplace> { r } });
+            Assert.Equal(DSPAudio.VoiceModState.Modify, KeyOn(t, 0, 0x1000).mod_state);
+
+            MainMemoryMap map = t.scene.executor.CoreMemoryMap;
+            map.WriteMem(0x2121, 0);
+            map.WriteMem(0x2122, 0xFF);
+            map.WriteMem(0x2122, 0x7F);
+            t.Frames(1);
+            Assert.Equal("Other", t.scene.ui.GetCurSceneData().sceneName);
+            t.scene.menu.mainCamera.Render();
+            Assert.Equal(1f, t.scene.menu.mainCamera.GetComponent<MainScreenBlit>().blitMaterial.GetFloat("_WideScreenFade"));
+            Assert.Equal(DSPAudio.VoiceModState.None, KeyOn(t, 0, 0x1000).mod_state);
+        }
+    }
+
+    [Fact]
+    public void TileMaterialsCarryTheDetectedScenesAndTheGlobalScenesValuesFromTheLoad()
+    {
+        using (TestScene t = WithMaterials())
+        {
+            Assert.Equal((1f, 3f), TileScales(t));
+        }
+    }
+
+    [Fact]
+    public void ASaveStateWithAnotherSceneGivesTheTilesThatScenesMaterials()
+    {
+        using (TestScene t = WithMaterials())
+        {
+            t.scene.ui.SetCurrentScene("Other");
+            t.scene.ui.SaveState();
+            t.scene.ui.SetCurrentScene("Boss");
+            t.scene.ui.LoadState();
+            Assert.Equal((1f, 2f), TileScales(t));
         }
     }
 

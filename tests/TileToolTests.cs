@@ -412,7 +412,6 @@ public class TileToolTests
         // A scene change reapplies the cached materials.
         Material cached = mat(2);
         Use(t, md, "T");
-        t.Frames(1);
         Assert.Same(cached, mat(2));
         Assert.Equal(new Vector4(3f, 0.3f, 4f, 0.15f), cached.GetVector("_TextureValues"));
     }
