@@ -88,6 +88,15 @@ public class ModTests
         return (gen.GetTileMaterial(tex.Item1, 3, 0, tex.Item4).GetVector("_TextureValues").x, gen.GetTileMaterial(tex.Item1, 2, 1, tex.Item4).GetVector("_TextureValues").x);
     }
 
+    // Makes "Other" detectable, as the game writes colour 0 through the CGRAM ports.
+    static void WriteWhiteColour0(TestScene t)
+    {
+        MainMemoryMap map = t.scene.executor.CoreMemoryMap;
+        map.WriteMem(0x2121, 0);
+        map.WriteMem(0x2122, 0xFF);
+        map.WriteMem(0x2122, 0x7F);
+    }
+
     static (uint2, AudioSourceData) Captured() => MainMenuManager.Instance.modProject.audioSources.Select(p => (p.Key, p.Value)).Single();
 
     static List<AudioReplace> Replacements() => MainMenuManager.Instance.modData.audioReplaceData[Captured().Item1].data;
@@ -151,10 +160,7 @@ public class ModTests
             t.scene.executor.modData.audioReplaceData.Add(Captured().Item1, new AudioReplaceData { data = new List<AudioReplace> { r } });
             Assert.Equal(DSPAudio.VoiceModState.Modify, KeyOn(t, 0, 0x1000).mod_state);
 
-            MainMemoryMap map = t.scene.executor.CoreMemoryMap;
-            map.WriteMem(0x2121, 0);
-            map.WriteMem(0x2122, 0xFF);
-            map.WriteMem(0x2122, 0x7F);
+            WriteWhiteColour0(t);
             t.Frames(1);
             Assert.Equal("Other", t.scene.ui.GetCurSceneData().sceneName);
             t.scene.menu.mainCamera.Render();
@@ -164,11 +170,14 @@ public class ModTests
     }
 
     [Fact]
-    public void TileMaterialsCarryTheDetectedScenesAndTheGlobalScenesValuesFromTheLoad()
+    public void TileMaterialsCarryTheDetectedScenesAndTheGlobalScenesValuesAtLoadAndInPlay()
     {
         using (TestScene t = WithMaterials())
         {
             Assert.Equal((1f, 3f), TileScales(t));
+            WriteWhiteColour0(t);
+            t.Frames(1);
+            Assert.Equal((1f, 2f), TileScales(t));
         }
     }
 
