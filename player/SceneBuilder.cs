@@ -169,6 +169,7 @@ public static class SceneBuilder
         BuildMenu(s);
         BuildOverlays(s);
         BuildSlotGrids(s);
+        BuildMenuParts(s);
 
         foreach (Component c in s.root.GetComponentsInChildren<Component>(true))
         {
@@ -329,6 +330,39 @@ public static class SceneBuilder
         {
             s.tileEditor.colorWidgets[i] = Child("Color" + i, s.tileEditor.transform).gameObject.AddComponent<EditorColorWidget>();
         }
+    }
+
+    // The cheat favourites' entries, the recent games' places after the quick menu's own entries, the
+    // Game menu's game options entry and that dialog's checkboxes, the enhancements dialog's closing
+    // as the other dialogs close, and the rewind widget's frame slider and preview.
+    static void BuildMenuParts(Scene s)
+    {
+        foreach (MainMenuMenuEntry favorite in s.menu.cheatCodeEntries)
+        {
+            favorite.action = MainMenuMenuEntry.EntryAction.CheatFavorite;
+        }
+        AddEntries(s.menu.recentMenu, MainMenuMenuEntry.EntryAction.Recent, 10);
+        AddEntries(s.menu.menus[1], MainMenuMenuEntry.EntryAction.GameOptions, 1);
+        foreach (GameOptionsCheckbox.OptionType type in Enum.GetValues(typeof(GameOptionsCheckbox.OptionType)))
+        {
+            Child(type.ToString(), s.menu.gameSpecificDialog.transform).gameObject.AddComponent<GameOptionsCheckbox>().optionType = type;
+        }
+        s.enhancementOverlay.gameObject.AddComponent<BasicOverlay>();
+        s.widgetManager.rewindWidget = Child("RewindWidget", s.widgetManager.transform).gameObject;
+        s.widgetManager.rewindSlider = Child("RewindSlider", s.widgetManager.rewindWidget.transform).gameObject.AddComponent<Slider>();
+        s.widgetManager.rewindPreview = Child("RewindPreview", s.widgetManager.rewindWidget.transform).gameObject.AddComponent<RawImage>();
+    }
+
+    static void AddEntries(MainMenuMenu menu, MainMenuMenuEntry.EntryAction action, int count)
+    {
+        List<MainMenuMenuEntry> entries = new List<MainMenuMenuEntry>(menu.entries);
+        for (int i = 0; i < count; ++i)
+        {
+            MainMenuMenuEntry entry = Child(action.ToString(), menu.transform).gameObject.AddComponent<MainMenuMenuEntry>();
+            entry.action = action;
+            entries.Add(entry);
+        }
+        menu.entries = entries.ToArray();
     }
 
     // The slot overlay's cell templates are entries of their grids.

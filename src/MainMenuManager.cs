@@ -437,6 +437,7 @@ public class MainMenuManager : MonoBehaviour
         }
         SetPressedStates();
         CheatCodeRefresh();
+        RecentRefresh();
 
         UpdateGUIEffects();
         AdjustUIForSafeAreaAndAspect();
@@ -582,6 +583,19 @@ public class MainMenuManager : MonoBehaviour
 
         uiInterface.ApplyCheatCodes();
 
+    }
+    // The recent menu's entries show the recent files in their places; an empty place stays blank.
+    void RecentRefresh()
+    {
+        int place = 0;
+        foreach (MainMenuMenuEntry entry in recentMenu.entries)
+        {
+            if (entry.action == MainMenuMenuEntry.EntryAction.Recent)
+            {
+                entry.text.text = place < mainMenuSettings.lastLoadedFiles.Count ? Path.GetFileName(mainMenuSettings.lastLoadedFiles[place]) : "";
+                place++;
+            }
+        }
     }
     public void GenericOpenOverlay(string[] extensions, LoadGameOverlay.OnAccepted onAccept)
     {
@@ -770,6 +784,7 @@ public class MainMenuManager : MonoBehaviour
 
             mainCamera.targetTexture = null;
             CheatCodeRefresh();
+            RecentRefresh();
         }
         catch (System.Exception e)
         {

@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 public class MainMenuMenuEntry : MonoBehaviour
 {
-    public enum EntryAction { None, Load, Input, Options, Cheat, Enhancement, About, Continue, Reset, Exit, Window }
+    public enum EntryAction { None, Load, Input, Options, Cheat, Enhancement, About, Continue, Reset, Exit, Window, CheatFavorite, Recent, GameOptions }
 
     public MainMenuMenu attachedSubMenu;
     public Image image;
@@ -60,6 +60,39 @@ public class MainMenuMenuEntry : MonoBehaviour
                 break;
             case EntryAction.Window:
                 manager.OnWindow();
+                break;
+            case EntryAction.CheatFavorite:
+                // The n-th favourite entry is the n-th favourite cheat, as CheatCodeRefresh lists them.
+                int favorite = System.Array.IndexOf(manager.cheatCodeEntries, this);
+                foreach (EmuUIInterface.CheatCode cheatCode in manager.uiInterface.cheatCodes)
+                {
+                    if (cheatCode.favorite && favorite-- == 0)
+                    {
+                        cheatCode.enabled = !cheatCode.enabled;
+                        manager.CheatCodeRefresh();
+                        manager.uiInterface.SaveCheatCodes();
+                        break;
+                    }
+                }
+                break;
+            case EntryAction.Recent:
+                // The n-th recent entry is the n-th place of the recent files, as RecentRefresh shows them.
+                int place = 0;
+                foreach (MainMenuMenuEntry entry in manager.recentMenu.entries)
+                {
+                    if (entry == this)
+                        break;
+                    if (entry.action == EntryAction.Recent)
+                        place++;
+                }
+                if (place < manager.mainMenuSettings.lastLoadedFiles.Count && !string.IsNullOrEmpty(manager.mainMenuSettings.lastLoadedFiles[place]))
+                {
+                    manager.LoadGame(manager.mainMenuSettings.lastLoadedFiles[place]);
+                }
+                break;
+            case EntryAction.GameOptions:
+                if (manager.gameRunning)
+                    manager.gameSpecificDialog.SetActive(true);
                 break;
         }
     }

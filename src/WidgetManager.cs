@@ -5,7 +5,9 @@ using UnityEngine.UI;
 using TMPro;
 /// <summary>
 /// Shows the HUD widgets the settings allow and builds the history timeline: one HistoryWidget per
-/// history state, newest first, coloured by its group; hovering one previews its screenshot.
+/// history state, newest first, coloured by its group; hovering one previews its screenshot. The
+/// rewind widget's slider chooses a kept rewind frame (left the oldest, right the newest) and previews
+/// it; its buttons load that frame, pause or resume the game, and step a frame forward or back.
 /// </summary>
 public class WidgetManager : MonoBehaviour
 {
@@ -15,13 +17,17 @@ public class WidgetManager : MonoBehaviour
     public HistoryWidget historyEntry;
     public RawImage historyPreview;
     public TextMeshProUGUI historyPreviewText;
+    public Slider rewindSlider;
+    public RawImage rewindPreview;
 
     private List<HistoryWidget> historyEntries = new List<HistoryWidget>();
     private EmuUIInterface.MemoryState previewState;
     private float historyTimeElapsed;
+    private int rewindFrame;
 
     void Start()
     {
+        rewindSlider.onValueChanged.AddListener(RewindFrameChosen);
         UpdateHUD();
     }
 
@@ -99,5 +105,43 @@ public class WidgetManager : MonoBehaviour
     {
         HistoryExit();
         MainMenuManager.Instance.uiInterface.LoadHistoryFrame(memState);
+    }
+
+    public void RewindFrameChosen(float value)
+    {
+        int numFrames = MainMenuManager.Instance.uiInterface.GetNumRewindFrames();
+        if (numFrames > 0)
+        {
+            rewindFrame = Mathf.RoundToInt((1 - value) * (numFrames - 1));
+            rewindPreview.texture = MainMenuManager.Instance.uiInterface.GetRewindPreviewFrame(rewindFrame);
+        }
+    }
+
+    public void RewindLoad()
+    {
+        if (MainMenuManager.Instance.uiInterface.GetNumRewindFrames() > 0)
+        {
+            MainMenuManager.Instance.uiInterface.LoadRewindFrame(rewindFrame);
+        }
+    }
+
+    public void RewindPause()
+    {
+        MasterExecutor.Instance.PauseGame();
+    }
+
+    public void RewindResume()
+    {
+        MasterExecutor.Instance.ResumeGame();
+    }
+
+    public void RewindStepForward()
+    {
+        MasterExecutor.Instance.StepFrameForward();
+    }
+
+    public void RewindStepBackward()
+    {
+        MasterExecutor.Instance.StepFrameBackward();
     }
 }

@@ -335,4 +335,31 @@ public class CheatTests
             Assert.Equal(0x11, Read(t, 0x80F36D));
         }
     }
+
+    [Fact]
+    public void AFavouriteChosenInTheGameMenuTogglesItsCheatAndSavesIt()
+    {
+        using (TestScene t = new TestScene())
+        {
+            t.Frames(1);
+            File.WriteAllText(Path.Combine(t.folder, "game.cht"), "cheat\n  name: Lives\n  code: 7E0DBE=05\n");
+            t.LoadRom(Roms.Image());
+            t.scene.executor.CoreMemoryMap.WriteMem(0x7E0DBE, 0x33);
+            CheatOverlay o = Open(t);
+            o.GetComponentsInChildren<CheatEntry>(false)[0].ToggleFavorite();
+            t.Frames(1, KeyCode.Escape);
+            foreach (KeyCode key in new[] { KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.RightArrow, KeyCode.Return })
+            {
+                t.Frames(1);
+                t.Frames(1, key);
+            }
+            Assert.Equal(0x05, Read(t, 0x7E0DBE));
+            Assert.Same(t.scene.menu.cheatCodeEntries[0].spriteB, t.scene.menu.cheatCodeEntries[0].image.sprite);
+            Assert.Contains("\"enabled\":true", File.ReadAllText(Path.Combine(t.folder, "game.data.szsnes", "game.zcht")));
+            t.Frames(1);
+            t.Frames(1, KeyCode.Return);
+            Assert.Equal(0x33, Read(t, 0x7E0DBE));
+            Assert.Same(t.scene.menu.cheatCodeEntries[0].spriteA, t.scene.menu.cheatCodeEntries[0].image.sprite);
+        }
+    }
 }

@@ -403,7 +403,36 @@ public class MenuTests
             Press(t, K.RightArrow, K.DownArrow, K.DownArrow, K.DownArrow, K.Return);
             Assert.True(s.enhancementOverlay.gameObject.activeSelf);
             Assert.Equal("Game One|Game Two", string.Join("|", s.enhancementOverlay.GetComponentsInChildren<TextMeshProUGUI>()
-                .Where(x => x != s.enhancementOverlay.howToPlay).Select(x => x.text)));
+                .Where(x => x.name.EndsWith("(Clone)")).Select(x => x.text)));
+        }
+    }
+
+    [Fact]
+    public void RecentMenuListsTheLoadedGamesAfterARestartAndLoadsOneByKeys()
+    {
+        using (TestScene t = Started())
+        {
+            string first = t.LoadRom(Roms.Image(), "first.sfc");
+            t.LoadRom(Roms.Image(), "second.sfc");
+            SceneBuilder.Scene s = Relaunch(t);
+            t.Frames(8);
+            Assert.Equal(new[] { "second.sfc", "first.sfc", "", "", "", "", "", "", "", "" }, s.menu.recentMenu.entries.Skip(2).Select(e => e.text.text));
+            Press(t, K.LeftArrow, K.DownArrow, K.DownArrow, K.DownArrow, K.Return);
+            Assert.Equal(first, s.menu.GetLoadedGameFilename());
+            Assert.True(s.menu.gameRunning && !s.menu.gameObject.activeSelf);
+        }
+    }
+
+    [Fact]
+    public void EnhancementsDialogHoldsTheMenuKeysAndClosesByEscape()
+    {
+        using (TestScene t = Started())
+        {
+            Press(t, K.RightArrow, K.DownArrow, K.DownArrow, K.DownArrow, K.Return);
+            Assert.True(t.scene.enhancementOverlay.gameObject.activeSelf);
+            Press(t, K.LeftArrow, K.Escape);
+            Assert.False(t.scene.enhancementOverlay.gameObject.activeSelf);
+            Assert.True(t.scene.menu.menus[2].gameObject.activeSelf);
         }
     }
 }

@@ -325,4 +325,29 @@ public class ModTests
             Assert.Equal(28672 / 32767f, buffer[6], 3);
         }
     }
+
+    [Fact]
+    public void GameOptionsDialogSwitchesOverclockOffForTheGameAndItStaysOffAfterARestart()
+    {
+        using (TestScene t = WithMod(MakeMod()))
+        {
+            t.Frames(1);
+            string rom = t.LoadRom(Roms.Image(title: Title));
+            Assert.Equal(1.5f, t.scene.executor.clockSpeedRatio);
+            t.Frames(1, KeyCode.Escape);
+            t.scene.menu.menus[1].entries.Single(e => e.action == MainMenuMenuEntry.EntryAction.GameOptions).OnClick();
+            t.Frames(1);
+            GameOptionsCheckbox overclock = t.scene.menu.gameSpecificDialog.GetComponentsInChildren<GameOptionsCheckbox>(false).Single(c => c.optionType == GameOptionsCheckbox.OptionType.EnhanceOC);
+            Assert.True(overclock.toggle.isOn);
+            overclock.toggle.isOn = false;
+            t.scene.menu.ContinueGame();
+            t.Frames(1);
+            Assert.Equal(1.0f, t.scene.executor.clockSpeedRatio);
+            EngineRunner.Quit();
+            SceneBuilder.Scene s = SceneBuilder.Build(Path.Combine(t.folder, "data"));
+            s.menu.gameToLoad = "";
+            t.Frames(1);
+            Assert.True(s.menu.mainMenuSettings.gameSettings[rom].disEnhanceOC);
+        }
+    }
 }

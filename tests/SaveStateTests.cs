@@ -363,4 +363,34 @@ public class SaveStateTests
         Assert.False(w.rewindWidget.activeSelf);
         Assert.True(w.historyWidget.activeSelf);
     }
+
+    [Fact]
+    public void RewindWidgetPreviewsAndLoadsTheChosenFramePausesAndSteps()
+    {
+        using TestScene t = Game(out _);
+        MasterExecutor ex = t.scene.executor;
+        WidgetManager w = t.scene.widgetManager;
+        byte initial = Ram(t);
+        Play(t, 0x11, 30);
+        Play(t, 0x22, 30);
+        Press(t, KeyCode.Escape);
+        t.Frames(8);
+        // The second oldest frame: one older frame is left to step back to.
+        w.rewindSlider.value = 1f / (ex.GetNumRewindFrames() - 1);
+        Assert.Equal(128, w.rewindPreview.texture.width);
+        Assert.Equal(0x22, Ram(t));
+        w.RewindLoad();
+        Assert.Equal(0x11, Ram(t));
+        w.RewindPause();
+        w.RewindStepBackward();
+        Assert.Equal(initial, Ram(t));
+        w.RewindStepForward();
+        int frame = ex.GetFrameNo();
+        Press(t, KeyCode.Escape);
+        t.Frames(3);
+        Assert.Equal(frame + 1, ex.GetFrameNo());
+        w.RewindResume();
+        t.Frames(3);
+        Assert.Equal(frame + 4, ex.GetFrameNo());
+    }
 }
