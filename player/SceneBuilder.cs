@@ -38,6 +38,8 @@ public static class SceneBuilder
         public PreviewWidget preview;
         public SceneConfig sceneConfig;
         public TileEditor tileEditor;
+        public Toggle[] previewLayers, previewLines;
+        public Toggle spriteAcc;
 
         string lastHud = "";
         string lastScreen;
@@ -114,6 +116,8 @@ public static class SceneBuilder
         shared[typeof(Canvas)] = canvas.GetComponent<Canvas>();
         ((RectTransform)canvas).sizeDelta = new Vector2(1920, 1080);
 
+        // The menu reads keys before the tools, so a key that closes a tool is not the menu's too.
+        s.menu = Shared<MainMenuManager>("MainMenu", canvas);
         s.hud = Shared<GameStateUI>("HUD", canvas);
         s.modUIManager = Shared<ModUIManager>("ModUI", canvas);
         s.modAudioManager = Shared<ModAudioManager>("ModAudio", canvas);
@@ -124,7 +128,6 @@ public static class SceneBuilder
         s.tileEditor = Overlay<TileEditor>("TileEditor", canvas);
         Shared<VersionNo>("Version", canvas);
 
-        s.menu = Shared<MainMenuManager>("MainMenu", canvas);
         // The HUD widgets (rewind, history timeline) show with the menu and refresh when it opens.
         s.widgetManager = Shared<WidgetManager>("Widgets", s.menu.transform);
         s.menu.mainCamera = mainCamera;
@@ -169,6 +172,7 @@ public static class SceneBuilder
         BuildMenu(s);
         BuildOverlays(s);
         BuildSlotGrids(s);
+        BuildEditMenu(s);
 
         foreach (Component c in s.root.GetComponentsInChildren<Component>(true))
         {
@@ -329,6 +333,55 @@ public static class SceneBuilder
         {
             s.tileEditor.colorWidgets[i] = Child("Color" + i, s.tileEditor.transform).gameObject.AddComponent<EditorColorWidget>();
         }
+    }
+
+    // The Edit menu: audio capture, the sub-menu of captured samples, the mod tools and the
+    // perspective edit. The tools close like dialogs; the tile preview's controls choose the layer
+    // (the numbers GetTiles takes), the scan-line mode and sprite accumulation.
+    static void BuildEditMenu(Scene s)
+    {
+        MainMenuMenuEntry.EntryAction[] actions = { MainMenuMenuEntry.EntryAction.AudioCapture, MainMenuMenuEntry.EntryAction.None,
+            MainMenuMenuEntry.EntryAction.TilePreview, MainMenuMenuEntry.EntryAction.LayerDepths, MainMenuMenuEntry.EntryAction.SceneConfig,
+            MainMenuMenuEntry.EntryAction.TileEditor, MainMenuMenuEntry.EntryAction.MaterialEditor, MainMenuMenuEntry.EntryAction.Perspective };
+        MainMenuMenu edit = s.menu.menus[3];
+        edit.entries = new MainMenuMenuEntry[actions.Length];
+        for (int i = 0; i < actions.Length; ++i)
+        {
+            edit.entries[i] = Child(actions[i].ToString(), edit.transform).gameObject.AddComponent<MainMenuMenuEntry>();
+            edit.entries[i].action = actions[i];
+        }
+        MainMenuMenuEntry.EntryAction[] samples = new MainMenuMenuEntry.EntryAction[10];
+        Array.Fill(samples, MainMenuMenuEntry.EntryAction.AudioSample);
+        edit.entries[1].attachedSubMenu = Menu("AudioSamples", s.menu.transform, samples);
+        s.modAudioManager.sampleEntries = edit.entries[1].attachedSubMenu.entries;
+
+        foreach (Component tool in new Component[] { s.materialEditor, s.sceneConfig, s.tileEditor, s.zOverlay, s.texturePicker })
+        {
+            tool.gameObject.AddComponent<BasicOverlay>();
+        }
+        s.materialEditor.gameObject.SetActive(false);
+        s.modUIManager.zPositionOverlay = s.zOverlay.gameObject;
+        s.modUIManager.sceneConfig = s.sceneConfig.gameObject;
+        s.modUIManager.tileEditor = s.tileEditor.gameObject;
+        s.modUIManager.tilePreview = Child("TilePreview", s.menu.transform.parent).gameObject;
+        s.modUIManager.tilePreview.SetActive(false);
+        s.previewLayers = Toggles(s.modUIManager.tilePreview.transform, "Layer", 7, s.modUIManager.ShowLayer);
+        s.previewLines = Toggles(s.modUIManager.tilePreview.transform, "LineMode", 3, s.tilePreview.SetupCaptureScanline);
+        s.spriteAcc = Child("SpriteAcc", s.modUIManager.tilePreview.transform).gameObject.AddComponent<Toggle>();
+        s.spriteAcc.onValueChanged.AddListener(s.ui.SetSpriteAcc);
+    }
+
+    // Toggles of one choice: the one switched on calls choose with its number.
+    static Toggle[] Toggles(Transform parent, string name, int count, Action<int> choose)
+    {
+        Toggle[] toggles = new Toggle[count];
+        for (int i = 0; i < count; ++i)
+        {
+            int n = i;
+            toggles[i] = Child(name + i, parent).gameObject.AddComponent<Toggle>();
+            toggles[i].onValueChanged.AddListener(on => { if (on) choose(n); });
+        }
+        return toggles;
     }
 
     // The slot overlay's cell templates are entries of their grids.

@@ -69,17 +69,14 @@ public class AudioReplaceEntry : MonoBehaviour
 
         loopToggle.isOn = data.loopPoint > -1;
         loopBlend.text = data.loopBlend.ToString();
-        // Runs before this.data is assigned, so on a first Init it returns early and the filter
-        // fields stay as they were.
+        // data and dataSrc are stored before the filter fields are filled from them.
+        this.data = data;
+        this.dataSrc = dataSrc;
         UpdateFilters();
 
         updating = false;
         playImage.SetActive(true);
         stopImage.SetActive(false);
-        // data and dataSrc are stored last; until then the update handlers return early or see the
-        // previous row's data.
-        this.data = data;
-        this.dataSrc = dataSrc;
     }
 
     void OnDisable()

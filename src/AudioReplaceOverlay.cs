@@ -184,12 +184,13 @@ public class AudioReplaceOverlay : MonoBehaviour
     }
 
     /// <summary>
-    /// Escape resumes the game rather than just closing this overlay.
+    /// Escape closes this overlay and resumes the game.
     /// </summary>
     private void Update()
     {
         if (ZInputSystem.Instance.EscapePressed(false))
         {
+            gameObject.SetActive(false);
             MainMenuManager.Instance.ContinueGame();
         }
         ZInputSystem.Instance.AcceptPressedUI();

@@ -4,7 +4,8 @@ using UnityEngine.UI;
 
 public class MainMenuMenuEntry : MonoBehaviour
 {
-    public enum EntryAction { None, Load, Input, Options, Cheat, Enhancement, About, Continue, Reset, Exit, Window }
+    public enum EntryAction { None, Load, Input, Options, Cheat, Enhancement, About, Continue, Reset, Exit, Window,
+        AudioCapture, AudioSample, TilePreview, LayerDepths, SceneConfig, TileEditor, MaterialEditor, Perspective }
 
     public MainMenuMenu attachedSubMenu;
     public Image image;
@@ -60,6 +61,34 @@ public class MainMenuMenuEntry : MonoBehaviour
                 break;
             case EntryAction.Window:
                 manager.OnWindow();
+                break;
+            case EntryAction.AudioCapture:
+                manager.modUIManager.modAudioManager.ToggleAudioCapture();
+                break;
+            case EntryAction.AudioSample:
+                manager.modUIManager.modAudioManager.OpenSampleEntry(this);
+                break;
+            case EntryAction.TilePreview:
+                manager.modUIManager.OpenTilePreview();
+                break;
+            case EntryAction.LayerDepths:
+                manager.modUIManager.zPositionOverlay.SetActive(true);
+                break;
+            case EntryAction.SceneConfig:
+                manager.modUIManager.sceneConfig.SetActive(true);
+                break;
+            case EntryAction.TileEditor:
+                manager.modUIManager.tileEditor.SetActive(true);
+                break;
+            case EntryAction.MaterialEditor:
+                manager.modUIManager.materialEditor.EditMaterial(manager.modUIManager.GetEditScene().materials[0]);
+                break;
+            case EntryAction.Perspective:
+                if (manager.gameRunning)
+                {
+                    manager.uiInterface.emuState = EmuUIInterface.EmuState.PerspectiveMod;
+                    manager.ContinueGame();
+                }
                 break;
         }
     }

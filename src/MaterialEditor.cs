@@ -15,6 +15,7 @@ public class MaterialEditor : MonoBehaviour
 
     public void EditMaterial(ModData.MaterialData mat)
     {
+        gameObject.SetActive(true);
         material = mat;
         ResetPickers();
         if (material.colorLists == null)

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Unity.Mathematics;
 using UnityEngine;
 
@@ -9,6 +10,8 @@ using UnityEngine;
 public class ModAudioManager : MonoBehaviour
 {
     public AudioReplaceOverlay audioReplaceOverlay;
+    public MainMenuMenuEntry[] sampleEntries;
+    List<uint2> sampleHashes = new List<uint2>();
 
     /// <summary>
     /// Starts or ends capture. Samples are recorded into the mod project only while a mod is set,
@@ -22,15 +25,7 @@ public class ModAudioManager : MonoBehaviour
             uiInterface.EndAudioCapture();
             return;
         }
-        if (MainMenuManager.Instance.modData == null)
-        {
-            MainMenuManager.Instance.modData = uiInterface.GetAudioModData() ?? uiInterface.GetModData();
-        }
-        if (MainMenuManager.Instance.modData == null)
-        {
-            MainMenuManager.Instance.modData = new ModData();
-            uiInterface.SetModData(MainMenuManager.Instance.modData);
-        }
+        MainMenuManager.Instance.modUIManager.SetEditModData(uiInterface.GetAudioModData() ?? uiInterface.GetModData());
         uiInterface.GetProjectData();
         uiInterface.StartAudioCapture();
     }
@@ -42,6 +37,45 @@ public class ModAudioManager : MonoBehaviour
     {
         audioReplaceOverlay.gameObject.SetActive(true);
         audioReplaceOverlay.InitAudioReplace(hash, MainMenuManager.Instance.modProject.audioSources[hash]);
+    }
+
+    /// <summary>
+    /// Lists the samples captured so far in the Edit menu's sample sub-menu, as CheatCodeRefresh
+    /// lists the cheat favourites; the places after them show their number.
+    /// </summary>
+    public void SampleEntryRefresh()
+    {
+        sampleHashes.Clear();
+        ModProjectData project = MainMenuManager.Instance.modProject;
+        if (project != null && project.audioSources != null)
+        {
+            foreach (var source in project.audioSources)
+            {
+                if (sampleHashes.Count < sampleEntries.Length)
+                {
+                    sampleEntries[sampleHashes.Count].text.text = source.Value.audioName;
+                    sampleHashes.Add(source.Key);
+                }
+            }
+        }
+        for (int i = sampleHashes.Count; i < sampleEntries.Length; i++)
+        {
+            sampleEntries[i].text.text = i.ToString() + ".";
+        }
+    }
+
+    public void OpenSampleEntry(MainMenuMenuEntry entry)
+    {
+        int i = System.Array.IndexOf(sampleEntries, entry);
+        if (i < sampleHashes.Count)
+            OpenAudioReplace(sampleHashes[i]);
+    }
+
+    // In the menu, the sample sub-menu follows the capture.
+    void Update()
+    {
+        if (MainMenuManager.Instance.IsInMenu())
+            SampleEntryRefresh();
     }
 
     public void PlayAudio(AudioSourceData data)
