@@ -13,7 +13,7 @@ using GI = ZInputSystem.GameInput;
 public class MenuTests
 {
     // Each key pressed for one frame, then released for one.
-    static void Press(TestScene t, params K[] keys)
+    internal static void Press(TestScene t, params K[] keys)
     {
         foreach (K key in keys)
         {

@@ -20,7 +20,7 @@ public class ModTests
 
     // A mod with a global scene (overclock 1.5), a scene whose palettes are not on screen and one
     // detected by its second palette list (the all-zero palettes after power-on) with wide borders.
-    static ModData MakeMod()
+    internal static ModData MakeMod()
     {
         ModData mod = new ModData();
         mod.sceneData.Add(new SceneData { sceneName = "Global", globalMaterialScene = true, sceneInfo = new SceneInfo { overclockRatio = 1.5f } });
@@ -45,6 +45,26 @@ public class ModTests
         uint crc = Crc(System.Text.Encoding.UTF8.GetBytes(Title.PadRight(21)));
         t.scene.executor.modLoadData.modInfo.Add(new ModLoadData.ModInfo { titleCRC = new List<uint> { 1, crc }, resourceName = "TestMod" });
         return t;
+    }
+
+    // A game with the mod, started by keys: the welcome dialog closed, the ROM loaded.
+    internal static TestScene GameWithMod(ModData mod = null)
+    {
+        TestScene t = WithMod(mod ?? MakeMod());
+        t.Frames(1);
+        MenuTests.Press(t, KeyCode.Escape);
+        t.LoadRom(Roms.Image(title: Title));
+        return t;
+    }
+
+    // From the game: the menu, the Edit menu (two to the right of Game, where the bar starts), and
+    // its entry n chosen.
+    internal static void EditEntry(TestScene t, int n, bool barAtEdit = false)
+    {
+        MenuTests.Press(t, KeyCode.Escape);
+        t.Frames(8);
+        MenuTests.Press(t, (barAtEdit ? new KeyCode[0] : new[] { KeyCode.RightArrow, KeyCode.RightArrow })
+            .Concat(Enumerable.Repeat(KeyCode.UpArrow, 8)).Concat(Enumerable.Repeat(KeyCode.DownArrow, n)).Append(KeyCode.Return).ToArray());
     }
 
     // Keys a voice on as the sound program does: sample directory, sample in sound RAM, voice registers.
@@ -323,6 +343,49 @@ public class ModTests
             exported.GetData(buffer, 0);
             Assert.Equal((32, 1, 32000), (exported.samples, exported.channels, exported.frequency));
             Assert.Equal(28672 / 32767f, buffer[6], 3);
+        }
+    }
+
+    [Fact]
+    public void TheEditMenuCapturesASampleListsItAndItsOverlayReplacesItAndClosesOnEscape()
+    {
+        using (TestScene t = GameWithMod())
+        {
+            EditEntry(t, 0);
+            MenuTests.Press(t, KeyCode.Escape);
+            KeyOn(t, 0, 0x1000);
+            EditEntry(t, 1, true);
+            MenuTests.Press(t, KeyCode.RightArrow, KeyCode.Return);
+            Assert.Equal(Captured().Item2.audioName, t.scene.modAudioManager.sampleEntries[0].text.text);
+            Assert.Equal(Captured().Item2.audioName, t.scene.audioOverlay.sampleName.text);
+            Entries(t)[0].adsrFilters.text = "8F";
+            Entries(t)[0].UpdateText();
+            Replacements()[0].audioData = new short[] { 1, 2, 3 };
+            Captured().Item2.audioReplaceData[0].audioData = new[] { 1, 2, 3 };
+            MenuTests.Press(t, KeyCode.Escape);
+            Assert.True(!t.scene.audioOverlay.gameObject.activeSelf && t.scene.menu.overlays.Count == 0 && t.scene.executor.IsExecuting());
+            Assert.Same(t.scene.executor.modData.audioReplaceData[Captured().Item1].data[0].audioData, KeyOn(t, 0, 0x1000).mod_wave_data);
+
+            // Opened again, the row shows the saved filter and an edit keeps it.
+            EditEntry(t, 1, true);
+            MenuTests.Press(t, KeyCode.RightArrow, KeyCode.Return);
+            Entries(t)[0].UpdateText();
+            Assert.Equal(("8F", 0x8F), (Entries(t)[0].adsrFilters.text, Assert.Single(Replacements()[0].adsrFilters)));
+        }
+    }
+
+    [Fact]
+    public void TheEditMenuContinuesInPerspectiveEditWithItsHelpUntilEscape()
+    {
+        using (TestScene t = GameWithMod())
+        {
+            EditEntry(t, 7);
+            Assert.True(t.scene.executor.IsExecuting() && !t.scene.menu.gameObject.activeSelf);
+            Assert.StartsWith("[Ortho]. Up/Down = Z axis", t.scene.hud.text.text);
+            MenuTests.Press(t, KeyCode.Backspace);
+            Assert.StartsWith("[Perspective]", t.scene.hud.text.text);
+            MenuTests.Press(t, KeyCode.Escape);
+            Assert.True(t.scene.menu.gameObject.activeSelf && t.scene.ui.emuState == EmuUIInterface.EmuState.Normal && t.scene.hud.text.text == "");
         }
     }
 }

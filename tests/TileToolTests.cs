@@ -416,4 +416,92 @@ public class TileToolTests
         Assert.Same(cached, mat(2));
         Assert.Equal(new Vector4(3f, 0.3f, 4f, 0.15f), cached.GetVector("_TextureValues"));
     }
+
+    [Fact]
+    public void TheEditMenuShowsALayersTilesInThePreviewWhoseControlsWorkUntilEscape()
+    {
+        using TestScene t = ModTests.GameWithMod();
+        MidFrameTileBase(t);
+        Vram(t, 0x20, Tile(4, (x, y) => 1));
+        W(t, 0x2101, 0x00, 0x00, 0x00);
+        Port(t, 0x2104, 64, 48, 1, 0x00);
+        t.Frames(2);
+        ModTests.EditEntry(t, 2);
+        TilePreviewCamera cam = t.scene.tilePreview;
+        Assert.True(cam.gameObject.activeSelf && !t.scene.menu.mainCamera.gameObject.activeSelf);
+        Assert.Equal(Green, ((Texture2D)cam.tiles.Single(p => p.transform.position == new Vector3(-17.5f, 12.5f, 0)).ren.material.mainTexture).GetPixels()[0]);
+        t.scene.previewLines[0].isOn = true;
+        cam.RefreshTiles();
+        Assert.Equal(Red, cam.tiles[0].tileData.tiles[0]);
+        t.scene.previewLayers[1].isOn = true;
+        Assert.Empty(cam.tiles);
+        t.scene.previewLayers[4].isOn = true;
+        Assert.Single(cam.tiles);
+        t.scene.spriteAcc.isOn = true;
+        cam.RefreshTiles();
+        Assert.Empty(cam.tiles);
+        MenuTests.Press(t, KeyCode.Escape);
+        Assert.True(!cam.gameObject.activeSelf && t.scene.menu.mainCamera.gameObject.activeSelf && t.scene.menu.gameObject.activeSelf);
+        Assert.Empty(t.scene.menu.overlays);
+    }
+
+    // The mod's detected scene has a material; the loaded copy is the one edited.
+    static TestScene GameWithMaterial()
+    {
+        ModData mod = ModTests.MakeMod();
+        mod.sceneData[2].materials = new List<ModData.MaterialData> { new ModData.MaterialData() };
+        return ModTests.GameWithMod(mod);
+    }
+
+    static ModData.MaterialData LoadedMaterial(TestScene t) => t.scene.executor.modData.sceneData[2].materials[0];
+
+    [Fact]
+    public void TheEditMenuOpensTheMaterialEditorOnTheScenesMaterialToPickAColour()
+    {
+        using TestScene t = GameWithMaterial();
+        Cgram(t, 2, 0x03E0);
+        ModTests.EditEntry(t, 6);
+        t.scene.materialEditor.colorPickers[0].OnClickedColorPick();
+        Pick(t, new Color(0, 0.9f, 0));
+        Assert.Equal(new List<int> { 0x03E0 }, LoadedMaterial(t).colorLists[0]);
+        MenuTests.Press(t, KeyCode.Escape);
+        Assert.True(!t.scene.materialEditor.gameObject.activeSelf && t.scene.menu.gameObject.activeSelf);
+        Assert.Empty(t.scene.menu.overlays);
+    }
+
+    [Fact]
+    public void TheMaterialEditorsNormalMapControlChoosesATexture()
+    {
+        using TestScene t = GameWithMaterial();
+        t.scene.ui.normalMaps = new Texture[] { new Texture2D(1, 1) { name = "Bumps" } };
+        ModTests.EditEntry(t, 6);
+        t.scene.materialEditor.OpenTexturePicker(true);
+        t.scene.texturePicker.GetComponentsInChildren<TexturePickerWidget>(false).Single().OnPointerClick(null);
+        Assert.Equal(("Bumps", false), (LoadedMaterial(t).normalMapName, t.scene.texturePicker.gameObject.activeSelf));
+        MenuTests.Press(t, KeyCode.Escape);
+        Assert.True(!t.scene.materialEditor.gameObject.activeSelf && t.scene.menu.gameObject.activeSelf);
+        Assert.Empty(t.scene.menu.overlays);
+    }
+
+    [Fact]
+    public void TheEditMenuOpensLayerDepthsSceneConfigAndTheTileEditorOnTheLoadedModsScene()
+    {
+        using TestScene t = ModTests.GameWithMod();
+        ModData.SceneInfo boss = t.scene.executor.modData.sceneData[2].sceneInfo;
+        ModTests.EditEntry(t, 3);
+        UIZPositionOverlay z = t.scene.zOverlay;
+        Assert.Equal("0", z.inputs[1].text);
+        z.inputs[1].text = "40";
+        z.UpdatedInput(z.inputs[1]);
+        Assert.Equal(new List<float> { 0, 40 }, boss.zPositions);
+        MenuTests.Press(t, KeyCode.Escape, KeyCode.DownArrow, KeyCode.Return);
+        t.scene.sceneConfig.modeWidgets[1].Clicked();
+        Assert.Equal(ModData.EnhancementMode.Perspective, boss.enhancementMode);
+        MenuTests.Press(t, KeyCode.Escape, KeyCode.DownArrow, KeyCode.Return);
+        t.scene.tileEditor.colorWidgets[1].ButtonClicked();
+        Assert.True(t.scene.tileEditor.colorWidgets[1].selected.activeSelf);
+        MenuTests.Press(t, KeyCode.Escape);
+        Assert.True(!z.gameObject.activeSelf && !t.scene.sceneConfig.gameObject.activeSelf && !t.scene.tileEditor.gameObject.activeSelf && t.scene.menu.gameObject.activeSelf);
+        Assert.Empty(t.scene.menu.overlays);
+    }
 }
