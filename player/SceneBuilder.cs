@@ -355,7 +355,7 @@ public static class SceneBuilder
         edit.entries[1].attachedSubMenu = Menu("AudioSamples", s.menu.transform, samples);
         s.modAudioManager.sampleEntries = edit.entries[1].attachedSubMenu.entries;
 
-        foreach (Component tool in new Component[] { s.materialEditor, s.sceneConfig, s.tileEditor, s.zOverlay, s.texturePicker })
+        foreach (Component tool in new Component[] { s.materialEditor, s.sceneConfig, s.tileEditor, s.zOverlay })
         {
             tool.gameObject.AddComponent<BasicOverlay>();
         }

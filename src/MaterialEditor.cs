@@ -59,6 +59,12 @@ public class MaterialEditor : MonoBehaviour
         }
     }
 
+    // The texture picker closes with the editor.
+    void OnDisable()
+    {
+        texturePicker.gameObject.SetActive(false);
+    }
+
     void TexturePicked()
     {
         texturePicker.gameObject.SetActive(false);

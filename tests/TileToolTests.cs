@@ -470,7 +470,7 @@ public class TileToolTests
     }
 
     [Fact]
-    public void TheMaterialEditorsNormalMapControlChoosesATexture()
+    public void TheMaterialEditorsMapControlsChooseATextureAndThePickerClosesWithTheEditor()
     {
         using TestScene t = GameWithMaterial();
         t.scene.ui.normalMaps = new Texture[] { new Texture2D(1, 1) { name = "Bumps" } };
@@ -478,8 +478,9 @@ public class TileToolTests
         t.scene.materialEditor.OpenTexturePicker(true);
         t.scene.texturePicker.GetComponentsInChildren<TexturePickerWidget>(false).Single().OnPointerClick(null);
         Assert.Equal(("Bumps", false), (LoadedMaterial(t).normalMapName, t.scene.texturePicker.gameObject.activeSelf));
+        t.scene.materialEditor.OpenTexturePicker(false);
         MenuTests.Press(t, KeyCode.Escape);
-        Assert.True(!t.scene.materialEditor.gameObject.activeSelf && t.scene.menu.gameObject.activeSelf);
+        Assert.True(!t.scene.materialEditor.gameObject.activeSelf && !t.scene.texturePicker.gameObject.activeSelf && t.scene.menu.gameObject.activeSelf);
         Assert.Empty(t.scene.menu.overlays);
     }
 
