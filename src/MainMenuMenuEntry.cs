@@ -4,7 +4,8 @@ using UnityEngine.UI;
 
 public class MainMenuMenuEntry : MonoBehaviour
 {
-    public enum EntryAction { None, Load, Input, Options, Cheat, Enhancement, About, Continue, Reset, Exit, Window, CheatFavorite, Recent, GameOptions }
+    public enum EntryAction { None, Load, Input, Options, Cheat, Enhancement, About, Continue, Reset, Exit, Window, CheatFavorite, Recent, GameOptions,
+        AudioCapture, AudioSample, TilePreview, LayerDepths, SceneConfig, TileEditor, MaterialEditor, Perspective }
 
     public MainMenuMenu attachedSubMenu;
     public Image image;
@@ -93,6 +94,34 @@ public class MainMenuMenuEntry : MonoBehaviour
             case EntryAction.GameOptions:
                 if (manager.gameRunning)
                     manager.gameSpecificDialog.SetActive(true);
+                break;
+            case EntryAction.AudioCapture:
+                manager.modUIManager.modAudioManager.ToggleAudioCapture();
+                break;
+            case EntryAction.AudioSample:
+                manager.modUIManager.modAudioManager.OpenSampleEntry(this);
+                break;
+            case EntryAction.TilePreview:
+                manager.modUIManager.OpenTilePreview();
+                break;
+            case EntryAction.LayerDepths:
+                manager.modUIManager.zPositionOverlay.SetActive(true);
+                break;
+            case EntryAction.SceneConfig:
+                manager.modUIManager.sceneConfig.SetActive(true);
+                break;
+            case EntryAction.TileEditor:
+                manager.modUIManager.tileEditor.SetActive(true);
+                break;
+            case EntryAction.MaterialEditor:
+                manager.modUIManager.materialEditor.EditMaterial(manager.modUIManager.GetEditScene().materials[0]);
+                break;
+            case EntryAction.Perspective:
+                if (manager.gameRunning)
+                {
+                    manager.uiInterface.emuState = EmuUIInterface.EmuState.PerspectiveMod;
+                    manager.ContinueGame();
+                }
                 break;
         }
     }

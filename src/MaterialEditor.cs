@@ -15,6 +15,7 @@ public class MaterialEditor : MonoBehaviour
 
     public void EditMaterial(ModData.MaterialData mat)
     {
+        gameObject.SetActive(true);
         material = mat;
         ResetPickers();
         if (material.colorLists == null)
@@ -56,6 +57,12 @@ public class MaterialEditor : MonoBehaviour
                 TexturePicked();
             }, material.textureMapName);
         }
+    }
+
+    // The texture picker closes with the editor.
+    void OnDisable()
+    {
+        texturePicker.gameObject.SetActive(false);
     }
 
     void TexturePicked()
