@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using TMPro;
 using UnityEngine;
@@ -206,12 +207,16 @@ public static class SceneBuilder
         s.menu.menuBar = (RectTransform)bar;
         MainMenuMenuEntry.EntryAction[][] actions =
         {
-            new[] { MainMenuMenuEntry.EntryAction.Continue, MainMenuMenuEntry.EntryAction.Load },
+            // The recent games' places follow the quick menu's own entries.
+            new[] { MainMenuMenuEntry.EntryAction.Continue, MainMenuMenuEntry.EntryAction.Load }.Concat(Repeat(MainMenuMenuEntry.EntryAction.Recent, 10)).ToArray(),
             new[] { MainMenuMenuEntry.EntryAction.Load, MainMenuMenuEntry.EntryAction.Continue, MainMenuMenuEntry.EntryAction.Reset,
-                MainMenuMenuEntry.EntryAction.Cheat, MainMenuMenuEntry.EntryAction.None, MainMenuMenuEntry.EntryAction.Exit },
+                MainMenuMenuEntry.EntryAction.Cheat, MainMenuMenuEntry.EntryAction.None, MainMenuMenuEntry.EntryAction.Exit, MainMenuMenuEntry.EntryAction.GameOptions },
             new[] { MainMenuMenuEntry.EntryAction.Input, MainMenuMenuEntry.EntryAction.Options, MainMenuMenuEntry.EntryAction.Window,
                 MainMenuMenuEntry.EntryAction.Enhancement, MainMenuMenuEntry.EntryAction.About },
-            new MainMenuMenuEntry.EntryAction[0],
+            // The Edit menu: audio capture, the sub-menu of captured samples, the mod tools and the perspective edit.
+            new[] { MainMenuMenuEntry.EntryAction.AudioCapture, MainMenuMenuEntry.EntryAction.None,
+                MainMenuMenuEntry.EntryAction.TilePreview, MainMenuMenuEntry.EntryAction.LayerDepths, MainMenuMenuEntry.EntryAction.SceneConfig,
+                MainMenuMenuEntry.EntryAction.TileEditor, MainMenuMenuEntry.EntryAction.MaterialEditor, MainMenuMenuEntry.EntryAction.Perspective },
             new MainMenuMenuEntry.EntryAction[0],
         };
         string[] names = { "Quick", "Game", "Config", "Edit", "Dev" };
@@ -228,9 +233,14 @@ public static class SceneBuilder
         s.menu.recentMenu = s.menu.menus[0];
         s.menu.loadMenu = s.menu.menus[1];
 
-        MainMenuMenu cheatMenu = Menu("CheatFavourites", s.menu.transform, new MainMenuMenuEntry.EntryAction[10]);
+        MainMenuMenu cheatMenu = Menu("CheatFavourites", s.menu.transform, Repeat(MainMenuMenuEntry.EntryAction.CheatFavorite, 10));
         s.menu.cheatCodeEntries = cheatMenu.entries;
         s.menu.menus[1].entries[4].attachedSubMenu = cheatMenu;
+    }
+
+    static MainMenuMenuEntry.EntryAction[] Repeat(MainMenuMenuEntry.EntryAction action, int count)
+    {
+        return Enumerable.Repeat(action, count).ToArray();
     }
 
     static MainMenuMenu Menu(string name, Transform parent, MainMenuMenuEntry.EntryAction[] actions)
@@ -336,17 +346,10 @@ public static class SceneBuilder
         }
     }
 
-    // The cheat favourites' entries, the recent games' places after the quick menu's own entries, the
-    // Game menu's game options entry and that dialog's checkboxes, the enhancements dialog's closing
-    // as the other dialogs close, and the rewind widget's frame slider and preview.
+    // The game options dialog's checkboxes, the enhancements dialog's closing as the other dialogs
+    // close, and the rewind widget's frame slider and preview.
     static void BuildMenuParts(Scene s)
     {
-        foreach (MainMenuMenuEntry favorite in s.menu.cheatCodeEntries)
-        {
-            favorite.action = MainMenuMenuEntry.EntryAction.CheatFavorite;
-        }
-        AddEntries(s.menu.recentMenu, MainMenuMenuEntry.EntryAction.Recent, 10);
-        AddEntries(s.menu.menus[1], MainMenuMenuEntry.EntryAction.GameOptions, 1);
         foreach (GameOptionsCheckbox.OptionType type in Enum.GetValues(typeof(GameOptionsCheckbox.OptionType)))
         {
             Child(type.ToString(), s.menu.gameSpecificDialog.transform).gameObject.AddComponent<GameOptionsCheckbox>().optionType = type;
@@ -357,37 +360,13 @@ public static class SceneBuilder
         s.widgetManager.rewindPreview = Child("RewindPreview", s.widgetManager.rewindWidget.transform).gameObject.AddComponent<RawImage>();
     }
 
-    static void AddEntries(MainMenuMenu menu, MainMenuMenuEntry.EntryAction action, int count)
-    {
-        List<MainMenuMenuEntry> entries = new List<MainMenuMenuEntry>(menu.entries);
-        for (int i = 0; i < count; ++i)
-        {
-            MainMenuMenuEntry entry = Child(action.ToString(), menu.transform).gameObject.AddComponent<MainMenuMenuEntry>();
-            entry.action = action;
-            entries.Add(entry);
-        }
-        menu.entries = entries.ToArray();
-    }
-
-    // The Edit menu: audio capture, the sub-menu of captured samples, the mod tools and the
-    // perspective edit. The tools close like dialogs; the tile preview's controls choose the layer
-    // (the numbers GetTiles takes), the scan-line mode and sprite accumulation.
+    // The Edit menu's sample sub-menu and its tools. The tools close like dialogs; the tile preview's
+    // controls choose the layer (the numbers GetTiles takes), the scan-line mode and sprite accumulation.
     static void BuildEditMenu(Scene s)
     {
-        MainMenuMenuEntry.EntryAction[] actions = { MainMenuMenuEntry.EntryAction.AudioCapture, MainMenuMenuEntry.EntryAction.None,
-            MainMenuMenuEntry.EntryAction.TilePreview, MainMenuMenuEntry.EntryAction.LayerDepths, MainMenuMenuEntry.EntryAction.SceneConfig,
-            MainMenuMenuEntry.EntryAction.TileEditor, MainMenuMenuEntry.EntryAction.MaterialEditor, MainMenuMenuEntry.EntryAction.Perspective };
-        MainMenuMenu edit = s.menu.menus[3];
-        edit.entries = new MainMenuMenuEntry[actions.Length];
-        for (int i = 0; i < actions.Length; ++i)
-        {
-            edit.entries[i] = Child(actions[i].ToString(), edit.transform).gameObject.AddComponent<MainMenuMenuEntry>();
-            edit.entries[i].action = actions[i];
-        }
-        MainMenuMenuEntry.EntryAction[] samples = new MainMenuMenuEntry.EntryAction[10];
-        Array.Fill(samples, MainMenuMenuEntry.EntryAction.AudioSample);
-        edit.entries[1].attachedSubMenu = Menu("AudioSamples", s.menu.transform, samples);
-        s.modAudioManager.sampleEntries = edit.entries[1].attachedSubMenu.entries;
+        MainMenuMenu samples = Menu("AudioSamples", s.menu.transform, Repeat(MainMenuMenuEntry.EntryAction.AudioSample, 10));
+        s.menu.menus[3].entries[1].attachedSubMenu = samples;
+        s.modAudioManager.sampleEntries = samples.entries;
 
         foreach (Component tool in new Component[] { s.materialEditor, s.sceneConfig, s.tileEditor, s.zOverlay })
         {
