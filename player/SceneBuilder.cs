@@ -94,6 +94,10 @@ public static class SceneBuilder
         s.executor = Shared<MasterExecutor>(emulator);
         s.ui = Shared<ZSNESUIInterface>(emulator);
         shared[typeof(EmuUIInterface)] = s.ui;
+        // The scene's normal and texture maps, read when the renderer starts: the art is not
+        // shipped, so each is a blank placeholder with a name of its own.
+        s.ui.normalMaps = new Texture[] { new Texture2D(1, 1) { name = "BlankNormalMap" } };
+        s.ui.textureMaps = new Texture[] { new Texture2D(1, 1) { name = "BlankTextureMap" } };
         Shared<CPU65c816>(emulator);
         Shared<CPUSPC700>(emulator);
         Shared<DSPAudio>(emulator);

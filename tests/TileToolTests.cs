@@ -299,25 +299,23 @@ public class TileToolTests
     public void TexturePickerListsMarksPreviewsAndHandsBackTheChoice()
     {
         using TestScene t = Game();
-        Texture2D bumps = new Texture2D(1, 1) { name = "Bumps" }, waves = new Texture2D(1, 1) { name = "Waves" };
-        t.scene.ui.normalMaps = new Texture[] { bumps, waves };
-        t.scene.ui.textureMaps = new Texture[] { waves };
-        ModData.MaterialData mat = new ModData.MaterialData { normalMapName = "Waves" };
+        // The scene's own maps: one blank normal map and one blank texture map.
+        ModData.MaterialData mat = new ModData.MaterialData { textureMapName = "BlankTextureMap" };
         t.scene.materialEditor.EditMaterial(mat);
         t.scene.materialEditor.OpenTexturePicker(true);
         TexturePickerOverlay overlay = t.scene.texturePicker;
         Assert.Contains(overlay.gameObject, t.scene.menu.overlays);
-        TexturePickerWidget[] entries = overlay.GetComponentsInChildren<TexturePickerWidget>(false);
-        Assert.Equal(new[] { "Bumps False", "Waves True" }, entries.Select(e => e.text.text + " " + e.selected.activeSelf));
+        Func<TexturePickerWidget[]> entries = () => overlay.GetComponentsInChildren<TexturePickerWidget>(false);
+        Assert.Equal(new[] { "BlankNormalMap False" }, entries().Select(e => e.text.text + " " + e.selected.activeSelf));
         Assert.Equal(Color.black, overlay.previewTexture.color);
-        entries[0].OnPointerEnter(null);
-        Assert.Equal((bumps, Color.white), (overlay.previewTexture.texture, overlay.previewTexture.color));
-        entries[0].OnPointerClick(null);
-        Assert.Equal(("Bumps", false, true), (mat.normalMapName, overlay.gameObject.activeSelf, t.scene.modUIManager.dirty));
+        entries()[0].OnPointerEnter(null);
+        Assert.Equal((t.scene.ui.normalMaps[0], Color.white), (overlay.previewTexture.texture, overlay.previewTexture.color));
+        entries()[0].OnPointerClick(null);
+        Assert.Equal(("BlankNormalMap", false, true), (mat.normalMapName, overlay.gameObject.activeSelf, t.scene.modUIManager.dirty));
 
         t.scene.materialEditor.OpenTexturePicker(false);
         t.Frames(1);
-        Assert.Single(overlay.GetComponentsInChildren<TexturePickerWidget>(false));
+        Assert.Equal(new[] { "BlankTextureMap True" }, entries().Select(e => e.text.text + " " + e.selected.activeSelf));
     }
 
     [Fact]
@@ -387,12 +385,8 @@ public class TileToolTests
         uint[] crc = tiles.Select(b => new Crc32().ComputeChecksum(b)).ToArray();
         for (int i = 0; i < 3; i++) Vram(t, 0x2020 + i * 32, tiles[i]);
         Bg1(t, 1, 3, 2, 1, 4, 2, 2, 5, 2, 3);
-        Texture2D bumps = new Texture2D(1, 1) { name = "Bumps" };
-        t.scene.ui.normalMaps = new Texture[] { bumps };
-        // The renderer reads the scene's maps when it starts, as the engine's Awake does.
-        t.scene.executor.snesRenderer.Init();
         // Tile 0 is excluded from the scene's material; tile 1 has a global high-priority one.
-        ModData md = Mod(t, Scene("G", true, Mat(5, hi: true, only: crc[1]), Mat(1)), Scene("S", false, Mat(2, not: crc[0], normal: "Bumps")), Scene("T", false, Mat(3)));
+        ModData md = Mod(t, Scene("G", true, Mat(5, hi: true, only: crc[1]), Mat(1)), Scene("S", false, Mat(2, not: crc[0], normal: "BlankNormalMap")), Scene("T", false, Mat(3)));
         md.tileUVModData[crc[2]] = new ModData.TileUVModData { width = 1, height = 1, pixels = new float[4] };
         Use(t, md, "S");
         t.Frames(2);
@@ -405,7 +399,7 @@ public class TileToolTests
         };
         Assert.Equal(new[] { new Vector4(1f, 0.1f, 2f, 0.05f), new Vector4(5f, 0.5f, 6f, 0.25f), new Vector4(2f, 0.2f, 3f, 0.1f) }, new[] { 0, 1, 2 }.Select(i => mat(i).GetVector("_TextureValues")));
         Assert.Same(t.scene.executor.snesRenderer.normalMapNeutral, mat(0).GetTexture("_NormalMap1"));
-        Assert.Equal((bumps, 2220), (mat(2).GetTexture("_NormalMap1"), mat(2).renderQueue));
+        Assert.Equal((t.scene.ui.normalMaps[0], 2220), (mat(2).GetTexture("_NormalMap1"), mat(2).renderQueue));
         Assert.Same(md.tileUVModData[crc[2]].uvModTexture, gen.Get4bppTexture(0x2060).Item2);
         Assert.NotSame(md.tileUVModData[crc[2]].uvModTexture, gen.Get4bppTexture(0x2040).Item2);
 
@@ -472,11 +466,10 @@ public class TileToolTests
     public void TheMaterialEditorsMapControlsChooseATextureAndThePickerClosesWithTheEditor()
     {
         using TestScene t = GameWithMaterial();
-        t.scene.ui.normalMaps = new Texture[] { new Texture2D(1, 1) { name = "Bumps" } };
         ModTests.EditEntry(t, 6);
         t.scene.materialEditor.OpenTexturePicker(true);
         t.scene.texturePicker.GetComponentsInChildren<TexturePickerWidget>(false).Single().OnPointerClick(null);
-        Assert.Equal(("Bumps", false), (LoadedMaterial(t).normalMapName, t.scene.texturePicker.gameObject.activeSelf));
+        Assert.Equal(("BlankNormalMap", false), (LoadedMaterial(t).normalMapName, t.scene.texturePicker.gameObject.activeSelf));
         t.scene.materialEditor.OpenTexturePicker(false);
         MenuTests.Press(t, KeyCode.Escape);
         Assert.True(!t.scene.materialEditor.gameObject.activeSelf && !t.scene.texturePicker.gameObject.activeSelf && t.scene.menu.gameObject.activeSelf);
