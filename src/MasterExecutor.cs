@@ -157,6 +157,27 @@ public class MasterExecutor : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Lets save state, last-save and history files build only the types they hold.
+    /// </summary>
+    public class SaveStateBinder : System.Runtime.Serialization.SerializationBinder
+    {
+        private static readonly Type[] allowedTypes = { typeof(SaveStateMaster), typeof(CPU65c816.SaveState65816),
+            typeof(CPUSPC700.SaveStateSPC700), typeof(SNESPPU.PPUParams), typeof(DSPAudio.SaveStateData), typeof(DSPAudio.VoiceState),
+            typeof(DSPAudio.VoiceModState), typeof(MemoryStateHistory), typeof(List<MemoryStateGroup>), typeof(MemoryStateGroup),
+            typeof(List<SNESMemoryState>), typeof(SNESMemoryState) };
+
+        public override Type BindToType(string assemblyName, string typeName)
+        {
+            foreach (Type type in allowedTypes)
+            {
+                if (type.FullName == typeName)
+                    return type;
+            }
+            throw new System.Runtime.Serialization.SerializationException("Type not allowed in a save state: " + typeName);
+        }
+    }
+
 
     private int _saveStateVersionNo = 1;
     public struct TraceLogEntry
@@ -881,6 +902,7 @@ public class MasterExecutor : MonoBehaviour
 
     public void SaveState(string slotPostfix = "")
     {
+        FileStream os = null;
         try
         {
             Debug.Log("Save State: " + slotPostfix);
@@ -894,7 +916,7 @@ public class MasterExecutor : MonoBehaviour
                 destFile += ".szst" + slotPostfix;
             }
 
-            FileStream os = System.IO.File.Open(destFile, FileMode.Create);
+            os = System.IO.File.Open(destFile, FileMode.Create);
             BinaryFormatter s = new BinaryFormatter();
             BinaryWriter b = new BinaryWriter(os);
             s.Serialize(os, GetState());
@@ -946,6 +968,8 @@ public class MasterExecutor : MonoBehaviour
         }
         catch (Exception e)
         {
+            if (os != null)
+                os.Close();
             Debug.LogError("Exception saving state: " + e);
         }
     }
@@ -964,8 +988,8 @@ public class MasterExecutor : MonoBehaviour
         {
             ret.Item2 = System.IO.File.GetLastWriteTime(filename);
 
-            FileStream os = System.IO.File.Open(filename, FileMode.Open);
-            BinaryFormatter s = new BinaryFormatter();
+            using FileStream os = System.IO.File.Open(filename, FileMode.Open);
+            BinaryFormatter s = new BinaryFormatter { Binder = new SaveStateBinder() };
             SaveStateMaster state = (SaveStateMaster)s.Deserialize(os);
             os.Close();
             Texture2D tex = new Texture2D(2, 2);
@@ -1001,8 +1025,8 @@ public class MasterExecutor : MonoBehaviour
     {
         if (System.IO.File.Exists(saveName))
         {
-            FileStream os = System.IO.File.Open(saveName, FileMode.Open);
-            BinaryFormatter s = new BinaryFormatter();
+            using FileStream os = System.IO.File.Open(saveName, FileMode.Open);
+            BinaryFormatter s = new BinaryFormatter { Binder = new SaveStateBinder() };
             BinaryReader b = new BinaryReader(os);
             SaveStateMaster state = (SaveStateMaster)s.Deserialize(os);
             CPU65c816.SaveState65816 state65816 = (CPU65c816.SaveState65816)s.Deserialize(os);
@@ -1060,8 +1084,8 @@ public class MasterExecutor : MonoBehaviour
             destFile += ".szhistory";
             if (System.IO.File.Exists(destFile))
             {
-                FileStream os = System.IO.File.Open(destFile, FileMode.Open);
-                BinaryFormatter s = new BinaryFormatter();
+                using FileStream os = System.IO.File.Open(destFile, FileMode.Open);
+                BinaryFormatter s = new BinaryFormatter { Binder = new SaveStateBinder() };
                 BinaryReader b = new BinaryReader(os);
 
                 _currentHistoryState = (MemoryStateHistory)s.Deserialize(os);

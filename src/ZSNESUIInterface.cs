@@ -863,8 +863,8 @@ public class ZSNESUIInterface : EmuUIInterface
             path+=".szst-last";
             if (File.Exists(path))
             {
-                FileStream file = File.Open(path,FileMode.Open);
-                BinaryFormatter binaryFormatter = new BinaryFormatter();
+                using FileStream file = File.Open(path,FileMode.Open);
+                BinaryFormatter binaryFormatter = new BinaryFormatter { Binder = new MasterExecutor.SaveStateBinder() };
                 BinaryReader reader = new BinaryReader(file);
                 MasterExecutor.SaveStateMaster saveData=(MasterExecutor.SaveStateMaster)binaryFormatter.Deserialize(file);
                 file.Close();

@@ -332,6 +332,10 @@ public class SaveStateTests
         }
     }
 
+    // Counts how often a file built it.
+    [System.Serializable]
+    public class NotAState { public static int built; [System.Runtime.Serialization.OnDeserialized] void Built(System.Runtime.Serialization.StreamingContext c) => built++; }
+
     [Fact]
     public void AnUnreadableSlotIsSkippedInTheOverlay()
     {
@@ -342,6 +346,27 @@ public class SaveStateTests
         List<SaveStateSlotWidget> cells = Cells(t.scene.slotOverlay.saveSlotControls);
         Assert.Equal(2, cells.Count);
         Assert.Equal("New Slot", cells[1].text.text);
+
+        // Slot info, slot load, the load list's preview and history build no other type, and close the file.
+        Press(t, KeyCode.Escape);
+        string other = Roms.Write(t.folder, "other.sfc", Roms.Image());
+        Directory.CreateDirectory(Path.Combine(t.folder, "other.data.szsnes"));
+        string[] files = { Path.Combine(Dir(t), "game.szst1"), Path.Combine(t.folder, "other.data.szsnes", "other.szst-last"), Path.Combine(t.folder, "other.data.szsnes", "other.szhistory") };
+        foreach (string f in files)
+            using (FileStream s = File.Create(f))
+                new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(s, new NotAState());
+        Assert.ThrowsAny<System.Exception>(() => t.scene.ui.GetSaveSlotData("1"));
+        File.Open(files[0], FileMode.Open).Dispose();
+        t.scene.ui.gameSaveData.saveSlot = 1;
+        Press(t, KeyCode.F4);
+        File.Open(files[0], FileMode.Open).Dispose();
+        Assert.Null(t.scene.ui.GetLoadImage(other));
+        File.Open(files[1], FileMode.Open).Dispose();
+        Press(t, KeyCode.Escape);
+        t.scene.menu.LoadGame(other);
+        t.Frames(1);
+        File.Open(files[2], FileMode.Open).Dispose();
+        Assert.Equal(0, NotAState.built);
     }
 
     [Fact]
