@@ -118,11 +118,11 @@ public class SaveStateSelectOverlay : MonoBehaviour
             {
                 (string, System.DateTime, Texture2D) saveData = uiInterface.GetSaveSlotDataFilename(file);
                 SaveStateSlotWidget wid = Instantiate(widgetLocked, widgetLocked.transform.parent);
-                // The favorite name is the part between the last two dots, e.g.
-                // "game.boss.bookmark-szst" gives "boss".
-                string[] split = file.Split('.');
+                // The favorite name is the part between the ROM name's dot and the extension, e.g.
+                // "game.boss.v2.bookmark-szst" gives "boss.v2".
+                string name = Path.GetFileNameWithoutExtension(file).Substring(Path.GetFileNameWithoutExtension(RomLoader.Instance.romInfo.filename).Length + 1);
                 wid.gameObject.SetActive(true);
-                wid.Init(idx, split[split.Length - 2], saveData.Item3, false, true);
+                wid.Init(idx, name, saveData.Item3, false, true);
                 widgetsLocked.Add(wid);
                 favoritesControls.entries.Add(wid.scrollEntry);
                 idx++;

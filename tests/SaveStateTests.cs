@@ -176,7 +176,7 @@ public class SaveStateTests
         using TestScene t = Game(out _);
         SaveStateSelectOverlay o = t.scene.slotOverlay;
         BasicOverlay dialog = t.scene.dialog;
-        string fav = Path.Combine(Dir(t), "game.boss.bookmark-szst");
+        string fav = Path.Combine(Dir(t), "game.boss.v2.bookmark-szst");
         Press(t, KeyCode.F3);
         o.CopyToLocked();
         Assert.Equal("Error", dialog.title.text);
@@ -194,10 +194,10 @@ public class SaveStateTests
         Assert.Equal("Set Name", dialog.title.text);
         dialog.OnClose();
         o.CopyToLocked();
-        o.lockedInputField.text = "boss";
+        o.lockedInputField.text = "boss.v2";
         o.enterFavoriteName.OnAccept();
         Assert.True(File.Exists(fav));
-        Assert.Equal("boss", Cells(o.favoritesControls).Single().text.text);
+        Assert.Equal("boss.v2", Cells(o.favoritesControls).Single().text.text);
         o.CopyToLocked();
         o.enterFavoriteName.OnAccept();
         Assert.Equal("Already Exists", dialog.title.text);
