@@ -833,11 +833,19 @@ public class MainMenuManager : MonoBehaviour
 
                 FileStream file = new FileStream(destination, FileMode.Open);
                 var bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-                MainMenuSettings settings = bf.Deserialize(file) as MainMenuSettings;
+                MainMenuSettings settings = null;
+                try
+                {
+                    settings = bf.Deserialize(file) as MainMenuSettings;
+                }
+                catch (System.Exception)
+                {
+                }
                 uiInterface.SetDefaultSaveInfo();
 
                 file.Close();
-                mainMenuSettings = settings;
+                // A file that cannot be read gives the same defaults as no file.
+                mainMenuSettings = settings ?? new MainMenuSettings();
             }
         else
         {

@@ -280,6 +280,16 @@ public class MenuTests
             Assert.True(s.menu.mainMenuSettings.swapAcceptCancel);
             Assert.Equal(K.K, s.menu.mainMenuSettings.inputData[(GI.SaveState, 0)].inputs[0].key);
             Assert.Equal(rom, s.menu.mainMenuSettings.lastLoadedFiles[0]);
+
+            // A file that cannot be read gives the defaults and is closed.
+            EngineRunner.Quit();
+            string file = Path.Combine(t.folder, "data", "szsnes_ui.data");
+            File.WriteAllText(file, "not settings");
+            s = SceneBuilder.Build(Path.Combine(t.folder, "data"));
+            s.menu.gameToLoad = "";
+            t.Frames(1);
+            Assert.False(s.menu.mainMenuSettings.swapAcceptCancel);
+            File.Open(file, FileMode.Open).Dispose();
         }
     }
 
