@@ -1584,6 +1584,7 @@ public class MasterExecutor : MonoBehaviour
             enableDebugCPU = false;
             fullDebugLogs = false;
             writer.Close();
+            writer = null;
             _frameDebug = false;
         }
 
@@ -1596,6 +1597,7 @@ public class MasterExecutor : MonoBehaviour
                 enableDebugCPU = false;
                 fullDebugLogs = false;
                 writer.Close();
+                writer = null;
             }
         }
 

@@ -233,6 +233,10 @@ public class RomLoadTests
                 MainMemoryMap map = t.scene.executor.CoreMemoryMap;
                 map.WriteMem(0x802105, 0x07);
                 Assert.Equal(0x07, map.ReadMem(0x002105));
+                // After a frame's debug output, later debug lines go to a new file.
+                t.scene.executor.OutputFrameDebug();
+                t.Frames(1);
+                t.scene.executor.OutputDebug("after");
                 EngineRunner.Quit();
                 string[] lines = File.ReadAllLines(Path.Combine(t.folder, "pputrace.log"));
                 Assert.Equal(new[] { "W 2105 07", "R 2105 07" }, lines.Select(l => l.Substring(l.Length - 9)));
