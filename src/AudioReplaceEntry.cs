@@ -86,7 +86,7 @@ public class AudioReplaceEntry : MonoBehaviour
 
     /// <summary>
     /// Parses every field back into data; int.Parse and float.Parse throw on empty or non-numeric
-    /// text, leaving later fields unchanged.
+    /// text, leaving later fields unchanged and editing open.
     /// </summary>
     public void UpdateText()
     {
@@ -94,7 +94,6 @@ public class AudioReplaceEntry : MonoBehaviour
         {
             return;
         }
-        updating = true;
 
         data.maxPitchDet = Int32.Parse(maxPitch.text);
         data.minPitchDet = Int32.Parse(minPitch.text);
@@ -104,6 +103,7 @@ public class AudioReplaceEntry : MonoBehaviour
         data.loopPoint = Int32.Parse(loopOfs.text);
         data.loopBlend = Int32.Parse(loopBlend.text);
         data.sustainAdd = Single.Parse(addSustain.text);
+        updating = true;
         // Restarting playback makes the preview pick up the new pitch, volume and loop values
         // straight away.
         if (isPlaying)
@@ -175,8 +175,8 @@ public class AudioReplaceEntry : MonoBehaviour
             {
                 a += c.ToString();
             }
-            // A second space in a row passes an empty string to Convert.ToInt32, which throws.
-            if (c == ' ')
+            // A second space in a row leaves nothing to add.
+            if (c == ' ' && !string.IsNullOrEmpty(a))
             {
                 filters.Add(Convert.ToInt32(a, 16));
                 a = "";
@@ -331,7 +331,7 @@ public class AudioReplaceEntry : MonoBehaviour
     /// </summary>
     public void UpdateLoopBlend()
     {
-        if (data == null || dataSrc == null || data.audioData == null)
+        if (data == null || dataSrc == null || data.audioData == null || dataSrc.audioData == null)
         {
             return;
         }
@@ -348,6 +348,11 @@ public class AudioReplaceEntry : MonoBehaviour
         else if (data.loopBlend <= data.loopPoint && data.loopBlend <= (data.audioData.Length - data.loopPoint))
         {
             Debug.Log("UPDATE BLEND:  " + data.loopBlend);
+            // Samples blended by an earlier, longer blend are restored first.
+            for (int i=0; i<dataSrc.audioData.Length; ++i)
+            {
+                data.audioData[i] = (short)dataSrc.audioData[i];
+            }
             for (int i=0; i<data.loopBlend; ++i)
             {
                 float frac = ((float)i) / ((float)data.loopBlend);

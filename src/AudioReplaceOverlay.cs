@@ -131,6 +131,7 @@ public class AudioReplaceOverlay : MonoBehaviour
         texture.wrapMode = TextureWrapMode.Clamp;
         texture.SetPixels(colorData);
         texture.Apply();
+        Destroy(waveImage.texture);
         waveImage.texture = texture;
     }
     

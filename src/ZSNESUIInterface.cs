@@ -290,7 +290,7 @@ public class ZSNESUIInterface : EmuUIInterface
                 }
             }
         }
-        if (realOfs>=1000)
+        if (realOfs>=5000)
         {
             return (null, false);
         }                
@@ -366,23 +366,25 @@ public class ZSNESUIInterface : EmuUIInterface
             return null;
         }
         List<int> outSamples = new List<int>();
-        Array.Clear(_brrBuffer,0,4);
+        // Its own buffers, so that a sample playing through PopulateAudio keeps its state.
+        int[] audioOutData = new int[16];
+        int[] brrBuffer = new int[4];
         for (int i=0;i<brrData.Length;i+=9)
         {
-            DecodeBRR(brrData,i,_audioOutData,_brrBuffer);
-            for (int j=0;j<_audioOutData.Length;j++)
+            DecodeBRR(brrData,i,audioOutData,brrBuffer);
+            for (int j=0;j<audioOutData.Length;j++)
             {
-                outSamples.Add(_audioOutData[j]);
+                outSamples.Add(audioOutData[j]);
             }
         }
         if (brrLoopData!=null && (brrLoopData.Length%9)==0)
         {
             for (int i=0;i<brrLoopData.Length;i+=9)
             {
-                DecodeBRR(brrLoopData,i,_audioOutData,_brrBuffer);
-                for (int j=0;j<_audioOutData.Length;j++)
+                DecodeBRR(brrLoopData,i,audioOutData,brrBuffer);
+                for (int j=0;j<audioOutData.Length;j++)
                 {
-                    outSamples.Add(_audioOutData[j]);
+                    outSamples.Add(audioOutData[j]);
                 }
             }
         }

@@ -69,12 +69,12 @@ public class ModTests
     }
 
     // Keys a voice on as the sound program does: sample directory, sample in sound RAM, voice registers.
-    static DSPAudio.VoiceState KeyOn(TestScene t, int voice, int pitch, byte adsr = 0x8F)
+    static DSPAudio.VoiceState KeyOn(TestScene t, int voice, int pitch, byte adsr = 0x8F, byte[] sample = null)
     {
         DSPAudio dsp = t.scene.executor.DSPAudioCore;
         byte[] ram = t.scene.executor.CPUCoreSPC700.GetSPC700Memory();
         new byte[] { 0x00, 0x10, 0x00, 0x10 }.CopyTo(ram, 0x200);
-        Sample.CopyTo(ram, 0x1000);
+        (sample ?? Sample).CopyTo(ram, 0x1000);
         dsp.WriteRegister(0x5D, 0x02);
         int[] regs = { pitch & 0xFF, pitch >> 8, 0, adsr }; // pitch, sample number 0, ADSR1
         for (int i = 0; i < 4; i++)
@@ -248,6 +248,11 @@ public class ModTests
             Assert.Equal((0xFFC0, 0xEF), (Assert.Single(src.spcPCValues), Assert.Single(src.spcSPValues)));
             src.muted = true;
             Assert.Equal(DSPAudio.VoiceModState.Mute, KeyOn(t, 3, 0x1000).mod_state);
+            // A sample of 1001 blocks is captured whole.
+            byte[] longSample = new byte[1001 * 9];
+            for (int i = 0; i < 1001; i++) longSample[i * 9] = (byte)(i == 1000 ? 0xC1 : 0xC0);
+            KeyOn(t, 4, 0x1000, 0x8F, longSample);
+            Assert.Equal(longSample, MainMenuManager.Instance.modProject.audioSources.Values.Last().brrData);
             t.scene.modAudioManager.ToggleAudioCapture();
             KeyOn(t, 0, 0x1000);
             Assert.Equal(4, src.numPlayed);
@@ -305,9 +310,12 @@ public class ModTests
             overlay.NewEntry();
             Assert.Equal(2, Entries(t).Count);
             AudioReplaceEntry e = Entries(t)[1];
+            // A cleared field does not parse; editing goes on.
+            e.minPitch.text = "";
+            Assert.Throws<System.FormatException>(e.UpdateText);
             e.minPitch.text = "16";
             e.pitchAdj.text = "-2.5";
-            e.adsrFilters.text = "a 8f";
+            e.adsrFilters.text = " a  8f";
             e.pcFilters.text = "0x1F";
             e.sceneFilters.text = " Boss  Town ";
             e.UpdateText();
@@ -317,6 +325,7 @@ public class ModTests
             Assert.Equal(("0A 8F", "001F"), (e.adsrFilters.text, e.pcFilters.text));
 
             // Reopening lists the saved entries; deleting the selected one drops it from both lists.
+            Texture wave = overlay.waveImage.texture;
             t.scene.modAudioManager.OpenAudioReplace(Captured().Item1);
             Assert.Equal("16", Entries(t)[1].minPitch.text);
             overlay.scrollViewControls.OnSelected(0);
@@ -324,6 +333,8 @@ public class ModTests
             Assert.Equal(16, Assert.Single(data).minPitchDet);
             Assert.Single(Captured().Item2.audioReplaceData);
             Assert.Single(Entries(t));
+            t.Frames(1);
+            Assert.True(wave == null && overlay.waveImage.texture != null);
         }
     }
 
@@ -338,6 +349,7 @@ public class ModTests
         ModData mod = MakeMod();
         mod.audioReplaceData.Add(hash, new AudioReplaceData { data = new List<AudioReplace> { new AudioReplace(), new AudioReplace() } });
         mod.audioReplaceData[hash].data.ForEach(r => r.InitDefault());
+        mod.audioReplaceData[hash].data[0].audioData = new short[] { 1, 2, 3 };
         using (TestScene t = WithMod(mod))
         {
             t.LoadRom(Roms.Image(title: Title));
@@ -346,6 +358,10 @@ public class ModTests
             t.scene.modAudioManager.OpenAudioReplace(hash);
             Assert.Equal(2, Entries(t).Count);
             Assert.Equal(2, Captured().Item2.audioReplaceData.Count);
+            // The row of a loaded sample with no imported source is edited.
+            Entries(t)[0].minPitch.text = "16";
+            Entries(t)[0].UpdateText();
+            Assert.Equal(16, Replacements()[0].minPitchDet);
         }
     }
 
@@ -372,6 +388,8 @@ public class ModTests
             e.loopToggle.isOn = true;
             e.EnvToggleSet();
             e.loopOfs.text = "4";
+            e.loopBlend.text = "4";
+            e.UpdateText();
             e.loopBlend.text = "2";
             e.UpdateText();
             Assert.Equal(raw.Take(7).Append((short)((raw[7] + raw[3]) / 2)), r.audioData);
@@ -400,6 +418,10 @@ public class ModTests
             MethodInfo callback = typeof(ModAudioManager).GetMethod("OnAudioFilterRead", BindingFlags.Instance | BindingFlags.NonPublic);
             callback.Invoke(t.scene.modAudioManager, new object[] { buffer, 2 });
             Assert.Equal(new[] { 0.0625f, 0.0625f, 0.0625f, 0.0625f, 0.125f, 0.125f }, buffer.Take(6));
+            // Decoding the sample again while it plays leaves the playback as it was.
+            t.scene.ui.GetBRRDecodedData(Sample, null);
+            callback.Invoke(t.scene.modAudioManager, new object[] { buffer, 2 });
+            Assert.Equal(0.1875f, buffer[0]);
             t.Frames(1);
             callback.Invoke(t.scene.modAudioManager, new object[] { buffer = new float[8], 2 });
             Assert.All(buffer, s => Assert.Equal(0f, s));
