@@ -263,6 +263,10 @@ public class TileTextureGen
     {
         Debug.Log("CLEAR CACHE");
         _gameSettings = MainMenuManager.Instance.GetGameSettings();
+        foreach (Texture2D t in paletteTextures.Values)
+        {
+            UnityEngine.Object.Destroy(t);
+        }
         paletteTextures = new Dictionary<uint, Texture2D>();
         // Marking every atlas and PPU dirty flag forces each tile to be decoded, checksummed and
         // uploaded again on its next use.
@@ -762,7 +766,7 @@ public class TileTextureGen
                 for (int x = 0; x < 8; x++)
                 {
                     int c = tile0Bytes[(y + (x * 8)) * 2] + (tile0Bytes[(y + (x * 8)) * 2 + 1] << 8);
-                    if (tile0col[x + (y * 8)] == 0)
+                    if (tile0col[y + (x * 8)] == 0)
                     {
                         tile0cols[(x) + (y * 8)] = new Color(0f, 0f, 0f, 0f);
                     }
@@ -791,7 +795,7 @@ public class TileTextureGen
             {
                 for (int x = 0; x < 8; x++)
                 {
-                    if ((tile0col[x + (y * 8)] & 0x7F) == 0)
+                    if ((tile0col[y + (x * 8)] & 0x7F) == 0)
                     {
                         tile0cols[(x) + (y * 8)] = new Color(0f, 0f, 0f, 0f);
                     }

@@ -210,6 +210,13 @@ public class TileToolTests
         Assert.Equal(new Color32(0, 6, 0, 0), atlas[2 + 64]);
         Assert.Same(md.tileUVModData[crc].uvModTexture, m.GetTexture("_HiResTexture"));
         Assert.Equal(new Vector4(2f, 0.2f, 3f, 0.1f), m.GetVector("_TextureValues"));
+
+        // Tile 0's textures: its pixel (1, 0) shows, its pixel (0, 1) is clear.
+        W(t, 0x2115, 0x80, 0, 0);
+        Port(t, 0x2119, 0, 5);
+        TileTextureGen gen = t.scene.executor.snesRenderer.tileTextureGen;
+        gen.ProcessMode7Textures(false, false);
+        Assert.All(new[] { gen.GetMode7Tile0(), gen.GetMode7Tile0Extbg() }, x => Assert.Equal((102f / 255f, 0f), (x.GetPixels()[1].a, x.GetPixels()[8].a)));
     }
 
     [Fact]
@@ -239,8 +246,10 @@ public class TileToolTests
             PixelData[] px = Enumerable.Range(0, 64).Select(n => new PixelData { r = i / 20f, a = 1, colVal = (int)i }).ToArray();
             t.scene.ui.GetProjectData().tileEditSourceData[100 + i] = new ModProjectData.TileEditSource { crcValue = 100 + i, pixelData = px };
         }
+        Material old = cam.tiles[0].ren.material;
         t.scene.modUIManager.ShowLayer(6);
         t.Frames(1);
+        Assert.True(old == null && old.mainTexture == null);
         Assert.Equal(21, cam.tileBase.GetComponentsInChildren<PreviewCameraTile>(true).Length);
         PreviewCameraTile last = cam.tiles[20];
         Assert.Equal((new Vector3(-10.5f, 8.5f, 0), new Color(1, 0, 0, 1), 20, 120u), (last.transform.position, first(last), last.tileData.tilesInt[0], last.tileData.crcValue));
@@ -408,6 +417,10 @@ public class TileToolTests
         Use(t, md, "T");
         Assert.Same(cached, mat(2));
         Assert.Equal(new Vector4(3f, 0.3f, 4f, 0.15f), cached.GetVector("_TextureValues"));
+        Texture2D pal = gen.GetPalTexture();
+        Use(t, md, "S");
+        t.Frames(1);
+        Assert.True(pal == null && gen.GetPalTexture() != null);
     }
 
     [Fact]

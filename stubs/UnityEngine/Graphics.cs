@@ -309,6 +309,7 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public Material material { get; set; }
+        public Material sharedMaterial { get { return material; } set { material = value; } }
     }
 
     public class MeshRenderer : Renderer
