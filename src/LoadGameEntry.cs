@@ -44,12 +44,12 @@ public class LoadGameEntry : MonoBehaviour, IPointerEnterHandler, IEventSystemHa
 	}
 
 	/// <summary>
-	/// A per-game save with enhancements disabled shows the off star, but the text keeps the
-	/// enhanced colour.
+	/// Folders show the directory icon. A per-game save with enhancements disabled shows the off
+	/// star, but the text keeps the enhanced colour.
 	/// </summary>
 	public void SetEnhancement(bool isEnhanced)
 	{
-		this.starred.sprite = (isEnhanced ? this.starOn : this.file);
+		this.starred.sprite = (this._isFolder ? this.directory : (isEnhanced ? this.starOn : this.file));
 		EmuUIInterface.GameSpecificData gameSpecificSave = MainMenuManager.Instance.GetGameSpecificSave(this._fileName);
 		if (gameSpecificSave != null && gameSpecificSave.enhancementsDisabled && isEnhanced)
 		{

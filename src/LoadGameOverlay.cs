@@ -132,7 +132,14 @@ public class LoadGameOverlay : MonoBehaviour {
         loadDriveEntries = new List<LoadGameEntry>();
 
         int idx = 0;
-        string[] folders = Directory.GetDirectories(_curPath);
+        // A folder that is gone, not readable or on a drive that is not ready lists nothing and
+        // shows why; the shortcuts and drives below still lead elsewhere.
+        string[] folders = new string[0];
+        try {
+            folders = Directory.GetDirectories(_curPath);
+        } catch (Exception e) {
+            error.text = "Error: " + e.Message;
+        }
         // ".." is offered only when the path has a parent; at a drive root GetDirectoryName
         // returns null or empty. It is always index 0, and ChangeFolder treats the literal ".." as
         // a step up.
@@ -192,7 +199,12 @@ public class LoadGameOverlay : MonoBehaviour {
         // The counter restarts at zero because file entries are numbered separately from the
         // folder and drive list, and each list's index matches its own selection field.
         idx = 0;
-        string[] files = Directory.GetFiles(_curPath);
+        string[] files = new string[0];
+        try {
+            files = Directory.GetFiles(_curPath);
+        } catch (Exception e) {
+            error.text = "Error: " + e.Message;
+        }
         for (int i = 0; i < files.Length; i++) {
             if (IsFile(files[i])) {
                 // Files of 16777216 bytes (16 MiB) or more are listed only in generic open mode.
@@ -229,6 +241,10 @@ public class LoadGameOverlay : MonoBehaviour {
     }
 
     void AddNewDirPath(string displayName, string path, ref int curIdx, Color displayColor){
+        // A shortcut to a folder absent here (no Downloads folder, or "" for a special folder) is left out.
+        if (!Directory.Exists(path)) {
+            return;
+        }
         LoadGameEntry newEntry = Instantiate(driveEntry, driveEntry.transform.parent);
         newEntry.Init(this, curIdx, path, false, true, true, displayColor, displayName);
         newEntry.SetSelected(curIdx == _curDirEntry && _driveSelected);
@@ -415,8 +431,10 @@ public class LoadGameOverlay : MonoBehaviour {
             return;
         }
 
-        // Empty input loads the highlighted file entry.
-        LoadFile(loadGameEntries[_curEntry].GetFilenameWithPath());
+        // Empty input loads the highlighted file entry, if the folder lists any.
+        if (loadGameEntries.Count > 0) {
+            LoadFile(loadGameEntries[_curEntry].GetFilenameWithPath());
+        }
     }
 
     void LoadFile(string fileName, bool loadLastState = false) {

@@ -73,7 +73,11 @@ public class RomLoadTests
             List<string> dirs = Rows(o, true).Select(e => e.fileName.text).ToList();
             Assert.Equal("..", dirs[0]);
             Assert.Equal("sub", dirs[1]);
-            Assert.Equal(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads"), Row(o, "[Downloads]").GetFilenameWithPath());
+            // A shortcut is listed only where its folder exists.
+            string downloads = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Downloads");
+            Assert.Equal(Directory.Exists(downloads) ? downloads : null, Rows(o, true).FirstOrDefault(e => e.fileName.text == "[Downloads]")?.GetFilenameWithPath());
+            Assert.All(Rows(o, true), e => Assert.True(Directory.Exists(e.GetFilenameWithPath()) || e.fileName.text == ".."));
+            Assert.Same(Row(o, "sub").directory, Row(o, "sub").starred.sprite);
             Assert.Contains(dirs, d => DriveInfo.GetDrives().Any(v => v.Name == d));
 
             // Info panel of the highlighted file, plain then zipped.
@@ -103,6 +107,18 @@ public class RomLoadTests
             t.Frames(1);
             Assert.Equal(games, o.curPath.text);
             Assert.Equal(games, t.scene.menu.mainMenuSettings.loadPath);
+
+            // A folder that is gone shows an error and lists ".." and the drives; empty manual input there loads nothing.
+            o.ChangeFolder(Path.Combine(games, "gone"));
+            t.Frames(1);
+            Assert.StartsWith("Error: ", o.error.text);
+            Assert.Empty(Rows(o, false));
+            Assert.Contains(Rows(o, true), e => DriveInfo.GetDrives().Any(v => v.Name == e.fileName.text));
+            o.LoadManualFile();
+            Assert.True(o.gameObject.activeSelf);
+            Row(o, "..").OnClicked();
+            t.Frames(1);
+            Assert.Equal(games, o.curPath.text);
 
             // A typed folder, then a typed file name relative to it.
             o.loadField.text = sub;
