@@ -741,8 +741,9 @@ public class ZSNESUIInterface : EmuUIInterface
         else
         {
             Debug.Log("ZSNES .cht Format Detected.");
+            // 28-byte records: the code in bytes 1-4, the description in bytes 8-27, zero-padded.
             int pos = 0;
-            while (data.Length>=(pos+9))
+            while (data.Length>=(pos+28))
             {
                 string code = "";
                 code = data[pos+4].ToString("X2");
@@ -751,12 +752,12 @@ public class ZSNESUIInterface : EmuUIInterface
                 code += data[pos+1].ToString("X2");
                 pos+=8;
                 string desc = "";
-                while (data[pos]!=0)
+                while (desc.Length<20 && data[pos]!=0)
                 {
                     desc+=((char)(data[pos])).ToString();
                     pos++;
                 }
-                pos++;
+                pos+=20-desc.Length;
                 AddCode(desc,code);
             }
         }

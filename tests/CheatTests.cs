@@ -111,8 +111,7 @@ public class CheatTests
         {
             data.AddRange(head);
             data.AddRange(new byte[3]);
-            data.AddRange(Encoding.ASCII.GetBytes(desc));
-            data.Add(0);
+            data.AddRange(Encoding.ASCII.GetBytes(desc.PadRight(20, '\0')));
         }
         return data.ToArray();
     }
