@@ -45,14 +45,14 @@ public class CheatOverlay : MonoBehaviour
         {
             gameObject.SetActive(false);
         }
-        if (ZInputSystem.Instance.AcceptPressedUI() == true)
+        // With no cheats (e.g. after clearing them all) accept and top do nothing.
+        if (ZInputSystem.Instance.AcceptPressedUI() == true && cheatCodes.Count > 0)
         {
-            // _curEntry must be a valid index here; with an empty list this indexing throws.
             var entry = cheatCodes[scrollViewControls._curEntry];
             entry.enabled = !entry.enabled;
             UpdateCheatCodeIcons();
         }
-        if (ZInputSystem.Instance.TopButtonPressedUI() == true)
+        if (ZInputSystem.Instance.TopButtonPressedUI() == true && cheatCodes.Count > 0)
         {
             var entry = cheatCodes[scrollViewControls._curEntry];
             if (entry.favorite || CanAddMoreFavorites())

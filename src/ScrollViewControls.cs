@@ -86,11 +86,15 @@ public class ScrollViewControls : MonoBehaviour
         }
     }
 	/// <summary>
-	/// Up and down move by one, L and R by a page; the index is clamped to the list, but an empty
-	/// list throws on entries[_curEntry].
+	/// Up and down move by one, L and R by a page; the index is clamped to the list, and an empty
+	/// list ignores them.
 	/// </summary>
 	void Update()
 	{
+        if (entries.Count == 0)
+        {
+            return;
+        }
         if (ZInputSystem.Instance.UpPressedUI())
         {
             _curEntry = Mathf.Max(0, _curEntry - 1);

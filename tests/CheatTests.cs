@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -227,6 +228,18 @@ public class CheatTests
             t.Frames(1);
             Assert.Empty(Cheats(t));
             Assert.Empty(o.GetComponentsInChildren<CheatEntry>(false));
+            // Accept, top and down on the empty list log no error and keep the selection at 0.
+            TextWriter stderr = Console.Error;
+            StringWriter log = new StringWriter();
+            Console.SetError(log);
+            foreach (KeyCode key in new[] { KeyCode.Return, KeyCode.S, KeyCode.DownArrow })
+            {
+                t.Frames(1, key);
+                t.Frames(1);
+            }
+            Console.SetError(stderr);
+            Assert.Equal("", log.ToString());
+            Assert.Equal(0, o.scrollViewControls._curEntry);
             Add(t, o, "After");
             t.Frames(1, KeyCode.Escape);
             Assert.Equal("After", Assert.Single(Cheats(t)).description);
