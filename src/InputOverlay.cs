@@ -80,9 +80,9 @@ public class InputOverlay : MonoBehaviour
 
 	public void SetControllerDefaultsGamepad()
 	{
-		// Convert.ToInt32 throws on non-numeric text; a blank field gives 0, which the clamp turns
-		// into 1. Parsed values are clamped to 1..5, e.g. "9" gives 5.
-		int controllerNo = Mathf.Clamp(Convert.ToInt32(this.inputField.text), 1, 5);
+		// A blank or non-numeric field gives controller 1. Parsed values are clamped to 1..5, e.g.
+		// "9" gives 5.
+		int controllerNo = int.TryParse(this.inputField.text, out int typedNo) ? Mathf.Clamp(typedNo, 1, 5) : 1;
 		ZInputSystem.Instance.RemoveInputDataOfController(MainMenuManager.Instance.mainMenuSettings.inputData, this.tabNo);
 		ZInputSystem.SetDefaultControllerGamepad(MainMenuManager.Instance.mainMenuSettings.inputData, this.tabNo, controllerNo);
 		this.UpdateAllEntries();
@@ -90,7 +90,7 @@ public class InputOverlay : MonoBehaviour
 
 	public void SetControllerDefaultsKeyboardAndGamepad()
 	{
-		int controllerNo = Mathf.Clamp(Convert.ToInt32(this.inputField.text), 1, 5);
+		int controllerNo = int.TryParse(this.inputField.text, out int typedNo) ? Mathf.Clamp(typedNo, 1, 5) : 1;
 		ZInputSystem.Instance.RemoveInputDataOfController(MainMenuManager.Instance.mainMenuSettings.inputData, this.tabNo);
 		ZInputSystem.SetDefaultControllerGamepadAndKeyboard(MainMenuManager.Instance.mainMenuSettings.inputData, this.tabNo, controllerNo);
 		this.UpdateAllEntries();

@@ -324,6 +324,11 @@ public class MenuTests
             o.inputField.text = "9";
             o.SetControllerDefaultsKeyboardAndGamepad();
             Assert.Equal("UpArrow|Pad 5 DpadUp", Text(o, GI.Up, 0) + "|" + Text(o, GI.Up, 1));
+            o.inputField.text = "";
+            o.SetControllerDefaultsGamepad();
+            Assert.Equal("Pad 1 DpadUp|-", Text(o, GI.Up, 0) + "|" + Text(o, GI.Up, 1));
+            o.SetControllerDefaultsKeyboardAndGamepad();
+            Assert.Equal("UpArrow|Pad 1 DpadUp", Text(o, GI.Up, 0) + "|" + Text(o, GI.Up, 1));
             o.SetGlobal();
             Row(o, GI.Rewind, 0).OnClick();
             Press(t, K.Escape);
