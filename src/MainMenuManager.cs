@@ -524,7 +524,7 @@ public class MainMenuManager : MonoBehaviour
 
         float result;
 
-        if (float.TryParse(ver, out result))
+        if (float.TryParse(ver, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out result))
         {
             return result;
         }
@@ -917,9 +917,8 @@ public class MainMenuManager : MonoBehaviour
         for (int i = 0; i < entries.Length; i++)
         {
             entries[i].SetPressedState(i == curEntry);
-
-            uiInterface.inEditMenu =(i== 3);
         }
+        uiInterface.inEditMenu = (curEntry == 3);
     }
 
     public void ButtonPressed(MainMenuEntry entry)

@@ -82,9 +82,9 @@ public class MenuTests
         {
             MainMenuManager m = t.scene.menu;
             Press(t, K.RightArrow);
-            Assert.True(m.menus[2].gameObject.activeSelf && m.entries[2].highlight.activeSelf && !m.menus[1].gameObject.activeSelf);
+            Assert.True(m.menus[2].gameObject.activeSelf && m.entries[2].highlight.activeSelf && !m.menus[1].gameObject.activeSelf && !t.scene.ui.inEditMenu);
             Press(t, K.LeftArrow, K.LeftArrow, K.LeftArrow);
-            Assert.True(m.menus[3].gameObject.activeSelf);
+            Assert.True(m.menus[3].gameObject.activeSelf && t.scene.ui.inEditMenu);
             // Back to Game, down to the cheat favourites: the sub-menu opens without the focus.
             Press(t, K.RightArrow, K.RightArrow, K.DownArrow, K.DownArrow, K.DownArrow, K.DownArrow);
             MainMenuMenu cheats = m.menus[1].entries[4].attachedSubMenu;
@@ -240,6 +240,9 @@ public class MenuTests
                 Interlocked.Increment(ref served);
             }, null);
             Environment.SetEnvironmentVariable("EMU_WEB_BASE", "http://127.0.0.1:" + port);
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            // A comma decimal separator does not change how the versions read.
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
             try
             {
                 using (TestScene t = new TestScene())
@@ -253,6 +256,7 @@ public class MenuTests
             }
             finally
             {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
                 Environment.SetEnvironmentVariable("EMU_WEB_BASE", null);
             }
         }
