@@ -135,11 +135,12 @@ public class UIZPositionOverlay : MonoBehaviour
     }
     /// <summary>
     /// Logarithmic fit from depth to scale; for example zPos 0 gives 1.34373 minus 0.3333 times ln
-    /// 2.58805, about 1.027.
+    /// 2.58805, about 1.027. Results are kept within the fields' 0..10; depths in front of about
+    /// -6.02, where the logarithm's argument is no longer positive, give 10.
     /// </summary>
     float CalcScale(float zPos)
     {
-        return (1.34373f - .333300f * Mathf.Log(.429944f * zPos + 2.58805f));
+        return Mathf.Clamp(1.34373f - .333300f * Mathf.Log(Mathf.Max(.429944f * zPos + 2.58805f, 0)), 0, 10);
     }
     /// <summary>
     /// Pads to 13 positions and 14 scales; scale i is taken at the sum of positions before i,
@@ -180,6 +181,7 @@ public class UIZPositionOverlay : MonoBehaviour
             zPos += sc.sceneInfo.zPositions[i];
             sc.sceneInfo.zScales[i + 1] = CalcScale(zPos);
         }
+        modManager.SetDirty();
         if (modManager != null)
         {
             if (modManager.GetEditScene() != null)

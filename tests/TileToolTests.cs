@@ -347,12 +347,18 @@ public class TileToolTests
         Assert.Equal((2, false), (s.sceneInfo.zNeutralPos, s.sceneInfo.neutralZScale));
 
         // Scales follow the depth from the neutral layer: scale 2 sits at depth 0.
+        t.scene.modUIManager.dirty = false;
         z.AutoCalculateScales();
         List<float> sc = s.sceneInfo.zScales;
+        Assert.True(t.scene.modUIManager.dirty);
         Assert.Equal((13, 14), (s.sceneInfo.zPositions.Count, sc.Count));
         Assert.Equal(1.0268, sc[2], 3);
         Assert.True(sc[0] > sc[2] && sc[4] < sc[3]);
         Assert.Equal(sc[4].ToString(), z.scales[4].text);
+        // Layers in front deeper than the fit reaches take the largest scale.
+        type(z.inputs[0], "10", z.UpdatedInput);
+        z.AutoCalculateScales();
+        Assert.Equal(new[] { 10f, 1.1614f, 1.0268f }, sc.Take(3).Select(f => (float)Math.Round(f, 4)));
     }
 
     [Fact]
