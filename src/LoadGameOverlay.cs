@@ -76,7 +76,7 @@ public class LoadGameOverlay : MonoBehaviour {
         if(string.IsNullOrEmpty(_curPath)) {
             _curPath = Application.dataPath;
         }
-        _folderHistory.Add(_curPath);
+        AddFolderHistory();
         RefreshFolders();
 
         MainMenuManager.Instance.overlays.Add(this.gameObject);

@@ -138,6 +138,12 @@ public class RomLoadTests
             // A click on a file row loads it: recent list, per-game data, PAL from the country.
             t.Frames(1, KeyCode.Escape);
             o = Open(t, games);
+            // Reopened, the history ends at the opening folder: forward is off, back leads to sub.
+            Assert.True(o.forwardEntry.disabled.activeSelf);
+            o.DirectoryBack();
+            Assert.Equal(sub, o.curPath.text);
+            o.DirectoryForward();
+            t.Frames(1);
             Row(o, "gamma.zip").OnClicked();
             t.Frames(1);
             Assert.Equal(Title("GAMMA"), RomLoader.Instance.romInfo.cartridgeTitle);
