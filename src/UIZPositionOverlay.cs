@@ -181,9 +181,9 @@ public class UIZPositionOverlay : MonoBehaviour
             zPos += sc.sceneInfo.zPositions[i];
             sc.sceneInfo.zScales[i + 1] = CalcScale(zPos);
         }
-        modManager.SetDirty();
         if (modManager != null)
         {
+            modManager.SetDirty();
             if (modManager.GetEditScene() != null)
             {
                 setNextFrame = true;
