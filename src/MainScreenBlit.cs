@@ -32,11 +32,11 @@ public class MainScreenBlit : MonoBehaviour
         }
         if(sourceRenderTexture!=null && blitMaterial != null)
         {
-            float sideval = MainMenuManager.Instance.mainMenuSettings.use87aspect ? (8.0f / 7.0f) : (4.0f / 3.0f);
+            float imageAspect = MainMenuManager.Instance.mainMenuSettings.use87aspect ? (8.0f / 7.0f) : (4.0f / 3.0f);
             float ar = (float) Screen.width / (float) Screen.height;
             // Worked example: with 8:7 on a 16:9 screen, 1.1429 / 1.7778 * 0.5 * 1.0195 gives
             // about 0.328, half the scaled image width.
-            blitMaterial.SetFloat("_WidePoint", sideval / ar * 0.5f * 1.0195f);
+            blitMaterial.SetFloat("_WidePoint", imageAspect / ar * 0.5f * 1.0195f);
             blitMaterial.SetFloat("_WideScreenFade", widescreenfade);
             Graphics.Blit(sourceRenderTexture, destination, blitMaterial);
         }

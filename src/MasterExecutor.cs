@@ -88,14 +88,14 @@ public class MasterExecutor : MonoBehaviour
         {
             MasterExecutor masterExec = ((ZSNESUIInterface)uiInterface).masterExectutor;
             
-            byte[] computedramSRC = masterExec.CoreMemoryMap.GetRam();
-            byte[] computedSPCRamSRC = masterExec.CPUCoreSPC700.GetSPC700Memory();
-            byte[] computedCGRAMSRC = masterExec.CorePPU.GetCGMemory();
-            byte[] computedCGRAMSRCStart = masterExec.CorePPU.GetCGMemoryStartFrame();
-            byte[] computedOAMAMSRC = masterExec.CorePPU.GetOAMMemory();
-            byte[] computedOAMAMSRCStart = masterExec.CorePPU.GetStartFrameOAMMemory();
-            byte[] computedPPUramSRC = masterExec.CorePPU.GetPPUMemory();
-            byte[] computedIORegistersSRC = masterExec.CorePPU.GetIORegisters();
+            byte[] coreMainRam = masterExec.CoreMemoryMap.GetRam();
+            byte[] coreSpcRam = masterExec.CPUCoreSPC700.GetSPC700Memory();
+            byte[] coreCgRam = masterExec.CorePPU.GetCGMemory();
+            byte[] coreCgRamStart = masterExec.CorePPU.GetCGMemoryStartFrame();
+            byte[] coreOamRam = masterExec.CorePPU.GetOAMMemory();
+            byte[] coreOamRamStart = masterExec.CorePPU.GetStartFrameOAMMemory();
+            byte[] corePpuRam = masterExec.CorePPU.GetPPUMemory();
+            byte[] coreIoRegisters = masterExec.CorePPU.GetIORegisters();
 
             masterExec.StoreState(masterState, saveScreenshot);
             masterExec.CPUCore65c816.StoreState(state65816);
@@ -103,14 +103,14 @@ public class MasterExecutor : MonoBehaviour
             masterExec.CorePPU.StoreState(statePPU);
             masterExec.DSPAudioCore.SaveData(stateDSP);
 
-            Array.Copy(computedramSRC, mainRam, 128 * 1024);
-            Array.Copy(computedSPCRamSRC, spcRam, 64 * 1024);
-            Array.Copy(computedCGRAMSRC, cgRam, 512);
-            Array.Copy(computedCGRAMSRCStart, cgRamStart, 512);
-            Array.Copy(computedOAMAMSRC, oamRam, 544);
-            Array.Copy(computedOAMAMSRCStart, oamRamStart, 544);
-            Array.Copy(computedPPUramSRC, ppuRam, 64 * 1024);
-            Array.Copy(computedIORegistersSRC, ioRegisters, 0x4000);
+            Array.Copy(coreMainRam, mainRam, 128 * 1024);
+            Array.Copy(coreSpcRam, spcRam, 64 * 1024);
+            Array.Copy(coreCgRam, cgRam, 512);
+            Array.Copy(coreCgRamStart, cgRamStart, 512);
+            Array.Copy(coreOamRam, oamRam, 544);
+            Array.Copy(coreOamRamStart, oamRamStart, 544);
+            Array.Copy(corePpuRam, ppuRam, 64 * 1024);
+            Array.Copy(coreIoRegisters, ioRegisters, 0x4000);
 
             timerValue = timerVal;
         }
@@ -119,28 +119,28 @@ public class MasterExecutor : MonoBehaviour
         {
             MasterExecutor masterExec = ((ZSNESUIInterface)uiInterface).masterExectutor;
 
-            byte[] computedramSRC = masterExec.CoreMemoryMap.GetRam();
-            byte[] computedSPCRamSRC = masterExec.CPUCoreSPC700.GetSPC700Memory();
-            byte[] computedCGRAMSRC = masterExec.CorePPU.GetCGMemory();
-            byte[] computedCGRAMSRCStart = masterExec.CorePPU.GetCGMemoryStartFrame();
-            byte[] computedOAMAMSRC = masterExec.CorePPU.GetOAMMemory();
-            byte[] computedOAMAMSRCStart = masterExec.CorePPU.GetStartFrameOAMMemory();
-            byte[] computedPPUramSRC = masterExec.CorePPU.GetPPUMemory();
-            byte[] computedIORegistersSRC = masterExec.CorePPU.GetIORegisters();
+            byte[] coreMainRam = masterExec.CoreMemoryMap.GetRam();
+            byte[] coreSpcRam = masterExec.CPUCoreSPC700.GetSPC700Memory();
+            byte[] coreCgRam = masterExec.CorePPU.GetCGMemory();
+            byte[] coreCgRamStart = masterExec.CorePPU.GetCGMemoryStartFrame();
+            byte[] coreOamRam = masterExec.CorePPU.GetOAMMemory();
+            byte[] coreOamRamStart = masterExec.CorePPU.GetStartFrameOAMMemory();
+            byte[] corePpuRam = masterExec.CorePPU.GetPPUMemory();
+            byte[] coreIoRegisters = masterExec.CorePPU.GetIORegisters();
 
             masterExec.SetState(masterState);
             masterExec.CPUCore65c816.SetState(state65816);
             masterExec.CPUCoreSPC700.SetState(stateSPC700);
             masterExec.CorePPU.SetState(statePPU);
             masterExec.DSPAudioCore.LoadData(stateDSP);
-            Array.Copy(mainRam, computedramSRC, 128 * 1024);
-            Array.Copy(spcRam, computedSPCRamSRC, 64 * 1024);
-            Array.Copy(cgRam, computedCGRAMSRC, 512);
-            Array.Copy(cgRamStart, computedCGRAMSRCStart, 512);
-            Array.Copy(oamRam, computedOAMAMSRC, 544);
-            Array.Copy(oamRamStart, computedOAMAMSRCStart, 544);
-            Array.Copy(ppuRam, computedPPUramSRC, 64 * 1024);
-            Array.Copy(ioRegisters, computedIORegistersSRC, 0x4000);
+            Array.Copy(mainRam, coreMainRam, 128 * 1024);
+            Array.Copy(spcRam, coreSpcRam, 64 * 1024);
+            Array.Copy(cgRam, coreCgRam, 512);
+            Array.Copy(cgRamStart, coreCgRamStart, 512);
+            Array.Copy(oamRam, coreOamRam, 544);
+            Array.Copy(oamRamStart, coreOamRamStart, 544);
+            Array.Copy(ppuRam, corePpuRam, 64 * 1024);
+            Array.Copy(ioRegisters, coreIoRegisters, 0x4000);
         }
 
         public override float GetTimerValue()
@@ -351,7 +351,7 @@ public class MasterExecutor : MonoBehaviour
     List<int> debugFind = new List<int>();
 
     bool[] found;
-    bool f = false;
+    bool debugAddrFound = false;
 
     private Crc32 crc32 = new Crc32();
 
@@ -378,14 +378,14 @@ public class MasterExecutor : MonoBehaviour
             if (!found[i])
             {
                 Debug.Log("FOUND: " + debugFind[i].ToString("X6"));
-                f = true;
+                debugAddrFound = true;
                 found[i] = true;
                 enableDebugCPU = true;
                 CorePPU.DumpPPUData();
             }
         }
 
-        if (addr == 0xCC45 && f)
+        if (addr == 0xCC45 && debugAddrFound)
         {
             Debug.Log("FOUND2: " + addr.ToString("X6"));
             for (int a = 0x40; a <= 0x5F; ++a)
@@ -393,7 +393,7 @@ public class MasterExecutor : MonoBehaviour
                 Debug.Log(a.ToString("X2") + " " + CoreMemoryMap.GetRam()[a].ToString("X2"));
             }
 
-            f = false;
+            debugAddrFound = false;
         }
 
         return enableDebugCPU;
@@ -413,7 +413,7 @@ public class MasterExecutor : MonoBehaviour
     {
         return _numRewinds;
     }
-    public int GetCurRewindFrames()
+    public int GetCurRewindPtr()
     {
         return _curRewindPtr;
     }
@@ -458,8 +458,7 @@ public class MasterExecutor : MonoBehaviour
         int rewPtr = _curRewindPtr - (rewFrame + 1);
         if (rewPtr < 0)
         {
-            MainMenuManager.MainMenuSettings mainMenuSettingsLocal = MainMenuManager.Instance.mainMenuSettings;
-            rewPtr += mainMenuSettingsLocal.numRewindFrames;
+            rewPtr += MainMenuManager.Instance.mainMenuSettings.numRewindFrames;
         }
         _currentHeldState.SaveState(uiInterface);
 
@@ -501,8 +500,7 @@ public class MasterExecutor : MonoBehaviour
         int rewPtr = _curRewindPtr - (rewFrame + 1);
         if (rewPtr < 0)
         {
-            MainMenuManager.MainMenuSettings mainMenuSettingsLocal = MainMenuManager.Instance.mainMenuSettings;
-            rewPtr += mainMenuSettingsLocal.numRewindFrames;
+            rewPtr += MainMenuManager.Instance.mainMenuSettings.numRewindFrames;
         }
         _curRewindPtr = rewPtr;
         _numRewinds -= rewFrame + 1;
@@ -528,19 +526,19 @@ public class MasterExecutor : MonoBehaviour
 
     public SaveStateMaster GetState()
     {
-        SaveStateMaster q = new SaveStateMaster();
-        q._saveStateVersionNo = _saveStateVersionNo;
-        q._cur65816Cycle = _cur65816Cycle;
-        q._curSPC700Cycle = _curSPC700Cycle;
-        q._curScene = null;
+        SaveStateMaster state = new SaveStateMaster();
+        state._saveStateVersionNo = _saveStateVersionNo;
+        state._cur65816Cycle = _cur65816Cycle;
+        state._curSPC700Cycle = _curSPC700Cycle;
+        state._curScene = null;
 
-        q.screenshot = CaptureScreenshot();
+        state.screenshot = CaptureScreenshot();
         if (uiInterface.GetCurSceneData() != null)
         {
-            q._curScene = uiInterface.GetCurSceneData().sceneName;
+            state._curScene = uiInterface.GetCurSceneData().sceneName;
         }
 
-        return q;
+        return state;
     }
 
     public void StoreState(SaveStateMaster state, bool saveScreenshot)
@@ -869,8 +867,6 @@ public class MasterExecutor : MonoBehaviour
     private void SaveSlotSelect()
     {
         slotSelectOverlay.SetActive(true);
-
-        // Now put up the thing asking for the save slot to be selected
     }
 
     byte[] CaptureScreenshot()
@@ -928,24 +924,24 @@ public class MasterExecutor : MonoBehaviour
             DSPAudioCore.SaveData(dspState);
             s.Serialize(os, dspState);
 
-            byte[] computedramSRC = CoreMemoryMap.GetRam();
-            byte[] computedSPCRamSRC = CPUCoreSPC700.GetSPC700Memory();
-            byte[] computedCGRAMSRC = CorePPU.GetCGMemory();
-            byte[] computedCGRAMSRCStart = CorePPU.GetCGMemoryStartFrame();
-            byte[] computedOAMAMSRC = CorePPU.GetOAMMemory();
-            byte[] computedOAMAMSRCStart = CorePPU.GetStartFrameOAMMemory();
-            byte[] computedPPUramSRC = CorePPU.GetPPUMemory();
-            byte[] computedIORegistersSRC = CorePPU.GetIORegisters();
-            os.Write(computedramSRC, 0, computedramSRC.Length);
-            os.Write(computedSPCRamSRC, 0, computedSPCRamSRC.Length);
-            os.Write(computedCGRAMSRC, 0, computedCGRAMSRC.Length);
-            os.Write(computedOAMAMSRC, 0, computedOAMAMSRC.Length);
+            byte[] coreMainRam = CoreMemoryMap.GetRam();
+            byte[] coreSpcRam = CPUCoreSPC700.GetSPC700Memory();
+            byte[] coreCgRam = CorePPU.GetCGMemory();
+            byte[] coreCgRamStart = CorePPU.GetCGMemoryStartFrame();
+            byte[] coreOamRam = CorePPU.GetOAMMemory();
+            byte[] coreOamRamStart = CorePPU.GetStartFrameOAMMemory();
+            byte[] corePpuRam = CorePPU.GetPPUMemory();
+            byte[] coreIoRegisters = CorePPU.GetIORegisters();
+            os.Write(coreMainRam, 0, coreMainRam.Length);
+            os.Write(coreSpcRam, 0, coreSpcRam.Length);
+            os.Write(coreCgRam, 0, coreCgRam.Length);
+            os.Write(coreOamRam, 0, coreOamRam.Length);
 
-            os.Write(computedPPUramSRC, 0, computedPPUramSRC.Length);
-            os.Write(computedIORegistersSRC, 0, computedIORegistersSRC.Length);
+            os.Write(corePpuRam, 0, corePpuRam.Length);
+            os.Write(coreIoRegisters, 0, coreIoRegisters.Length);
 
-            os.Write(computedCGRAMSRCStart, 0, computedCGRAMSRCStart.Length);
-            os.Write(computedOAMAMSRCStart, 0, computedOAMAMSRCStart.Length);
+            os.Write(coreCgRamStart, 0, coreCgRamStart.Length);
+            os.Write(coreOamRamStart, 0, coreOamRamStart.Length);
 
 
             os.Close();
@@ -1039,23 +1035,23 @@ public class MasterExecutor : MonoBehaviour
             CorePPU.SetState(statePPU);
             DSPAudioCore.LoadData(dspState);
 
-            byte[] computedramSRC = CoreMemoryMap.GetRam();
-            byte[] computedSPCRamSRC = CPUCoreSPC700.GetSPC700Memory();
-            byte[] computedCGRAMSRC = CorePPU.GetCGMemory();
-            byte[] computedCGRAMSRCStart = CorePPU.GetCGMemoryStartFrame();
-            byte[] computedOAMAMSRC = CorePPU.GetOAMMemory();
-            byte[] computedOAMAMSRCStart = CorePPU.GetStartFrameOAMMemory();
-            byte[] computedPPUramSRC = CorePPU.GetPPUMemory();
-            byte[] computedIORegistersSRC = CorePPU.GetIORegisters();
-            os.Read(computedramSRC, 0, computedramSRC.Length);
-            os.Read(computedSPCRamSRC, 0, computedSPCRamSRC.Length);
-            os.Read(computedCGRAMSRC, 0, computedCGRAMSRC.Length);
-            os.Read(computedOAMAMSRC, 0, computedOAMAMSRC.Length);
-            os.Read(computedPPUramSRC, 0, computedPPUramSRC.Length);
-            os.Read(computedIORegistersSRC, 0, computedIORegistersSRC.Length);
+            byte[] coreMainRam = CoreMemoryMap.GetRam();
+            byte[] coreSpcRam = CPUCoreSPC700.GetSPC700Memory();
+            byte[] coreCgRam = CorePPU.GetCGMemory();
+            byte[] coreCgRamStart = CorePPU.GetCGMemoryStartFrame();
+            byte[] coreOamRam = CorePPU.GetOAMMemory();
+            byte[] coreOamRamStart = CorePPU.GetStartFrameOAMMemory();
+            byte[] corePpuRam = CorePPU.GetPPUMemory();
+            byte[] coreIoRegisters = CorePPU.GetIORegisters();
+            os.Read(coreMainRam, 0, coreMainRam.Length);
+            os.Read(coreSpcRam, 0, coreSpcRam.Length);
+            os.Read(coreCgRam, 0, coreCgRam.Length);
+            os.Read(coreOamRam, 0, coreOamRam.Length);
+            os.Read(corePpuRam, 0, corePpuRam.Length);
+            os.Read(coreIoRegisters, 0, coreIoRegisters.Length);
 
-            os.Read(computedCGRAMSRCStart, 0, computedCGRAMSRCStart.Length);
-            os.Read(computedOAMAMSRCStart, 0, computedOAMAMSRCStart.Length);
+            os.Read(coreCgRamStart, 0, coreCgRamStart.Length);
+            os.Read(coreOamRamStart, 0, coreOamRamStart.Length);
 
 
             os.Close();
@@ -1136,13 +1132,13 @@ public class MasterExecutor : MonoBehaviour
 
     void Update()
     {
-        int displayHeight = Screen.width;
-        int displayWidth = Screen.height;
+        int displayWidth = Screen.width;
+        int displayHeight = Screen.height;
 
-        if (prevHeight != displayWidth || prevWidth != displayHeight)
+        if (prevHeight != displayHeight || prevWidth != displayWidth)
         {
-            prevHeight = displayWidth;
-            prevWidth = displayHeight;
+            prevHeight = displayHeight;
+            prevWidth = displayWidth;
             resChangeTimer = 0.25f;
         }
 
@@ -1315,8 +1311,7 @@ public class MasterExecutor : MonoBehaviour
                 {
                     _rewindHeld = false;
                 }
-                if (mainMenuSettingsLocal != null && mainMenuSettingsLocal.rewindFPS > 0 && mainMenuSettingsLocal.rewindSpeed > 0
-                    && mainMenuSettingsLocal.rewindFPS > 0)
+                if (mainMenuSettingsLocal != null && mainMenuSettingsLocal.rewindFPS > 0 && mainMenuSettingsLocal.rewindSpeed > 0)
                 {
                     _timeToRewind -= Time.deltaTime;
                     if (_timeToRewind < 0.0f)
@@ -1358,15 +1353,15 @@ public class MasterExecutor : MonoBehaviour
                 }
 
                 float targetFPS = IsNTSC ? 60.0f : 50.0f;
-                int num = (int)(_accumulatedDT / (1.0f / targetFPS));
+                int framesDue = (int)(_accumulatedDT / (1.0f / targetFPS));
 
-                for (int f = 0; f < Mathf.Min(num, numFrames); ++f)
+                for (int f = 0; f < Mathf.Min(framesDue, numFrames); ++f)
                 {
                     RunFrame();
                 }
-                _accumulatedDT -= num * (1.0f / targetFPS);
+                _accumulatedDT -= framesDue * (1.0f / targetFPS);
 
-                if (num > 0)
+                if (framesDue > 0)
                 {
                     snesRenderer.GenerateBackgrounds();
                 }
@@ -1440,9 +1435,8 @@ public class MasterExecutor : MonoBehaviour
                     {
                         if (group.states.Count > kNumMemoryStates[j])
                         {
-                            SNESMemoryState finalSaveTemp = group.states[group.states.Count - 1];
+                            finalSave = group.states[group.states.Count - 1];
                             group.states.RemoveAt(group.states.Count - 1);
-                            finalSave = finalSaveTemp;
                         }
                         ++group.numIter;
                         saveInOne = true;
@@ -1483,12 +1477,12 @@ public class MasterExecutor : MonoBehaviour
             timeElapsed = _currentHistoryState.timeElapsed;
             foreach (MemoryStateGroup group in _currentHistoryState.group)
             {
-                List<EmuUIInterface.MemoryState> q = new List<EmuUIInterface.MemoryState>();
+                List<EmuUIInterface.MemoryState> groupStates = new List<EmuUIInterface.MemoryState>();
                 foreach (SNESMemoryState state in group.states)
                 {
-                    q.Add(state);
+                    groupStates.Add(state);
                 }
-                ret.Add(q);
+                ret.Add(groupStates);
             }
         }
 
@@ -1532,7 +1526,7 @@ public class MasterExecutor : MonoBehaviour
 
         IsOverscan = CorePPU.IsOverscan();
         int numLines = IsOverscan ? kVBlankLineOverscan : kVBlankLine;
-        int numLinesForCurRes = IsNTSC ? kLastLineNTSC : kLastLinePAL;
+        int lastLine = IsNTSC ? kLastLineNTSC : kLastLinePAL;
 
         if (!_firstFrame)
         {
@@ -1547,7 +1541,7 @@ public class MasterExecutor : MonoBehaviour
             }
             CorePPU.StartVBlank();
 
-            for (int l = numLines; l <= numLinesForCurRes; ++l)
+            for (int l = numLines; l <= lastLine; ++l)
             {
                 _lineNo = l;
                 _renderLineNo = l;
