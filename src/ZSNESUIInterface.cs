@@ -145,24 +145,24 @@ public class ZSNESUIInterface : EmuUIInterface
                 for (int i = 0; i < data.data.Count; i++)
                 {
                     ModData.AudioReplace dataVal = data.data[i];
-                    bool pitchOverlap = pitch >= dataVal.minPitchDet && pitch <= dataVal.maxPitchDet;
-                    if (pitchOverlap && dataVal.adsrFilters != null && dataVal.adsrFilters.Count > 0)
+                    bool matches = pitch >= dataVal.minPitchDet && pitch <= dataVal.maxPitchDet;
+                    if (matches && dataVal.adsrFilters != null && dataVal.adsrFilters.Count > 0)
                     {
-                        pitchOverlap = dataVal.adsrFilters.Contains(adsr1);
+                        matches = dataVal.adsrFilters.Contains(adsr1);
                     }
-                    if (pitchOverlap && dataVal.spcPCFilters != null && dataVal.spcPCFilters.Count>0)
+                    if (matches && dataVal.spcPCFilters != null && dataVal.spcPCFilters.Count>0)
                     {
-                        pitchOverlap = dataVal.spcPCFilters.Contains(pcvalue);
+                        matches = dataVal.spcPCFilters.Contains(pcvalue);
                     }
-                    if (pitchOverlap && dataVal.spcSPFilters != null && dataVal.spcSPFilters.Count>0)
+                    if (matches && dataVal.spcSPFilters != null && dataVal.spcSPFilters.Count>0)
                     {
-                        pitchOverlap = dataVal.spcSPFilters.Contains(spvalue);
+                        matches = dataVal.spcSPFilters.Contains(spvalue);
                     }
-                    if (pitchOverlap && curSceneData != null && dataVal.sceneFilters != null && dataVal.sceneFilters.Count>0)
+                    if (matches && curSceneData != null && dataVal.sceneFilters != null && dataVal.sceneFilters.Count>0)
                     {
-                       pitchOverlap = dataVal.sceneFilters.Contains(curSceneData.sceneName);
+                       matches = dataVal.sceneFilters.Contains(curSceneData.sceneName);
                     }
-                    if (pitchOverlap)
+                    if (matches)
                     {
                         voice.mod_loop_point = dataVal.loopPoint;
                         voice.mod_state = dataVal.disableEnv ? DSPAudio.VoiceModState.ModifyNoEnv : DSPAudio.VoiceModState.Modify;
@@ -190,8 +190,7 @@ public class ZSNESUIInterface : EmuUIInterface
                         var brrData = GetBRRData(memory, memStart);
                         if (brrData.Item2)
                         {
-                            var brrLoopData = GetBRRData(memory, loopStart);
-                            at.brrLoopData = brrLoopData.Item1;
+                            at.brrLoopData = GetBRRData(memory, loopStart).Item1;
                         }
                         at.brrData = brrData.Item1;
                         ulong audioHash = (((ulong)hash.x) << 32) + hash.y;
@@ -263,11 +262,11 @@ public class ZSNESUIInterface : EmuUIInterface
     {
         bool looped = false;
         List<byte> brrData = new List<byte>();
-        int realOfs = 0;
+        int blockCount = 0;
         while (true)
         {
-            realOfs++;
-            if (realOfs>=5000)
+            blockCount++;
+            if (blockCount>=5000)
             {
                 break;
             }
@@ -290,7 +289,7 @@ public class ZSNESUIInterface : EmuUIInterface
                 }
             }
         }
-        if (realOfs>=5000)
+        if (blockCount>=5000)
         {
             return (null, false);
         }                
@@ -352,7 +351,7 @@ public class ZSNESUIInterface : EmuUIInterface
             }
             if (_curAudioPlay != null)
             {
-                float outvol = (float)((float)_audioOutData[(int)_audioDataOfs] / (float)0x8000) * 0.5f;
+                float outvol = (float)_audioOutData[(int)_audioDataOfs] / 0x8000 * 0.5f;
                 data[i + 1] = outvol;
                 data[i + 0] = outvol;
                 _audioDataOfs += 2f / 3f;
@@ -420,8 +419,8 @@ public class ZSNESUIInterface : EmuUIInterface
 				sample = (nib << 12) >> 1;
 			}
 
-			int delta1 = brr_buffer[2];
-			int delta2 = brr_buffer[3];
+			int prev1 = brr_buffer[2];
+			int prev2 = brr_buffer[3];
 			int val = 0;
 			switch (filter)
 			{
@@ -429,13 +428,13 @@ public class ZSNESUIInterface : EmuUIInterface
                     val = sample;
                     break;
 				case 1:
-					val = sample + (delta1 >> 1) + ((-delta1) >> 5);
+					val = sample + (prev1 >> 1) + ((-prev1) >> 5);
                     break;
 				case 2:
-					val = sample + delta1 + ((-delta1*3) >> 6) - (delta2 >> 1) + (delta2 >> 5);
+					val = sample + prev1 + ((-prev1*3) >> 6) - (prev2 >> 1) + (prev2 >> 5);
                     break;
 				case 3:
-					val = sample + delta1 + ((-delta1*13) >> 7) - (delta2 >> 1) + ((delta2*3) >> 5);
+					val = sample + prev1 + ((-prev1*13) >> 7) - (prev2 >> 1) + ((prev2*3) >> 5);
                     break;
 			}
 			if (val > 32767)
@@ -574,17 +573,17 @@ public class ZSNESUIInterface : EmuUIInterface
                 if (c[i]=='3') cc+="E";
                 if (c[i]=='E') cc+="F";
             }
-            string cc1 = cc.Substring(0,2);
-            string cc2 = cc.Substring(2,6);
-            int num=Convert.ToInt32(cc2,16);
+            string valueHex = cc.Substring(0,2);
+            string addressHex = cc.Substring(2,6);
+            int num=Convert.ToInt32(addressHex,16);
             int[] bitsOrder={8,9,10,11,16,17,18,19,14,15,0,1,2,3,20,21,22,23,4,5,6,7,12,13};
             int newVal=0;
             for (int i=0;i<24;i++)
             {
                 newVal+=((num>>(23-i))&1)<<(23-bitsOrder[i]);
             }
-            cc2=newVal.ToString("X6");
-            cc=cc2+cc1;
+            addressHex=newVal.ToString("X6");
+            cc=addressHex+valueHex;
             return cc;
         }
         return c;
@@ -777,11 +776,11 @@ public class ZSNESUIInterface : EmuUIInterface
         }
         if (data.Length <32768)
             return "";
-        int bmpOfs = romLoader.IsHiROM(data) ? 32768+0 : 0;
+        int headerOfs = romLoader.IsHiROM(data) ? 32768 : 0;
         string title = "";
         for (int i=0;i<21;i++)
         {
-            title += ((char)(data[bmpOfs+32704+i])).ToString();
+            title += ((char)(data[headerOfs+32704+i])).ToString();
         }
         
         return title;
@@ -794,13 +793,13 @@ public class ZSNESUIInterface : EmuUIInterface
         }
         if (data.Length <32768)
             return "";
-        int bmpOfs = romLoader.IsHiROM(data) ? 32768+0 : 0;
-        int romSize = 1<<(data[bmpOfs+32727]);
-        int ramSize = data[bmpOfs+32728]==0 ? 0 : 1<<(data[bmpOfs+32728]);
-        int country = (data[bmpOfs+32729]);
-        int developerID = (data[bmpOfs+32730]);
-        int versionNo = (data[bmpOfs+32731]);
-        (RomLoader.ROMType, RomLoader.COProcessorType) t = romLoader.GetROMType(data,bmpOfs);
+        int headerOfs = romLoader.IsHiROM(data) ? 32768 : 0;
+        int romSize = 1<<(data[headerOfs+32727]);
+        int ramSize = data[headerOfs+32728]==0 ? 0 : 1<<(data[headerOfs+32728]);
+        int country = (data[headerOfs+32729]);
+        int developerID = (data[headerOfs+32730]);
+        int versionNo = (data[headerOfs+32731]);
+        (RomLoader.ROMType, RomLoader.COProcessorType) t = romLoader.GetROMType(data,headerOfs);
         return "ROM:"+romSize+"K RAM:"+ramSize+"K\nCountry:"+country+" DevID: "+developerID+"\nRomVer:"+versionNo+" CoProc:"+t.Item2;
     }
     public override bool HasEnhancement(byte[] data)
@@ -812,11 +811,11 @@ public class ZSNESUIInterface : EmuUIInterface
         if (data.Length <32768)
             return false;
 
-        int bmpOfs = romLoader.IsHiROM(data) ? 32768+0 : 0;
+        int headerOfs = romLoader.IsHiROM(data) ? 32768 : 0;
         string title = "";
         for (int i=0;i<21;i++)
         {
-            title += ((char)(data[bmpOfs+32704+i])).ToString();
+            title += ((char)(data[headerOfs+32704+i])).ToString();
         }
         byte[] titleBytes = System.Text.Encoding.UTF8.GetBytes(title);        
         uint crcTitle = crc32.ComputeChecksum(titleBytes);
@@ -868,13 +867,12 @@ public class ZSNESUIInterface : EmuUIInterface
             {
                 using FileStream file = File.Open(path,FileMode.Open);
                 BinaryFormatter binaryFormatter = new BinaryFormatter { Binder = new MasterExecutor.SaveStateBinder() };
-                BinaryReader reader = new BinaryReader(file);
-                MasterExecutor.SaveStateMaster saveData=(MasterExecutor.SaveStateMaster)binaryFormatter.Deserialize(file);
+                MasterExecutor.SaveStateMaster state=(MasterExecutor.SaveStateMaster)binaryFormatter.Deserialize(file);
                 file.Close();
-                if (saveData.screenshot!=null && saveData.screenshot.Length>0)
+                if (state.screenshot!=null && state.screenshot.Length>0)
                 {
                     Texture2D image = new Texture2D(2,2);
-                    if (image.LoadImage(saveData.screenshot))
+                    if (image.LoadImage(state.screenshot))
                     {
                         return image;
                     }
@@ -982,12 +980,11 @@ public class ZSNESUIInterface : EmuUIInterface
                 startScrollY=snesPPU._startScrollYBG4;
                 break;
         }
-        int linePos = (int)lineNo;
         int ppuChangeIdx = 0;
         byte bgsc=snesPPU._ppuStartFrame[7+bgNo];
         byte bgmode = snesPPU._ppuStartFrame[0x05];
         
-        while (ppuChangeIdx < snesPPU._curPPUChangeIdx && snesPPU._ppuLineChanges[ppuChangeIdx].lineNo <= linePos)
+        while (ppuChangeIdx < snesPPU._curPPUChangeIdx && snesPPU._ppuLineChanges[ppuChangeIdx].lineNo <= lineNo)
         {
             switch(snesPPU._ppuLineChanges[ppuChangeIdx].address)
             {
@@ -998,7 +995,7 @@ public class ZSNESUIInterface : EmuUIInterface
                 case 0x2108:
                 case 0x2109:
                 case 0x210A:
-                    if ((long)snesPPU._ppuLineChanges[ppuChangeIdx].address == 0x2107+bgNo)
+                    if (snesPPU._ppuLineChanges[ppuChangeIdx].address == 0x2107+bgNo)
                     {
                         bgsc=snesPPU._ppuLineChanges[ppuChangeIdx].val;
                     }
@@ -1076,8 +1073,7 @@ public class ZSNESUIInterface : EmuUIInterface
         }
 
         int bgmodeno=bgmode&7;
-        byte tilesize = bgsc;
-        int tileaddrmask2 = (tilesize & 0xfc) << 9;
+        int tilemapBase = (bgsc & 0xfc) << 9;
         int scrW = 40-0;
         int scrH = 30-0;
         int scrPX = Mathf.FloorToInt(camPos.x - 0.5f) - scrW / 2;
@@ -1088,9 +1084,9 @@ public class ZSNESUIInterface : EmuUIInterface
 
         byte[] mem=snesPPU.GetPPUMemory();
 
-        int tbitsadd=nobits[bgmodeno];
-        int tbitsmask=1<<tbitsadd;
-        int tbit=(int)(bgmode>>(4+bgNo))&1;
+        int bitsPerPixel=nobits[bgmodeno];
+        int colorsPerPalette=1<<bitsPerPixel;
+        int tbit=(bgmode>>(4+bgNo))&1;
         int pofs=0;
         if (bgmodeno==0)
             pofs=32*bgNo;
@@ -1102,9 +1098,9 @@ public class ZSNESUIInterface : EmuUIInterface
                 int nty = startTileY + ty;
                 Vector3 pos = new Vector3(tx,-ty,0);
                 pos = pos+new Vector3(-0.5f,-0.5f,0);
-                int tn = tileaddrmask2 + GetTileAddress(ntx,nty,bgsc,(byte)tbit);
-                byte lowbyte = mem[tn&0xffff];
-                byte highbyte = mem[(tn+1)&0xffff];
+                int entryAddr = tilemapBase + GetTileAddress(ntx,nty,bgsc,(byte)tbit);
+                byte lowbyte = mem[entryAddr&0xffff];
+                byte highbyte = mem[(entryAddr+1)&0xffff];
                 int tile = lowbyte + (highbyte<<8);
                 int tilenum = tile & 1023;
                 
@@ -1134,10 +1130,10 @@ public class ZSNESUIInterface : EmuUIInterface
                             tilenum+=16;
                     }
                 }
-                int tileadd=(tilenum&1023)*8*tbitsadd+tileBase&0xffff;
-                int palid = ((tile&(0x1c00))>>10)*tbitsmask + pofs;
+                int tileadd=(tilenum&1023)*8*bitsPerPixel+tileBase&0xffff;
+                int palid = ((tile&(0x1c00))>>10)*colorsPerPalette + pofs;
                 TileData td = null;
-                switch(tbitsmask)
+                switch(colorsPerPalette)
                 {
                     case 4:
                         td=GenTileData2bpp(tileadd,palid,pos);
@@ -1255,17 +1251,17 @@ public class ZSNESUIInterface : EmuUIInterface
             {
                 sprvaly-=256;
             }
-            int px=(sizebit&2)!=0 ? objbx : objax;
-            int py=(sizebit&2)!=0 ? objby : objay;
+            int tilesW=(sizebit&2)!=0 ? objbx : objax;
+            int tilesH=(sizebit&2)!=0 ? objby : objay;
 
             int palid = ((sprflags&0xe)>>1)*16+0x80;
             int tileaddr=objbaseaddr+(((sprflags&1)!=0 ? objaofs:0)+(sprname*32)&0xffff);
-            for (int tx=0;tx<px;tx++)
+            for (int tx=0;tx<tilesW;tx++)
             {
-                for (int ty=0;ty<py;ty++)
+                for (int ty=0;ty<tilesH;ty++)
                 {
-                    var realtx=hflip ? sprvalx+(px-tx-1)*8 : sprvalx + tx*8;
-                    var realty=vflip ? sprvaly+(py-ty-1)*8 : sprvaly + ty*8;
+                    var realtx=hflip ? sprvalx+(tilesW-tx-1)*8 : sprvalx + tx*8;
+                    var realty=vflip ? sprvaly+(tilesH-ty-1)*8 : sprvaly + ty*8;
                     if (!(realtx<=-8 || realtx>=256 || realty<=-8 || realty>=224))
                     {
                         int tileaddrfinal = tileaddr + tx * 32 + ty * 32 * 16;
@@ -1534,7 +1530,7 @@ public class ZSNESUIInterface : EmuUIInterface
         return ret;
     }
 
-    TileData GenTileDataMode7(int t,Vector3 pos)
+    TileData GenTileDataMode7(int tileNum,Vector3 pos)
     {
         byte[] mem=snesPPU.GetPPUMemory();
         byte[] cgMem=snesPPU.GetCGMemory();
@@ -1543,27 +1539,27 @@ public class ZSNESUIInterface : EmuUIInterface
         int[] tcol = new int[64];
         TileData ret=null;
         bool hasData=false;
-        byte[] imgRes = new byte[64];
-        int addr=t*64*2;
+        byte[] memBuf = new byte[64];
+        int addr=tileNum*64*2;
 
         for (int i=0;i<64;i++)
         {
-            imgRes[i]=mem[addr+i*2+1];
+            memBuf[i]=mem[addr+i*2+1];
         }
         bool isEXTBG = (snesPPU._ppuStartFrame[51]&0x40)!=0;
         for (int x=0;x<8;x++)
         {
             for (int y=0;y<8;y++)
             {
-                int pixeladdr=(x+y*8+t*64)*2+1;
+                int pixeladdr=(x+y*8+tileNum*64)*2+1;
                 
-                int uind = mem[pixeladdr];
+                int cgOfs = mem[pixeladdr];
                 if (isEXTBG)
                 {
-                    uind&=0x7f;
+                    cgOfs&=0x7f;
                 }
-                uind*=2;
-                if (uind==0)
+                cgOfs*=2;
+                if (cgOfs==0)
                 {
                     tint[x+y*8]=0;
                     tile[x+y*8] = new Color(0,0,0,0);
@@ -1571,7 +1567,7 @@ public class ZSNESUIInterface : EmuUIInterface
                 }
                 else
                 {
-                    int c = (cgMem[uind+1]<<8)+cgMem[uind];
+                    int c = (cgMem[cgOfs+1]<<8)+cgMem[cgOfs];
                     tint[x+y*8]=c;
                     tile[x+y*8]=GetColorFromPalette(c);
                     tcol[x+y*8]=pixeladdr;
@@ -1588,7 +1584,7 @@ public class ZSNESUIInterface : EmuUIInterface
             ret.tilesPal=tile;
             ret.tilesInt=tint;
             ret.colIdx=tcol;
-            ret.crcValue=crc32.ComputeChecksum(imgRes);
+            ret.crcValue=crc32.ComputeChecksum(memBuf);
         }
         return ret;
     }
@@ -1652,11 +1648,11 @@ public class ZSNESUIInterface : EmuUIInterface
             masterExectutor.RefreshModData();
             return;
         }
-        foreach (var i in masterExectutor.modData.sceneData)
+        foreach (var sceneData in masterExectutor.modData.sceneData)
         {
-            if (i.sceneName==scene)
+            if (sceneData.sceneName==scene)
             {
-                curSceneData=i;
+                curSceneData=sceneData;
                 break;
             }
         }
