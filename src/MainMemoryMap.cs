@@ -35,7 +35,7 @@ public class MainMemoryMap : MemoryMap
     /// A page's array index is the full 24-bit address plus this offset, so one offset covers all
     /// 4096 addresses of the page; results outside the array read as 0.
     /// </summary>
-    private int[] readBankOffset;           // offsets must be masked for size
+    private int[] readBankOffset;
 
     /// <summary>
     /// None means unmapped: reads give 0 and writes are dropped.
@@ -61,10 +61,7 @@ public class MainMemoryMap : MemoryMap
     /// </summary>
     public void PeekMemory()
     {
-        StreamWriter fileStream;
-        StreamWriter sr;
-        fileStream = File.CreateText("Dump_65816memory.txt");
-        sr = fileStream;
+        StreamWriter sr = File.CreateText("Dump_65816memory.txt");
 
         uint i;
         for (i = 0; i < 128 * 1024; i += 16)
@@ -86,10 +83,7 @@ public class MainMemoryMap : MemoryMap
     /// </summary>
     public void PeekROMMemory(int bank32KNo)
     {
-        StreamWriter fileStream;
-        StreamWriter sr;
-        fileStream = File.CreateText("65816rom.txt");
-        sr = fileStream;
+        StreamWriter sr = File.CreateText("65816rom.txt");
 
         int i;
         for (i = 0; i < 32768; i += 16)
@@ -119,29 +113,29 @@ public class MainMemoryMap : MemoryMap
         // first check if a save data file exists (battery-backed SRAM).
         // if it does, load it into sram data.
         String baseFilename = Path.GetDirectoryName(RomLoader.Instance.romInfo.filename) + "/" + Path.GetFileNameWithoutExtension(RomLoader.Instance.romInfo.filename);
-        String sramFilename = baseFilename + ".sav";
-        String uberFilename = baseFilename + ".srm";
+        String savFilename = baseFilename + ".sav";
+        String srmFilename = baseFilename + ".srm";
 
-        if (File.Exists(uberFilename))
+        if (File.Exists(srmFilename))
         {
-            byte[] uberData = File.ReadAllBytes(uberFilename);
-            Debug.Log("SRAM Data Loaded: " + uberData.Length);
+            byte[] srmData = File.ReadAllBytes(srmFilename);
+            Debug.Log("SRAM Data Loaded: " + srmData.Length);
             // load up to the size of the existing SRAM
-            int copyAmount = Mathf.Min(uberData.Length, sram.Length);
+            int copyAmount = Mathf.Min(srmData.Length, sram.Length);
             for (int i = 0; i < copyAmount; ++i)
             {
-                sram[i] = uberData[i];
+                sram[i] = srmData[i];
             }
         }
-        else if (File.Exists(sramFilename))
+        else if (File.Exists(savFilename))
         {
-            byte[] sramData = File.ReadAllBytes(sramFilename);
-            Debug.Log("SAV Data Loaded: " + sramData.Length);
+            byte[] savData = File.ReadAllBytes(savFilename);
+            Debug.Log("SAV Data Loaded: " + savData.Length);
             // load up to the size of the existing SRAM
-            int copyAmount = Mathf.Min(sramData.Length, sram.Length);
+            int copyAmount = Mathf.Min(savData.Length, sram.Length);
             for (int i = 0; i < copyAmount; ++i)
             {
-                sram[i] = sramData[i];
+                sram[i] = savData[i];
             }
         }
     }
@@ -156,10 +150,10 @@ public class MainMemoryMap : MemoryMap
 
         if (RomLoader.Instance != null && RomLoader.Instance.romInfo != null && sram != null)
         {
-            // save sram file (battery-backed SRAM) if one existed
+            // save sram file (battery-backed SRAM)
             String baseFilename = Path.GetDirectoryName(RomLoader.Instance.romInfo.filename) + "/" + Path.GetFileNameWithoutExtension(RomLoader.Instance.romInfo.filename);
-            String uberFilename = baseFilename + ".srm";
-            File.WriteAllBytes(uberFilename, sram);
+            String srmFilename = baseFilename + ".srm";
+            File.WriteAllBytes(srmFilename, sram);
             Debug.Log("SRAM Data Saved.");
         }
     }
@@ -185,14 +179,14 @@ public class MainMemoryMap : MemoryMap
 
         // cache the rom data
         romInfo = RomLoader.Instance.romInfo;
-        // SRAM is filled with 0xFF before the save file is loaded, so bytes the file doesn't cover
-        // keep the power-on value.
         romData = RomLoader.Instance.GetRomData();
 
         // RomInfo ram size is in kilobytes
         sram = new byte[romInfo.ramSize * 1024];
 
         // initialize all save data ram to 0xFF
+        // SRAM is filled with 0xFF before the save file is loaded, so bytes the file doesn't cover
+        // keep the power-on value.
         for (int i = 0; i < sram.Length; ++i)
         {
             sram[i] = 0xFF;
@@ -212,7 +206,7 @@ public class MainMemoryMap : MemoryMap
         // these bank functions are set via rom type (LoROM, HiROM, etc)
         memMapFunctions = new MemMapFunction[bankCount];
 
-        // write banks are mostly a reference; if there's no write reference, do a read bank check
+        // write banks are mostly a reference; if there's no write reference, the bank's function handles the write
         writeBankReference = new byte[bankCount][];
         writeBankOffset = new int[bankCount];
 
@@ -229,7 +223,7 @@ public class MainMemoryMap : MemoryMap
             int bankIndex = b << 4;
             int memIndex = b << 16;
 
-            // in banks 00-3f and 80-bf, address 0000-7FFF are mirrored to the 7Exxxx and 7Fxxxx bank.
+            // in banks 00-3f and 80-bf, address 0000-1FFF is mirrored to 7E0000-7E1FFF.
             readBankReference[bankIndex + 0] = mainRam;
             // Subtracting the bank base maps b:0000-1FFF onto mainRam[0000-1FFF]. For example,
             // 81:0123 gives 0x810123 - 0x810000 = 0x0123.
@@ -245,7 +239,7 @@ public class MainMemoryMap : MemoryMap
             writeBankOffset[bankIndex + 1] = -memIndex;
 
             //
-            // IO banks (these banks are 2000-5FFF and 4000-5FFF)
+            // IO banks (2000-5FFF)
             //
             for (int a = 0; a < 4; ++a)
             {
@@ -269,7 +263,7 @@ public class MainMemoryMap : MemoryMap
         {
             case RomLoader.MemoryMapMode.LoROM:
                 //
-                // LoROM map - 32k banks mirrored into 256bytes mapped into 00:0000-ff:ffff
+                // LoROM map - 32k banks mapped into 00-7f:8000-ffff, mirrored in 80-ff
                 //
                 for (int b = 0; b < 128; ++b)
                 {
@@ -278,18 +272,18 @@ public class MainMemoryMap : MemoryMap
 
                     // The offset is -(b+1)*32768, so b:8000+x lands at b*32768 + x. For example,
                     // 01:8000 gives 0x18000 - 0x10000 = 0x8000, the second 32KB block.
-                    int bankIndex = -(b + 1) << 15;
+                    int romOffset = -(b + 1) << 15;
 
                     // Only 8000-FFFF is ROM; pages 0-7 keep the low-bank mapping, or stay unmapped
                     // in banks 40-7F.
                     for (int i = 8; i < 16; ++i)
                     {
                         readBankReference[loBankIndex + i] = romData;
-                        readBankOffset[loBankIndex + i] = bankIndex;
+                        readBankOffset[loBankIndex + i] = romOffset;
 
                         readBankReference[hiBankIndex + i] = romData;
                         // Banks 80-FF mirror 00-7F by also subtracting 0x800000.
-                        readBankOffset[hiBankIndex + i] = bankIndex - (64*1024*128);
+                        readBankOffset[hiBankIndex + i] = romOffset - (64*1024*128);
                     }
                 }
 
@@ -297,16 +291,16 @@ public class MainMemoryMap : MemoryMap
                 if (romInfo.ramSize > 0)
                 {
                     // LoROM SRAM banks 70-7d (roms of 3mb+ keep 8000-ffff as rom)
-                    int sramStartPage = 0;
+                    int keptRomPages = 0;
                     // With 3MB or more, SRAM takes only 0000-7FFF in banks 70-7D, and 8000-FFFF
                     // stays ROM.
                     if (romInfo.romSize >= 3 * 1024 * 1024)
-                        sramStartPage = 8;
+                        keptRomPages = 8;
 
                     for (int b = 0x70; b <= 0x7d; ++b)
                     {
                         int bankIndex = b << 4;
-                        for (int i = 0; i < 16 - sramStartPage; ++i)
+                        for (int i = 0; i < 16 - keptRomPages; ++i)
                         {
                             readBankReference[bankIndex + i] = null;
                             writeBankReference[bankIndex + i] = null;
@@ -404,18 +398,18 @@ public class MainMemoryMap : MemoryMap
         //
         // 7e-7f banks
         //
-        int bank7eLo = 0x7e << 4;
+        int bank7ePage = 0x7e << 4;
         // 7E-7F are set after the ROM mapping so the LoROM loop's pages for these banks are
         // replaced by RAM. 32 pages span both banks: 7F:xxxx gives mainRam[0x10000 + xxxx].
-        int bank7eHi = 0x7e0000;
+        int bank7eBase = 0x7e0000;
         // 7e-7f banks
         for (int i = 0; i < 32; ++i)
         {
-            readBankReference[bank7eLo + i] = mainRam;
-            readBankOffset[bank7eLo + i] = -bank7eHi;
+            readBankReference[bank7ePage + i] = mainRam;
+            readBankOffset[bank7ePage + i] = -bank7eBase;
 
-            writeBankReference[bank7eLo + i] = mainRam;
-            writeBankOffset[bank7eLo + i] = -bank7eHi;
+            writeBankReference[bank7ePage + i] = mainRam;
+            writeBankOffset[bank7ePage + i] = -bank7eBase;
         }
 
         // Runs last so coprocessor pages override the ROM and SRAM pages set above.
@@ -617,7 +611,7 @@ public class MainMemoryMap : MemoryMap
         addr &= 0xFFFF; // IO limited to 64k range for address
 
         // APU ports 2140-2143 are mirrored throughout 2140-217F
-        if (addr >= (uint)0x2140 && addr <= (uint)0x217F)
+        if (addr >= 0x2140 && addr <= 0x217F)
         {
             // Keeps bits 0-1 and the 0x2100 base. For example, 0x2175 & 0xFFC3 = 0x2141 (APUIO1).
             addr &= 0xFFC3;
@@ -657,9 +651,7 @@ public class MainMemoryMap : MemoryMap
         // The file is created lazily on first use and closed in OnDestroy.
         if (writer == null)
         {
-            StreamWriter fileStream;
-            fileStream = File.CreateText("SPCOutput.txt");
-            writer = fileStream;
+            writer = File.CreateText("SPCOutput.txt");
         }
         writer.WriteLine(st);
 
@@ -680,7 +672,7 @@ public class MainMemoryMap : MemoryMap
         addr &= 0xFFFF; // IO limited to 64k range for address
 
         // APU ports 2140-2143 are mirrored throughout 2140-217F
-        if (addr >= (uint)0x2140 && addr <= (uint)0x217F)
+        if (addr >= 0x2140 && addr <= 0x217F)
         {
             addr &= 0xFFC3;
         }

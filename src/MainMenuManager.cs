@@ -171,13 +171,13 @@ public class MainMenuManager : MonoBehaviour
             }
             else
             {
-                float xWorldSize = Screen.width / Screen.dpi;
-                float yWorldSize = Screen.height / Screen.dpi;
+                float widthInches = Screen.width / Screen.dpi;
+                float heightInches = Screen.height / Screen.dpi;
 
-                float worldSize = Mathf.Sqrt(Mathf.Pow(xWorldSize, 2f)
-                    + Mathf.Pow(yWorldSize, 2f));
+                float diagonalInches = Mathf.Sqrt(Mathf.Pow(widthInches, 2f)
+                    + Mathf.Pow(heightInches, 2f));
 
-                if (worldSize <= 7.5f)
+                if (diagonalInches <= 7.5f)
                 {
                     mobileControls = mobileControlsPhone;
                     zInputSystem._touchManager = mobileControlsPhone.GetComponent<TouchManager>();
@@ -239,11 +239,8 @@ public class MainMenuManager : MonoBehaviour
             {
                 mainCameraRenTexture.Release();
 
-                int newWidth = Screen.width;
-                int newHeight = Screen.height;
-
-                mainCameraRenTexture.width = newWidth;
-                mainCameraRenTexture.height = newHeight;
+                mainCameraRenTexture.width = Screen.width;
+                mainCameraRenTexture.height = Screen.height;
                 mainCameraRenTexture.Create();
             }
         }
@@ -257,7 +254,7 @@ public class MainMenuManager : MonoBehaviour
     {
 
 
-        // === Step 1: Calculate aspect and decide canvas scaling ===
+        // Calculate aspect and decide canvas scaling
         float screenAspect = (float)Screen.width / (float)Screen.height;
 
         var canvasScaler = parentCanvas.GetComponent<UnityEngine.UI.CanvasScaler>();
@@ -267,7 +264,7 @@ public class MainMenuManager : MonoBehaviour
         }
 
 
-        // === Step 2: Adjust safe area ===
+        // Adjust safe area
         if (menuBar != null)
         {
             // Get the usable safe area
@@ -289,7 +286,7 @@ public class MainMenuManager : MonoBehaviour
 
             float distanceFromTopOfScreenCanvasSpace = distanceFromTopOfScreen * pixelsToCanvasScale;
 
-            // Now move the menuBar down from the top enough so it doesn’t overlap the safe area
+            // Now move the menuBar down from the top enough so it stays inside the safe area
             Vector2 oldPos = menuBar.anchoredPosition;
             oldPos.y = -distanceFromTopOfScreenCanvasSpace;
             menuBar.anchoredPosition = oldPos;
@@ -333,8 +330,7 @@ public class MainMenuManager : MonoBehaviour
         if (!mainMenuSettings.gameSettings.ContainsKey(loadedGameFilename))
         {
             //Blank Entry
-            GameSpecificSettings settings = new GameSpecificSettings();
-            mainMenuSettings.gameSettings.Add(loadedGameFilename, settings);
+            mainMenuSettings.gameSettings.Add(loadedGameFilename, new GameSpecificSettings());
         }
         return mainMenuSettings.gameSettings[loadedGameFilename];
     }
@@ -449,9 +445,7 @@ public class MainMenuManager : MonoBehaviour
             {
                 mainMenuSettings.lastVersionCheck = System.DateTime.Now;
 
-                string curVersion = version.Version;
-
-                float curVer = GetVersion(curVersion);
+                float curVer = GetVersion(version.Version);
 
                 float lastCheck = mainMenuSettings.lastVersionChecked;
                 if (lastCheck> curVer)
@@ -460,11 +454,11 @@ public class MainMenuManager : MonoBehaviour
                 }
 
                 string uri = "https://updates.example/version.txt";
-                StartCoroutine(GetRequest(uri, Mathf.Max(curVer,lastCheck)));
+                StartCoroutine(CheckForNewVersion(uri, Mathf.Max(curVer,lastCheck)));
             }
         }
     }
-    IEnumerator GetRequest(string uri, float lastVerionCheck)
+    IEnumerator CheckForNewVersion(string uri, float knownVersion)
     {
         using (UnityWebRequest webRequest = UnityWebRequest.Get(uri))
         {
@@ -491,11 +485,10 @@ public class MainMenuManager : MonoBehaviour
                 {
                     if(line.StartsWith(platform))
                     {
-                        string versionNo = line.Substring(platform.Length);
-                        float ver = GetVersion(versionNo);
+                        float ver = GetVersion(line.Substring(platform.Length));
 
-                        Debug.Log("Newest Ver: "+ver.ToString()+" (Check: "+lastVerionCheck.ToString()+")");
-                        if (ver>lastVerionCheck+float.Epsilon)
+                        Debug.Log("Newest Ver: "+ver.ToString()+" (Check: "+knownVersion.ToString()+")");
+                        if (ver>knownVersion+float.Epsilon)
                         {
                             Debug.Log("NEW VERSION FOUND!");
 
@@ -697,8 +690,7 @@ public class MainMenuManager : MonoBehaviour
             loadedGameFilename = fileName;
 
             this.gameLoadLastState = loadLastState || mainMenuSettings.autoLoadLastSaveState;
-            bool load_state = gameLoadLastState;
-            Debug.Log(load_state + " " + mainMenuSettings.autoLoadLastSaveState);
+            Debug.Log(gameLoadLastState + " " + mainMenuSettings.autoLoadLastSaveState);
             string fileID = Path.GetFileNameWithoutExtension(fileName);
             if (uiInterface.saveData.data == null)
             {
