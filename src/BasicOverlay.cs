@@ -22,7 +22,7 @@ public class BasicOverlay : MonoBehaviour
         {
             MainMenuManager.Instance.AudioOpenOverlay();
         }
-        // Runs even when Instance is null, unlike the sound call above.
+        // Not guarded like the sound call above: with no Instance this line throws.
         MainMenuManager.Instance.overlays.Add(gameObject);
     }
     void OnDisable()

@@ -134,8 +134,8 @@ public class CheatOverlay : MonoBehaviour
 
     private List<TMP_InputField> cheatInputFields = new List<TMP_InputField>();
     /// <summary>
-    /// Rebuilds one code field per code of the selected cheat, plus one blank field for adding, up
-    /// to 12 fields in all.
+    /// Rebuilds one code field per code of the selected cheat, plus one blank field for adding while
+    /// there are fewer than 12.
     /// </summary>
     void OnEntryChanged()
     {
@@ -158,7 +158,7 @@ public class CheatOverlay : MonoBehaviour
             entry.text = code;
             cheatInputFields.Add(entry);
         }
-        // add an extra for adding a new cheat
+        // add an extra for adding a new code to this cheat
         if (cheatInputFields.Count < 12)
         {
             TMP_InputField entry = Instantiate<TMP_InputField>(cheatInputField, cheatInputField.transform.parent);

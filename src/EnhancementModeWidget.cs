@@ -26,7 +26,7 @@ public class EnhancementModeWidget : MonoBehaviour
 
     public void Clicked()
     {
-        // The scene config handles the change; SetUI must be called to update borders.
+        // The scene config stores the mode and calls SetUI on every mode widget to update borders.
         sceneConfig.SetEnhancementMode(mode);
     }
 }

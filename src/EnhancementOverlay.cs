@@ -16,11 +16,11 @@ public class EnhancementOverlay : MonoBehaviour
     {
         howToPlay.text = "Select Game->Load and locate the ROM that you wish to play.";
         this.text.gameObject.SetActive(false);
-        foreach (var versionText in version.SupportedEnhancedGames)
+        foreach (var gameName in version.SupportedEnhancedGames)
         {
-            var text = Instantiate<TextMeshProUGUI>(this.text, this.text.transform.parent);
-            text.text = versionText;
-            text.gameObject.SetActive(true);
+            var gameText = Instantiate<TextMeshProUGUI>(text, text.transform.parent);
+            gameText.text = gameName;
+            gameText.gameObject.SetActive(true);
         }
     }
 }

@@ -108,7 +108,7 @@ public class GridScrollViewControls : MonoBehaviour
 	/// unit offset, so only the same row or column). Assumes entries is non-empty and _curEntry is
 	/// a valid index.
 	/// </summary>
-	private void GetNextEntry(Vector3 dir)
+	private void MoveToNextEntry(Vector3 dir)
 	{
 		GridScrollViewControlEntry currentEntry = this.entries[this._curEntry];
 		int index = 0;
@@ -151,19 +151,19 @@ public class GridScrollViewControls : MonoBehaviour
 		}
 		if (ZInputSystem.Instance.UpPressedUI())
 		{
-			this.GetNextEntry(new Vector3(0f, 1f, 0f));
+			this.MoveToNextEntry(new Vector3(0f, 1f, 0f));
 		}
 		if (ZInputSystem.Instance.DownPressedUI())
 		{
-			this.GetNextEntry(new Vector3(0f, -1f, 0f));
+			this.MoveToNextEntry(new Vector3(0f, -1f, 0f));
 		}
 		if (ZInputSystem.Instance.LeftPressedUI())
 		{
-			this.GetNextEntry(new Vector3(-1f, 0f, 0f));
+			this.MoveToNextEntry(new Vector3(-1f, 0f, 0f));
 		}
 		if (ZInputSystem.Instance.RightPressedUI())
 		{
-			this.GetNextEntry(new Vector3(1f, 0f, 0f));
+			this.MoveToNextEntry(new Vector3(1f, 0f, 0f));
 		}
 	}
 

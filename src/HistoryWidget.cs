@@ -8,7 +8,7 @@ using UnityEngine.UI;
 public class HistoryWidget : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerMoveHandler, IPointerDownHandler, IPointerUpHandler
 {
     public RectTransform rect;
-    bool insideWindow;
+    bool pointerInside;
     public int widgetNo;
     public WidgetManager widgetManager;
 
@@ -28,7 +28,7 @@ public class HistoryWidget : MonoBehaviour, IPointerEnterHandler, IPointerExitHa
     /// </summary>
     public void OnPointerEnter(PointerEventData eventData)
     {
-        insideWindow = true;
+        pointerInside = true;
         ProcessScrub(eventData);
     
     }
@@ -38,7 +38,7 @@ public class HistoryWidget : MonoBehaviour, IPointerEnterHandler, IPointerExitHa
         if (eventData.button == PointerEventData.InputButton.Left)
         {
             // Guards against clicks delivered after the pointer has already left the widget.
-            if (insideWindow)
+            if (pointerInside)
             {
                 widgetManager.HistoryClick(memState);
             }
@@ -52,7 +52,7 @@ public class HistoryWidget : MonoBehaviour, IPointerEnterHandler, IPointerExitHa
 
     public void OnPointerExit(PointerEventData eventData)
     {
-        insideWindow = false;
+        pointerInside = false;
         widgetManager.HistoryExit();
     }
 

@@ -184,8 +184,7 @@ public class LoadGameOverlay : MonoBehaviour {
 
             foreach (DriveInfo d in allDrives) {
                 LoadGameEntry newEntry = Instantiate(driveEntry, driveEntry.transform.parent);
-                string path = d.Name;
-                newEntry.Init(this, idx, path, false, true, true, new Color(1f, 0.85f, 0.85f), "");
+                newEntry.Init(this, idx, d.Name, false, true, true, new Color(1f, 0.85f, 0.85f), "");
                 newEntry.SetSelected(idx == _curDirEntry && _driveSelected);
 
                 newEntry.gameObject.SetActive(true);
@@ -206,7 +205,7 @@ public class LoadGameOverlay : MonoBehaviour {
             error.text = "Error: " + e.Message;
         }
         for (int i = 0; i < files.Length; i++) {
-            if (IsFile(files[i])) {
+            if (HasListedExtension(files[i])) {
                 // Files of 16777216 bytes (16 MiB) or more are listed only in generic open mode.
                 // In game mode they never get an entry.
                 if (new FileInfo(files[i]).Length < 16777216 || isGenericOpen)  {
@@ -300,8 +299,7 @@ public class LoadGameOverlay : MonoBehaviour {
                 // zero.
                 if (read < 32768)
                     return null;
-                data = buf;
-                return data;
+                return buf;
             }
         }
         return null;
@@ -337,7 +335,7 @@ public class LoadGameOverlay : MonoBehaviour {
         gameTitle.text = "";
     }
 
-    bool IsFile(string fname) {
+    bool HasListedExtension(string fname) {
         string[] extensions = new string[] { ".smc", ".sfc", ".swc", ".zip", ".ufo" };
         if(customExtensions != null && customExtensions.Length > 0) {
             extensions = customExtensions;
@@ -448,17 +446,17 @@ public class LoadGameOverlay : MonoBehaviour {
                 onAccept(fileName);
             } else {
                 byte[] dat = GetFirst64K(fileName);
-                // The chip type is read at offset 0x8000 of the first 64 KiB when IsHiROM reports
-                // true, otherwise at 0.
+                // The header base passed to GetROMType is 0x8000 when IsHiROM reports true,
+                // otherwise 0.
                 int at = romLoader.IsHiROM(dat) ? 0x8000 : 0;
-                var companyId = romLoader.GetROMType(dat, at);
+                var romType = romLoader.GetROMType(dat, at);
 
                 // Any chip type other than NONE asks for confirmation first. The file name and
                 // last-state flag are stored so OnAcceptLoad can continue after the dialog.
-                if(IsUnsupported(companyId.Item2)) {
+                if(IsUnsupported(romType.Item2)) {
                     loadDialogFileName = fileName;
                     loadDialogLoadLastState = loadLastState;
-                    MainMenuManager.Instance.ShowBasicDialogYesNo("Unsupported", companyId.Item2.ToString() + " is currently not supported in this version. Stay tuned for future releases as we implemented more features. Still want to load this?", OnAcceptLoad);
+                    MainMenuManager.Instance.ShowBasicDialogYesNo("Unsupported", romType.Item2.ToString() + " is currently not supported in this version. Stay tuned for future releases as we implemented more features. Still want to load this?", OnAcceptLoad);
                 } else {
                     MainMenuManager.Instance.LoadGame(fileName, loadLastState);
                 }
@@ -493,8 +491,6 @@ public class LoadGameOverlay : MonoBehaviour {
         for (int i = 0; i < loadGameEntries.Count; i++) {
             loadGameEntries[i].SetSelected(i == idx);
         }
-
-        string f = loadGameEntries[idx].GetFilename();
 
         RefreshGameInfo(loadGameEntries[_curEntry].GetFilenameWithPath());
     }
@@ -533,12 +529,12 @@ public class LoadGameOverlay : MonoBehaviour {
 
         var dat = GetFirst64K(path);
         int at = romLoader.IsHiROM(dat) ? 0x8000 : 0;
-        var companyId = romLoader.GetROMType(dat, at);
+        var romType = romLoader.GetROMType(dat, at);
         
-        if(IsUnsupported(companyId.Item2)) {
+        if(IsUnsupported(romType.Item2)) {
             loadDialogFileName = path;
             loadDialogLoadLastState = false;
-            MainMenuManager.Instance.ShowBasicDialogYesNo("Unsupported", companyId.Item2.ToString() + " is currently not supported in this version. Stay tuned for future releases as we implemented more features. Still want to load this?", OnAcceptLoad);
+            MainMenuManager.Instance.ShowBasicDialogYesNo("Unsupported", romType.Item2.ToString() + " is currently not supported in this version. Stay tuned for future releases as we implemented more features. Still want to load this?", OnAcceptLoad);
         } else {
             MainMenuManager.Instance.LoadGame(path, false);
         }
@@ -606,9 +602,7 @@ public class LoadGameOverlay : MonoBehaviour {
 
     Vector3 GetRectTransformCenterWorldPoint(RectTransform rectTransform) {
         Vector3 center = rectTransform.rect.center;
-        Vector3 worldCenter = rectTransform.TransformPoint(center);
-
-        return worldCenter;
+        return rectTransform.TransformPoint(center);
     }
 
     /// <summary>

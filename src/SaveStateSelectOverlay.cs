@@ -73,10 +73,10 @@ public class SaveStateSelectOverlay : MonoBehaviour
         buttonName.text = "Copy Slot " + uiInterface.gameSaveData.saveSlot.ToString() + " to Favorites.";
         string path = MainMenuManager.Instance.uiInterface.GetSaveDataPathForLoad(RomLoader.Instance.romInfo.filename);
         // Favorites match the ROM name without extension, then any text, then .bookmark-szst.
-        string fName = Path.GetFileNameWithoutExtension(RomLoader.Instance.romInfo.filename) + "*.bookmark-szst";
+        string searchPattern = Path.GetFileNameWithoutExtension(RomLoader.Instance.romInfo.filename) + "*.bookmark-szst";
         string[] files = new string[0];
         if(Directory.Exists(path)) {
-            files = Directory.GetFiles(path, fName);
+            files = Directory.GetFiles(path, searchPattern);
         }
         saveSlotControls.entries = new List<GridScrollViewControlEntry>();
         favoritesControls.entries = new List<GridScrollViewControlEntry>();
@@ -150,11 +150,11 @@ public class SaveStateSelectOverlay : MonoBehaviour
     public void OnClickedLocked(string lockedName)
     {
         MainMenuManager.Instance.ShowBasicDialogYesNo("Load State?", "Do you wish to load the save state " + lockedName + "?", LoadLocked);
-        // lockedToLoad is set after the dialog opens, so LoadLocked relies on the answer coming
+        // pendingFavoriteName is set after the dialog opens, so LoadLocked relies on the answer coming
         // after this method returns.
-        lockedToLoad = lockedName;
+        pendingFavoriteName = lockedName;
     }
-    private string lockedToLoad;
+    private string pendingFavoriteName;
     /// <summary>
     /// Rebuilds the favorite file name from the stored name using the same pattern as the search in
     /// RefreshSlots.
@@ -162,7 +162,7 @@ public class SaveStateSelectOverlay : MonoBehaviour
     public void LoadLocked()
     {
         string path = MainMenuManager.Instance.uiInterface.GetSaveDataPathForLoad(RomLoader.Instance.romInfo.filename);
-        string name = Path.GetFileNameWithoutExtension(RomLoader.Instance.romInfo.filename) + "." + lockedToLoad + ".bookmark-szst";
+        string name = Path.GetFileNameWithoutExtension(RomLoader.Instance.romInfo.filename) + "." + pendingFavoriteName + ".bookmark-szst";
         MainMenuManager.Instance.uiInterface.LoadStateFilename(path + "/" + name);
         gameObject.SetActive(false);
     }
@@ -248,15 +248,15 @@ public class SaveStateSelectOverlay : MonoBehaviour
             {
                 // The name is read from the widget label, which RefreshSlots filled with the
                 // file-name part.
-                lockedToLoad = widgetsLocked[favoritesControls._curEntry].text.text;
-                MainMenuManager.Instance.ShowBasicDialogYesNo("Delete Favorite", "Do you wish to delete the save state " + lockedToLoad + "?", DeleteLocked);
+                pendingFavoriteName = widgetsLocked[favoritesControls._curEntry].text.text;
+                MainMenuManager.Instance.ShowBasicDialogYesNo("Delete Favorite", "Do you wish to delete the save state " + pendingFavoriteName + "?", DeleteLocked);
             }
         } 
     }
     public void DeleteLocked()
     {
         string path = MainMenuManager.Instance.uiInterface.GetSaveDataPathForLoad(RomLoader.Instance.romInfo.filename);
-        File.Delete(path + "/" + Path.GetFileNameWithoutExtension(RomLoader.Instance.romInfo.filename) + "." + lockedToLoad + ".bookmark-szst");
+        File.Delete(path + "/" + Path.GetFileNameWithoutExtension(RomLoader.Instance.romInfo.filename) + "." + pendingFavoriteName + ".bookmark-szst");
         RefreshSlots();
     }
 	void Update()

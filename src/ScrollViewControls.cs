@@ -47,10 +47,10 @@ public class ScrollViewControls : MonoBehaviour
     /// </summary>
     bool RectContainsAnother(RectTransform rct, RectTransform smallRect)
     {
-        Rect swRect = GetWorldRect(rct);
+        Rect outerRect = GetWorldRect(rct);
 
-        Rect ir = GetWorldRect(smallRect);
-        if (swRect.yMin <= ir.yMin && swRect.yMax >= ir.yMax)
+        Rect innerRect = GetWorldRect(smallRect);
+        if (outerRect.yMin <= innerRect.yMin && outerRect.yMax >= innerRect.yMax)
         {
             return true;
         }
@@ -64,8 +64,7 @@ public class ScrollViewControls : MonoBehaviour
     }
     Vector3 GetRectTransformCenterWorldPoint(RectTransform rectTransform)
     {
-        Vector3 rectWorldCenter = rectTransform.TransformPoint(rectTransform.rect.center);
-        return rectWorldCenter;
+        return rectTransform.TransformPoint(rectTransform.rect.center);
     }
     /// <summary>
     /// Moves content 10 world units per step toward the entry until it fits, at most 10000 steps so
