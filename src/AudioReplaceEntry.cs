@@ -121,38 +121,38 @@ public class AudioReplaceEntry : MonoBehaviour
         // Scene filters are split on spaces; runs of spaces yield no empty entries.
         if (!string.IsNullOrEmpty(sceneFilters.text))
         {
-            string a = "";
+            string token = "";
             for (int i=0; i<sceneFilters.text.Length; ++i)
             {
                 if (sceneFilters.text[i] == ' ')
                 {
-                    if (!string.IsNullOrEmpty(a))
+                    if (!string.IsNullOrEmpty(token))
                     {
-                        data.sceneFilters.Add(a);
-                        a = "";
+                        data.sceneFilters.Add(token);
+                        token = "";
                     }
                 }
                 else
                 {
-                    a += sceneFilters.text[i].ToString();
+                    token += sceneFilters.text[i].ToString();
                 }
             }
-            if (!string.IsNullOrEmpty(a))
+            if (!string.IsNullOrEmpty(token))
             {
-                data.sceneFilters.Add(a);
+                data.sceneFilters.Add(token);
             }
         }
         if (!string.IsNullOrEmpty(adsrFilters.text))
         {
-            UpdateFilters(data.adsrFilters, adsrFilters.text);
+            ParseHexFilters(data.adsrFilters, adsrFilters.text);
         }
         if (!string.IsNullOrEmpty(pcFilters.text))
         {
-            UpdateFilters(data.spcPCFilters, pcFilters.text);
+            ParseHexFilters(data.spcPCFilters, pcFilters.text);
         }
         if (!string.IsNullOrEmpty(spFilters.text))
         {
-            UpdateFilters(data.spcSPFilters, spFilters.text);
+            ParseHexFilters(data.spcSPFilters, spFilters.text);
         }
         // Rewrites the filter fields in canonical form, e.g. "a 5" becomes "0A 05" for ADSR
         // filters.
@@ -165,26 +165,26 @@ public class AudioReplaceEntry : MonoBehaviour
     /// Parses space-separated hex values into filters. Characters other than hex digits and spaces
     /// are dropped, so "0x1F" reads as 0x01F.
     /// </summary>
-    void UpdateFilters(List<int> filters, string text)
+    void ParseHexFilters(List<int> filters, string text)
     {
-        string a = "";
+        string token = "";
         for (int i=0; i<text.Length; ++i)
         {
             char c = text.ToUpper()[i];
             if ((c >='A' && c <= 'F') || (c >='0' && c<='9'))
             {
-                a += c.ToString();
+                token += c.ToString();
             }
             // A second space in a row leaves nothing to add.
-            if (c == ' ' && !string.IsNullOrEmpty(a))
+            if (c == ' ' && !string.IsNullOrEmpty(token))
             {
-                filters.Add(Convert.ToInt32(a, 16));
-                a = "";
+                filters.Add(Convert.ToInt32(token, 16));
+                token = "";
             }
         }
-        if (!string.IsNullOrEmpty(a))
+        if (!string.IsNullOrEmpty(token))
         {
-            filters.Add(Convert.ToInt32(a, 16));
+            filters.Add(Convert.ToInt32(token, 16));
         }
     }
 
@@ -204,16 +204,16 @@ public class AudioReplaceEntry : MonoBehaviour
         }
         else
         {
-            string b = "";
+            string adsrText = "";
             for (int i=0; i<data.adsrFilters.Count; ++i)
             {
                 if (i > 0)
                 {
-                    b += " ";
+                    adsrText += " ";
                 }
-                b += data.adsrFilters[i].ToString("X2");
+                adsrText += data.adsrFilters[i].ToString("X2");
             }
-            adsrFilters.text = b;
+            adsrFilters.text = adsrText;
         }
         if (data.sceneFilters == null)
         {
@@ -221,16 +221,16 @@ public class AudioReplaceEntry : MonoBehaviour
         }
         else
         {
-            string c = "";
+            string sceneText = "";
             for (int i=0; i<data.sceneFilters.Count; ++i)
             {
                 if (i > 0)
                 {
-                    c += " ";
+                    sceneText += " ";
                 }
-                c += data.sceneFilters[i];
+                sceneText += data.sceneFilters[i];
             }
-            sceneFilters.text = c;
+            sceneFilters.text = sceneText;
         }
         if (data.spcPCFilters == null)
         {
@@ -238,16 +238,16 @@ public class AudioReplaceEntry : MonoBehaviour
         }
         else
         {
-            string d = "";
+            string pcText = "";
             for (int i=0; i<data.spcPCFilters.Count; ++i)
             {
                 if (i > 0)
                 {
-                    d += " ";
+                    pcText += " ";
                 }
-                d += data.spcPCFilters[i].ToString("X4");
+                pcText += data.spcPCFilters[i].ToString("X4");
             }
-            pcFilters.text = d;
+            pcFilters.text = pcText;
         }
         if (data.spcSPFilters == null)
         {
@@ -255,16 +255,16 @@ public class AudioReplaceEntry : MonoBehaviour
         }
         else
         {
-            string e = "";
+            string spText = "";
             for (int i=0; i<data.spcSPFilters.Count; ++i)
             {
                 if (i > 0)
                 {
-                    e += " ";
+                    spText += " ";
                 }
-                e += data.spcSPFilters[i].ToString("X4");
+                spText += data.spcSPFilters[i].ToString("X4");
             }
-            spFilters.text = e;
+            spFilters.text = spText;
         }
     }
 

@@ -72,34 +72,34 @@ public class AudioReplaceOverlay : MonoBehaviour
         replaceEntry.gameObject.SetActive(false);
         RefreshList();
         sampleName.text = dataSrc.audioName;
-        string b = "";
+        string adsrHex = "";
         if (dataSrc.adsr1 != null)
         {
             foreach (int n in dataSrc.adsr1)
             {
-                b += n.ToString("X2") + " ";
+                adsrHex += n.ToString("X2") + " ";
             }
         }
-        pitchText.text = string.IsNullOrEmpty(b) ? "" : ("ADSR1: " + b);
+        pitchText.text = string.IsNullOrEmpty(adsrHex) ? "" : ("ADSR1: " + adsrHex);
 
-        string c = "";
+        string pcHex = "";
         if (dataSrc.spcPCValues != null)
         {
             foreach (int n in dataSrc.spcPCValues)
             {
-                c += n.ToString("X4") + " ";
+                pcHex += n.ToString("X4") + " ";
             }
         }
-        pcText.text = string.IsNullOrEmpty(c) ? "" : ("PC: " + c);
-        string d = "";
+        pcText.text = string.IsNullOrEmpty(pcHex) ? "" : ("PC: " + pcHex);
+        string spHex = "";
         if (dataSrc.spcSPValues != null)
         {
             foreach (int n in dataSrc.spcSPValues)
             {
-                d += n.ToString("X4") + " ";
+                spHex += n.ToString("X4") + " ";
             }
         }
-        spText.text = string.IsNullOrEmpty(d) ? "" : ("SP: " + d);
+        spText.text = string.IsNullOrEmpty(spHex) ? "" : ("SP: " + spHex);
 
         int[] data = ((ZSNESUIInterface)MainMenuManager.Instance.uiInterface).GetBRRDecodedData(dataSrc.brrData, dataSrc.brrLoopData);
         Debug.Log("Decoded Data: " + data.Length);

@@ -40,10 +40,10 @@ public class ColorPickerWidget : MonoBehaviour
     public void OnClickedColorPick()
     {
         // ResetPickers clears this picker's state too, so the old value is captured first.
-        bool newclicked = clicked; //Restore the old state after resetting pickers
+        bool wasClicked = clicked; //Restore the old state after resetting pickers
         materialEditor.ResetPickers();
         ExecuteEvents.Execute(colorPickedButton.gameObject, new PointerEventData(EventSystem.current), ExecuteEvents.pointerEnterHandler); //Hack to restore the hover state after resetting pickers
-        clicked = !newclicked;
+        clicked = !wasClicked;
         colorPickerImage.color = Color.white;
         timer = 0;
         if (clicked)
@@ -65,7 +65,7 @@ public class ColorPickerWidget : MonoBehaviour
     {
         if (gameObject.activeInHierarchy) //Bit of a hack - don't add with trigger pull
         {
-            // Duplicates are ignored, so the palette holds each colour index once and dirty is
+            // Duplicates are ignored, so the list holds each colour value once and dirty is
             // only raised on a real change.
             if (!colorList.Contains(col))
             {

@@ -7,7 +7,7 @@ public class ColorWidget : MonoBehaviour
     public Image image;
     int col;
     /// <summary>
-    /// Shows the colour resolved from the palette index while keeping the raw index for removal.
+    /// Shows the 15-bit colour value as a swatch, keeping the raw value for removal.
     /// </summary>
     public void Init(int colorVal)
     {

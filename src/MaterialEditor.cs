@@ -43,17 +43,17 @@ public class MaterialEditor : MonoBehaviour
         texturePicker.gameObject.SetActive(true);
         if (normalMap)
         {
-            texturePicker.Initialize(new List<Texture>(mainMenuManager.uiInterface.normalMaps), spr =>
+            texturePicker.Initialize(new List<Texture>(mainMenuManager.uiInterface.normalMaps), texture =>
             {
-                material.normalMapName = spr.name;
+                material.normalMapName = texture.name;
                 TexturePicked();
             }, material.normalMapName);
         }
         else
         {
-            texturePicker.Initialize(new List<Texture>(mainMenuManager.uiInterface.textureMaps), spr =>
+            texturePicker.Initialize(new List<Texture>(mainMenuManager.uiInterface.textureMaps), texture =>
             {
-                material.textureMapName = spr.name;
+                material.textureMapName = texture.name;
                 TexturePicked();
             }, material.textureMapName);
         }

@@ -7,8 +7,8 @@ using UnityEngine.UI;
 /// </summary>
 public class TexturePickerOverlay : MonoBehaviour
 {
-    public delegate void PickedTexture(Texture spr);
-    private List<TexturePickerWidget> textures = new List<TexturePickerWidget>();
+    public delegate void PickedTexture(Texture texture);
+    private List<TexturePickerWidget> widgets = new List<TexturePickerWidget>();
     public TexturePickerWidget widget;
     public RawImage previewTexture;
 	void OnEnable()
@@ -24,36 +24,36 @@ public class TexturePickerOverlay : MonoBehaviour
     /// Existing widgets are destroyed first so repeated calls do not stack entries; only entries
     /// whose name matches selectedName are marked.
     /// </summary>
-    public void Initialize(List<Texture> text, PickedTexture callback, string selectedName)
+    public void Initialize(List<Texture> textures, PickedTexture callback, string selectedName)
     {
         // Black hides the preview until SetPreview sets a texture and makes it white.
         previewTexture.color = Color.black;
         pickedCallback = callback;
-        foreach (TexturePickerWidget widg in textures)
+        foreach (TexturePickerWidget widg in widgets)
         {
             Destroy(widg.gameObject);
         }
-        textures = new List<TexturePickerWidget>();
-        foreach(Texture spr in text)
+        widgets = new List<TexturePickerWidget>();
+        foreach(Texture texture in textures)
         {
             var wid = Instantiate(widget, widget.transform.parent);
             wid.gameObject.SetActive(true);
-            wid.image.texture = spr;
-            wid.text.text = spr.name;
-            wid.selected.SetActive(spr.name == selectedName);
-            textures.Add(wid);
+            wid.image.texture = texture;
+            wid.text.text = texture.name;
+            wid.selected.SetActive(texture.name == selectedName);
+            widgets.Add(wid);
         }
     }
     /// <summary>
     /// Initialize must run before this, since pickedCallback is only set there.
     /// </summary>
-    public void PickTexture(Texture spr)
+    public void PickTexture(Texture texture)
     {
-        pickedCallback.Invoke(spr);
+        pickedCallback.Invoke(texture);
     }
-    public void SetPreview(Texture spr)
+    public void SetPreview(Texture texture)
     {
-        previewTexture.texture = spr;
+        previewTexture.texture = texture;
         previewTexture.color = Color.white;
     }
 }

@@ -35,13 +35,12 @@ public class TilePreviewCamera : MonoBehaviour
           if(resetPosition) //If we're just refreshing the tiles, we don't need to reset the camera position
                 cam.transform.position = new Vector3(0, 0, -10);
 
-            // Old tile objects, their materials and textures are replaced wholesale; Destroy is
-            // deferred to frame end, so the list is recreated rather than cleared.
-            foreach (var tile in tiles)
+            // Old tile objects, their materials and textures are replaced wholesale.
+            foreach (var oldTile in tiles)
             {
-                Destroy(tile.ren.sharedMaterial.mainTexture);
-                Destroy(tile.ren.sharedMaterial);
-                Destroy(tile.gameObject);
+                Destroy(oldTile.ren.sharedMaterial.mainTexture);
+                Destroy(oldTile.ren.sharedMaterial);
+                Destroy(oldTile.gameObject);
             }
             tiles = new List<PreviewCameraTile>();
             Vector3 pos = cam.transform.position;

@@ -56,7 +56,7 @@ public class TileTextureGen
     private Color[] tile0cols = new Color[64];
     private Color[] tileNormalRes = new Color[64];
     private byte[] tile0Bytes = new byte[128];
-    private byte[] tile0col = new byte[64];
+    private byte[] tile0Indices = new byte[64];
     private Texture2D mode7Tile0;
     private Texture2D mode7Tile0extbg;
     private uint lastTile0Crc;
@@ -160,15 +160,15 @@ public class TileTextureGen
 
         CreateDirectColorPalette();
         normalMapRef = new Dictionary<string, Texture>();
-        foreach (Texture i in render.snesPPU.masterExecutor.uiInterface.normalMaps)
+        foreach (Texture map in render.snesPPU.masterExecutor.uiInterface.normalMaps)
         {
             // Add throws if two maps share a name, so names must be unique.
-            normalMapRef.Add(i.name, i);
+            normalMapRef.Add(map.name, map);
         }
         textureMapRef = new Dictionary<string, Texture>();
-        foreach (Texture i in render.snesPPU.masterExecutor.uiInterface.textureMaps)
+        foreach (Texture map in render.snesPPU.masterExecutor.uiInterface.textureMaps)
         {
-            textureMapRef.Add(i.name, i);
+            textureMapRef.Add(map.name, map);
         }
         defaultQuadMesh = new Mesh();
         Vector3[] vertices = new Vector3[]
@@ -289,9 +289,9 @@ public class TileTextureGen
         }
         if (tileMaterials != null)
         {
-            foreach (KeyValuePair<ValueTuple<int, Texture, uint>, TileMaterial> i in tileMaterials)
+            foreach (KeyValuePair<ValueTuple<int, Texture, uint>, TileMaterial> entry in tileMaterials)
             {
-                i.Value.refresh = true;
+                entry.Value.refresh = true;
             }
         }
         mode7ModSceneChanged = true;
@@ -322,9 +322,9 @@ public class TileTextureGen
 
         if (tileMaterials != null)
         {
-            foreach (KeyValuePair<ValueTuple<int, Texture, uint>, TileMaterial> i in tileMaterials)
+            foreach (KeyValuePair<ValueTuple<int, Texture, uint>, TileMaterial> entry in tileMaterials)
             {
-                i.Value.refresh = true;
+                entry.Value.refresh = true;
             }
         }
     }
@@ -337,15 +337,14 @@ public class TileTextureGen
         if (!paletteTextures.ContainsKey(checksum))
         {
             Color[] colors = new Color[256];
-            byte[] cg = cgram;
             // This needs at least 512 bytes: 256 little-endian 15-bit colours, with red in bits 0
             // to 4.
             for (int i = 0; i < 512; i += 2)
             {
-                int c = cg[i] + (cg[i + 1] << 8);
+                int c = cgram[i] + (cgram[i + 1] << 8);
                 // Channels are divided by 32, so the top value 31 gives 31/32. The max keeps every
                 // channel at least 1/255, so black comes out as 1/255 rather than 0.
-                colors[i / 2] = new Color(Mathf.Max(1f / 255f, (float)((c & 0x1F) / 32f)), Mathf.Max(1f / 255f, (float)(((c >> 5) & 0x1F) / 32f)), Mathf.Max(1f / 255f, (float)(((c >> 10) & 0x1F) / 32f)), 255f / 255f);
+                colors[i / 2] = new Color(Mathf.Max(1f / 255f, (c & 0x1F) / 32f), Mathf.Max(1f / 255f, ((c >> 5) & 0x1F) / 32f), Mathf.Max(1f / 255f, ((c >> 10) & 0x1F) / 32f), 255f / 255f);
             }
 
             Texture2D t = new Texture2D(16, 16, TextureFormat.ARGB32, false, false);
@@ -364,13 +363,13 @@ public class TileTextureGen
         // Each 2bpp tile is 16 bytes, so a 0x1000 byte block holds 256 tiles and maps to one of 16
         // atlases. Example: addr 0x1230 gives atlas 1, tile 0x123 = 291, column 291 & 31 = 3, row
         // (291 >> 5) & 7 = 1.
-        int _cgram = ((addr & 0xFFFF) / 0x1000);
+        int _atlas = ((addr & 0xFFFF) / 0x1000);
         int _texnum = ((addr & 0xFFFF) >> 4);
         int _texX = ((_texnum & 0x1F));
         int _texY = ((_texnum >> 5) & 0x07);
         // The atlas is marked for upload even when the tile is not decoded again, because
         // GenerateTextures uploads only atlases touched since StartFrame.
-        texture2bitDirty[_cgram] = true;
+        texture2bitDirty[_atlas] = true;
         if (snesPPU._dirty2bpp[_texnum] != 0)
         {
             // An atlas is 32 x 8 tiles on a 64 x 64 texture. Each texel packs four pixels in R, G,
@@ -383,7 +382,7 @@ public class TileTextureGen
             {
                 crcbuf2bpp[i] = ppumemory[a + i];
             }
-            bool tile2Hold = false;
+            bool anyPixelSet = false;
             for (int i = 0; i < 8; i++)
             {
                 int plane0 = ppumemory[a];
@@ -393,20 +392,20 @@ public class TileTextureGen
                 {
                     // Bit 0 of both planes makes the first pixel of the texel, going to R. Each
                     // channel then holds a palette index from 0 to 3, not a colour.
-                    int cb0 = (Convert.ToInt32((plane0 & 0x1)) + (Convert.ToInt32((plane1 & 0x1)) << 1));
-                    int cb1 = ((Convert.ToInt32((plane0 & 0x2) >> 1)) + (Convert.ToInt32(plane1 & 0x2)));
-                    int cb2 = ((Convert.ToInt32((plane0 & 0x4) >> 2)) + (Convert.ToInt32((plane1 & 0x4) >> 1)));
-                    int cb3 = ((Convert.ToInt32((plane0 & 0x8) >> 3)) + (Convert.ToInt32((plane1 & 0x8) >> 2)));
+                    int cb0 = (plane0 & 0x1) + ((plane1 & 0x1) << 1);
+                    int cb1 = ((plane0 & 0x2) >> 1) + (plane1 & 0x2);
+                    int cb2 = ((plane0 & 0x4) >> 2) + ((plane1 & 0x4) >> 1);
+                    int cb3 = ((plane0 & 0x8) >> 3) + ((plane1 & 0x8) >> 2);
                     plane0 >>= 4;
                     plane1 >>= 4;
-                    colors2bit[_cgram][offset + z] = new Color32((byte)cb0, (byte)cb1, (byte)cb2, (byte)cb3);
-                    tile2Hold |= (cb0 != 0) || (cb1 != 0) || (cb2 != 0) || (cb3 != 0);
+                    colors2bit[_atlas][offset + z] = new Color32((byte)cb0, (byte)cb1, (byte)cb2, (byte)cb3);
+                    anyPixelSet |= (cb0 != 0) || (cb1 != 0) || (cb2 != 0) || (cb3 != 0);
                 }
                 offset += 64;
             }
             // A tile whose pixels are all index 0 is flagged clear, so the returned atlas is null
             // and callers can skip it.
-            texture2bitClear[_texnum] = !tile2Hold;
+            texture2bitClear[_texnum] = !anyPixelSet;
             // The checksum covers only the raw 16 tile bytes, not the palette, so one replacement
             // matches the tile under any palette.
             uint crcResult = crc32.ComputeChecksum(crcbuf2bpp);
@@ -423,7 +422,7 @@ public class TileTextureGen
             // all finish. Until it is set again, later calls reuse the cached result.
             snesPPU._dirty2bpp[_texnum] = 0;
         }
-        (Texture2D, Texture2D, Vector2, uint) texdata = new(textures2bit[_cgram], textures2bitHires[_texnum], new Vector2((_texX / 32.0f), (_texY / 8.0f)), texture2bitCRC[_texnum]);
+        (Texture2D, Texture2D, Vector2, uint) texdata = new(textures2bit[_atlas], textures2bitHires[_texnum], new Vector2((_texX / 32.0f), (_texY / 8.0f)), texture2bitCRC[_texnum]);
         if (texture2bitClear[_texnum])
         {
             texdata.Item1 = null;
@@ -435,11 +434,11 @@ public class TileTextureGen
     {
         // Each 4bpp tile is 32 bytes, so every 0x2000 bytes hold 256 tiles and fill one of 8
         // atlases.
-        int _cgram = ((addr & 0xFFFF) / 0x2000);
+        int _atlas = ((addr & 0xFFFF) / 0x2000);
         int _texnum = ((addr & 0xFFFF) >> 5);
         int _texX = ((_texnum & 0x1F));
         int _texY = ((_texnum >> 5) & 0x07);
-        texture4bitDirty[_cgram] = true;
+        texture4bitDirty[_atlas] = true;
         if (snesPPU._dirty4bpp[_texnum] != 0)
         {
             int offset = (_texX * 2) + (_texY * 64 * 8);
@@ -449,7 +448,7 @@ public class TileTextureGen
             {
                 crcbuf4bpp[i] = ppumemory[a + i];
             }
-            bool tile4Hold = false;
+            bool anyPixelSet = false;
             for (int i = 0; i < 8; i++)
             {
                 int plane0 = ppumemory[a];
@@ -462,20 +461,20 @@ public class TileTextureGen
                 {
                     // Each channel holds a 4-bit palette index from 0 to 15, with plane n giving
                     // bit n.
-                    int cb0 = (Convert.ToInt32((plane0 & 0x1)) + (Convert.ToInt32((plane1 & 0x1)) << 1) + (Convert.ToInt32((plane2 & 0x1)) << 2) + (Convert.ToInt32((plane3 & 0x1)) << 3));
-                    int cb1 = ((Convert.ToInt32((plane0 & 0x2) >> 1)) + (Convert.ToInt32(plane1 & 0x2)) + (Convert.ToInt32((plane2 & 0x2)) << 1) + (Convert.ToInt32((plane3 & 0x2)) << 2));
-                    int cb2 = ((Convert.ToInt32((plane0 & 0x4) >> 2)) + (Convert.ToInt32((plane1 & 0x4) >> 1)) + (Convert.ToInt32(plane2 & 0x4)) + (Convert.ToInt32((plane3 & 0x4)) << 1));
-                    int cb3 = ((Convert.ToInt32((plane0 & 0x8) >> 3)) + (Convert.ToInt32((plane1 & 0x8) >> 2)) + (Convert.ToInt32((plane2 & 0x8) >> 1)) + (Convert.ToInt32(plane3 & 0x8)));
+                    int cb0 = (plane0 & 0x1) + ((plane1 & 0x1) << 1) + ((plane2 & 0x1) << 2) + ((plane3 & 0x1) << 3);
+                    int cb1 = ((plane0 & 0x2) >> 1) + (plane1 & 0x2) + ((plane2 & 0x2) << 1) + ((plane3 & 0x2) << 2);
+                    int cb2 = ((plane0 & 0x4) >> 2) + ((plane1 & 0x4) >> 1) + (plane2 & 0x4) + ((plane3 & 0x4) << 1);
+                    int cb3 = ((plane0 & 0x8) >> 3) + ((plane1 & 0x8) >> 2) + ((plane2 & 0x8) >> 1) + (plane3 & 0x8);
                     plane0 >>= 4;
                     plane1 >>= 4;
                     plane2 >>= 4;
                     plane3 >>= 4;
-                    colors4bit[_cgram][offset + z] = new Color32((byte)cb0, (byte)cb1, (byte)cb2, (byte)cb3);
-                    tile4Hold |= (cb0 != 0) || (cb1 != 0) || (cb2 != 0) || (cb3 != 0);
+                    colors4bit[_atlas][offset + z] = new Color32((byte)cb0, (byte)cb1, (byte)cb2, (byte)cb3);
+                    anyPixelSet |= (cb0 != 0) || (cb1 != 0) || (cb2 != 0) || (cb3 != 0);
                 }
                 offset += 64;
             }
-            texture4bitClear[_texnum] = !tile4Hold;
+            texture4bitClear[_texnum] = !anyPixelSet;
             uint crcResult = crc32.ComputeChecksum(crcbuf4bpp);
             texture4bitCRC[_texnum] = crcResult;
             if ((curModData != null) && (curModData.tileUVModData != null) && (curModData.tileUVModData.ContainsKey(crcResult)) && !_gameSettings.disEnhanceHires)
@@ -488,7 +487,7 @@ public class TileTextureGen
             }
             snesPPU._dirty4bpp[_texnum] = 0;
         }
-        (Texture2D, Texture2D, Vector2, uint) texdata = new(textures4bit[_cgram], textures4bitHires[_texnum], new Vector2((_texX / 32.0f), (_texY / 8.0f)), texture4bitCRC[_texnum]);
+        (Texture2D, Texture2D, Vector2, uint) texdata = new(textures4bit[_atlas], textures4bitHires[_texnum], new Vector2((_texX / 32.0f), (_texY / 8.0f)), texture4bitCRC[_texnum]);
         if (texture4bitClear[_texnum])
         {
             texdata.Item1 = null;
@@ -500,17 +499,17 @@ public class TileTextureGen
     {
         // Each 8bpp tile is 64 bytes, so every 0x4000 bytes hold 256 tiles and fill one of 4
         // atlases.
-        int _cgram = ((addr & 0xFFFF) / 0x4000);
+        int _atlas = ((addr & 0xFFFF) / 0x4000);
         int _texnum = ((addr & 0xFFFF) >> 6);
         int _texX = ((_texnum & 0x1F));
         int _texY = ((_texnum >> 5) & 0x07);
-        texture8bitDirty[_cgram] = true;
+        texture8bitDirty[_atlas] = true;
         if (snesPPU._dirty8bpp[_texnum] != 0)
         {
             int offset = (_texX * 2) + (_texY * 64 * 8);
             byte[] ppumemory = snesPPU.GetPPUMemory();
             int a = addr;
-            bool tile8Hold = false;
+            bool anyPixelSet = false;
             for (int i = 0; i < 64; i++)
             {
                 crcbuf8bpp[i] = ppumemory[a + i];
@@ -530,10 +529,10 @@ public class TileTextureGen
                 a += 2;
                 for (int z = 0; z < 2; z++)
                 {
-                    int cb0 = (Convert.ToInt32((plane0 & 0x1)) + (Convert.ToInt32((plane1 & 0x1)) << 1) + (Convert.ToInt32((plane2 & 0x1)) << 2) + (Convert.ToInt32((plane3 & 0x1)) << 3) + (Convert.ToInt32((plane4 & 0x1)) << 4) + (Convert.ToInt32((plane5 & 0x1)) << 5) + (Convert.ToInt32((plane6 & 0x1)) << 6) + (Convert.ToInt32((plane7 & 0x1)) << 7));
-                    int cb1 = ((Convert.ToInt32((plane0 & 0x2) >> 1)) + (Convert.ToInt32(plane1 & 0x2)) + (Convert.ToInt32((plane2 & 0x2)) << 1) + (Convert.ToInt32((plane3 & 0x2)) << 2) + (Convert.ToInt32((plane4 & 0x2)) << 3) + (Convert.ToInt32((plane5 & 0x2)) << 4) + (Convert.ToInt32((plane6 & 0x2)) << 5) + (Convert.ToInt32((plane7 & 0x2)) << 6));
-                    int cb2 = ((Convert.ToInt32((plane0 & 0x4) >> 2)) + (Convert.ToInt32((plane1 & 0x4) >> 1)) + (Convert.ToInt32(plane2 & 0x4)) + (Convert.ToInt32((plane3 & 0x4)) << 1) + (Convert.ToInt32((plane4 & 0x4)) << 2) + (Convert.ToInt32((plane5 & 0x4)) << 3) + (Convert.ToInt32((plane6 & 0x4)) << 4) + (Convert.ToInt32((plane7 & 0x4)) << 5));
-                    int cb3 = ((Convert.ToInt32((plane0 & 0x8) >> 3)) + (Convert.ToInt32((plane1 & 0x8) >> 2)) + (Convert.ToInt32((plane2 & 0x8) >> 1)) + (Convert.ToInt32(plane3 & 0x8)) + (Convert.ToInt32((plane4 & 0x8)) << 1) + (Convert.ToInt32((plane5 & 0x8)) << 2) + (Convert.ToInt32((plane6 & 0x8)) << 3) + (Convert.ToInt32((plane7 & 0x8)) << 4));
+                    int cb0 = (plane0 & 0x1) + ((plane1 & 0x1) << 1) + ((plane2 & 0x1) << 2) + ((plane3 & 0x1) << 3) + ((plane4 & 0x1) << 4) + ((plane5 & 0x1) << 5) + ((plane6 & 0x1) << 6) + ((plane7 & 0x1) << 7);
+                    int cb1 = ((plane0 & 0x2) >> 1) + (plane1 & 0x2) + ((plane2 & 0x2) << 1) + ((plane3 & 0x2) << 2) + ((plane4 & 0x2) << 3) + ((plane5 & 0x2) << 4) + ((plane6 & 0x2) << 5) + ((plane7 & 0x2) << 6);
+                    int cb2 = ((plane0 & 0x4) >> 2) + ((plane1 & 0x4) >> 1) + (plane2 & 0x4) + ((plane3 & 0x4) << 1) + ((plane4 & 0x4) << 2) + ((plane5 & 0x4) << 3) + ((plane6 & 0x4) << 4) + ((plane7 & 0x4) << 5);
+                    int cb3 = ((plane0 & 0x8) >> 3) + ((plane1 & 0x8) >> 2) + ((plane2 & 0x8) >> 1) + (plane3 & 0x8) + ((plane4 & 0x8) << 1) + ((plane5 & 0x8) << 2) + ((plane6 & 0x8) << 3) + ((plane7 & 0x8) << 4);
                     plane0 >>= 4;
                     plane1 >>= 4;
                     plane2 >>= 4;
@@ -542,13 +541,13 @@ public class TileTextureGen
                     plane5 >>= 4;
                     plane6 >>= 4;
                     plane7 >>= 4;
-                    colors8bit[_cgram][offset + z] = new Color32((byte)cb0, (byte)cb1, (byte)cb2, (byte)cb3);
-                    tile8Hold |= (cb0 != 0) || (cb1 != 0) || (cb2 != 0) || (cb3 != 0);
+                    colors8bit[_atlas][offset + z] = new Color32((byte)cb0, (byte)cb1, (byte)cb2, (byte)cb3);
+                    anyPixelSet |= (cb0 != 0) || (cb1 != 0) || (cb2 != 0) || (cb3 != 0);
 
                 }
                 offset += 64;
             }
-            texture8bitClear[_texnum] = !tile8Hold;
+            texture8bitClear[_texnum] = !anyPixelSet;
             uint crcResult = crc32.ComputeChecksum(crcbuf8bpp);
             texture8bitCRC[_texnum] = crcResult;
             if ((curModData != null) && (curModData.tileUVModData != null) && (curModData.tileUVModData.ContainsKey(crcResult)) && !_gameSettings.disEnhanceHires)
@@ -561,7 +560,7 @@ public class TileTextureGen
             }
             snesPPU._dirty8bpp[_texnum] = 0;
         }
-        (Texture2D, Texture2D, Vector2, uint) texdata = new(textures8bit[_cgram], textures8bitHires[_texnum], new Vector2((_texX / 32.0f), (_texY / 8.0f)), texture8bitCRC[_texnum]);
+        (Texture2D, Texture2D, Vector2, uint) texdata = new(textures8bit[_atlas], textures8bitHires[_texnum], new Vector2((_texX / 32.0f), (_texY / 8.0f)), texture8bitCRC[_texnum]);
         if (texture8bitClear[_texnum])
         {
             texdata.Item1 = null;
@@ -736,7 +735,7 @@ public class TileTextureGen
             mat.SetTexture("_TextureMap1", textureMapRef[modMat.textureMapName]);
         }
 
-        mat.SetVector("_TextureValues", new Vector4((float)modMat.normalMapScale, modMat.lightingVal, (float)modMat.textureMapScale, modMat.textureIntensity));
+        mat.SetVector("_TextureValues", new Vector4(modMat.normalMapScale, modMat.lightingVal, modMat.textureMapScale, modMat.textureIntensity));
     }
 
     public (Material[], bool[], bool[], Mesh[]) ProcessMode7Textures(bool extbgMode, bool directColor)
@@ -751,7 +750,7 @@ public class TileTextureGen
                 // at odd ones. Pixel n of tile 0 is therefore byte n * 2 + 1.
                 int m7ofs = ((x + (y * 8)) * 2) + 1;
                 int m7palofs = mem[m7ofs] * 2;
-                tile0col[y + (x * 8)] = mem[m7ofs];
+                tile0Indices[y + (x * 8)] = mem[m7ofs];
                 tile0Bytes[(y + (x * 8)) * 2] = pal[m7palofs];
                 tile0Bytes[(y + (x * 8)) * 2 + 1] = pal[m7palofs + 1];
             }
@@ -766,13 +765,13 @@ public class TileTextureGen
                 for (int x = 0; x < 8; x++)
                 {
                     int c = tile0Bytes[(y + (x * 8)) * 2] + (tile0Bytes[(y + (x * 8)) * 2 + 1] << 8);
-                    if (tile0col[y + (x * 8)] == 0)
+                    if (tile0Indices[y + (x * 8)] == 0)
                     {
                         tile0cols[(x) + (y * 8)] = new Color(0f, 0f, 0f, 0f);
                     }
                     else
                     {
-                        tile0cols[(x) + (y * 8)] = new Color((float)((c & 0x1F) / 31.0f), (float)(((c >> 5) & 0x1F) / 31.0f), (float)(((c >> 10) & 0x1F) / 31.0f), 102f / 255f);
+                        tile0cols[(x) + (y * 8)] = new Color((c & 0x1F) / 31.0f, ((c >> 5) & 0x1F) / 31.0f, ((c >> 10) & 0x1F) / 31.0f, 102f / 255f);
                     }
                 }
             }
@@ -786,7 +785,7 @@ public class TileTextureGen
                     // In EXTBG mode bit 7 of each pixel is a priority flag, so only the low 7 bits
                     // index the palette and decide transparency.
                     int m7palofs = (mem[m7ofs] & 0x7F) * 2;
-                    tile0col[y + (x * 8)] = mem[m7ofs];
+                    tile0Indices[y + (x * 8)] = mem[m7ofs];
                     tile0Bytes[(y + (x * 8)) * 2] = pal[m7palofs];
                     tile0Bytes[(y + (x * 8)) * 2 + 1] = pal[m7palofs + 1];
                 }
@@ -795,14 +794,14 @@ public class TileTextureGen
             {
                 for (int x = 0; x < 8; x++)
                 {
-                    if ((tile0col[y + (x * 8)] & 0x7F) == 0)
+                    if ((tile0Indices[y + (x * 8)] & 0x7F) == 0)
                     {
                         tile0cols[(x) + (y * 8)] = new Color(0f, 0f, 0f, 0f);
                     }
                     else
                     {
                         int c = tile0Bytes[(y + (x * 8)) * 2] + (tile0Bytes[(y + (x * 8)) * 2 + 1] << 8);
-                        tile0cols[(x) + (y * 8)] = new Color((float)((c & 0x1F) / 31.0f), (float)(((c >> 5) & 0x1F) / 31.0f), (float)(((c >> 10) & 0x1F) / 31.0f), 102f / 255f);
+                        tile0cols[(x) + (y * 8)] = new Color((c & 0x1F) / 31.0f, ((c >> 5) & 0x1F) / 31.0f, ((c >> 10) & 0x1F) / 31.0f, 102f / 255f);
                     }
                 }
             }
@@ -818,7 +817,7 @@ public class TileTextureGen
             mode7Changed[_texnum] = false;
             if (snesPPU._dirtyMode7Tiles[_texnum] != 0)
             {
-                bool tileHold = false;
+                bool anyPixelSet = false;
                 int _texX = (_texnum % 32);
                 int _texY = (_texnum / 32);
                 Vector4 uvPal = new Vector4((_texX / 32.0f), (_texY / 8.0f), 0f, 0f);
@@ -837,7 +836,7 @@ public class TileTextureGen
                         byte c2 = mem[m7ofs + 4];
                         byte c3 = mem[m7ofs + 6];
                         mode7colors[offset + (x / 4)] = new Color32(c0, c1, c2, c3);
-                        tileHold |= (c0 != 0) || (c1 != 0) || (c2 != 0) || (c3 != 0);
+                        anyPixelSet |= (c0 != 0) || (c1 != 0) || (c2 != 0) || (c3 != 0);
                         // The shared 64-byte 8bpp buffer is reused to checksum the tile's 64 pixel
                         // indices, the same size as an 8bpp tile.
                         crcbuf8bpp[x + (y * 8)] = mem[m7ofs];
@@ -866,7 +865,7 @@ public class TileTextureGen
                 snesPPU._dirtyMode7Tiles[_texnum] = 0;
                 mode7Dirty = true;
                 mode7Changed[_texnum] = true;
-                mode7Clear[_texnum] = !tileHold;
+                mode7Clear[_texnum] = !anyPixelSet;
                 if ((curModData != null) && (curModData.tile3DModData != null) && (curModData.tile3DModData.ContainsKey(crcResult)) && !_gameSettings.disEnhance3D)
                 {
                     mode7meshes[_texnum] = curModData.tile3DModData[crcResult].meshData;
