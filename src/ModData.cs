@@ -90,7 +90,7 @@ public class ModData
         public List<int> spcSPFilters;
 
         /// <summary>
-        /// Matches every pitch the DSP can play, at the sample's own rate and full volume, with
+        /// Matches every pitch the DSP can play, at the DSP's 32 kHz rate and full volume, with
         /// no loop.
         /// </summary>
         public void InitDefault()
@@ -196,16 +196,16 @@ public class ModData
     {
         if (tileUVModData != null)
         {
-            foreach (var i in tileUVModData.Values)
+            foreach (var tileUV in tileUVModData.Values)
             {
-                i.Setup();
+                tileUV.Setup();
             }
         }
         if (tile3DModData != null)
         {
-            foreach (var i in tile3DModData.Values)
+            foreach (var tile3D in tile3DModData.Values)
             {
-                i.Setup();
+                tile3D.Setup();
             }
         }
     }
@@ -216,11 +216,11 @@ public class ModData
         {
             return null;
         }
-        foreach (var i in sceneData)
+        foreach (var scene in sceneData)
         {
-            if (i.globalMaterialScene)
+            if (scene.globalMaterialScene)
             {
-                return i;
+                return scene;
             }
         }
         return null;

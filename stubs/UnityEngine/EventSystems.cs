@@ -1,4 +1,4 @@
-// Part of the stand-in for the Unity engine: UnityEngine.EventSystems, selection and pointer events sent to handlers.
+// Part of the stand-in for the Unity engine: UnityEngine.EventSystems, pointer events sent to handlers.
 using System;
 using System.Collections.Generic;
 
